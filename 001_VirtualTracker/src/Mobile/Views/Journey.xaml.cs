@@ -1,0 +1,11 @@
+using VirtualTracker.Classes;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace VirtualTracker.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class Journey : ContentPage
+    {
+    }
+}

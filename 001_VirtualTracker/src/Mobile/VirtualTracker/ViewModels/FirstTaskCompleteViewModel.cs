@@ -1,0 +1,14 @@
+using System.Runtime.CompilerServices;
+using VirtualTracker.Common;
+using VirtualTracker.FlyOut;
+using Xamarin.Forms;
+
+namespace VirtualTracker.ViewModels
+{
+    public class FirstTaskCompleteViewModel : BaseViewModel
+    {
+        public FirstTaskCompleteViewModel()
+        {
+        }
+    }
+}

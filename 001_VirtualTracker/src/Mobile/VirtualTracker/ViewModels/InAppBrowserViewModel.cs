@@ -1,0 +1,64 @@
+using System;
+using System.Runtime.CompilerServices;
+using Xamarin.Forms;
+using Microsoft.AppCenter.Analytics;
+using VirtualTracker.Helpers;
+using VirtualTracker.Enums;
+using System.Web;
+using VirtualTracker.Common;
+using VirtualTracker.Resx;
+using VirtualTracker.Validation;
+namespace VirtualTracker.ViewModels
+{
+    public class InAppBrowserViewModel : BaseViewModel
+    {
+        #region Properties
+        private string _Url;
+        public string URl
+        {
+            get => _Url;
+            set
+            {
+                _Url = value;
+                OnPropertyChanged(nameof(URl));
+            }
+        }
+
+        private string _Title;
+        public string Title
+        {
+            get => _Title;
+            set
+            {
+                _Title = value;
+                OnPropertyChanged(nameof(Title));
+            }
+        }
+        private string _extensionType;
+        public string ExtensionType
+        {
+            get => _extensionType;
+            set
+            {
+                _extensionType = value;
+                OnPropertyChanged(nameof(ExtensionType));
+            }
+        }
+        #endregion
+        public TelemetryEventName? EventName { get; set; }
+        #region Methods
+        public void LoadUrl()
+        {
+            URl = AppUtilities.InAppBrowserURL;
+            Title = AppUtilities.InstructionTitle;
+            EventName = AppUtilities.EventName;
+            var extension = URl.Substring(URl.LastIndexOf("."));
+            ExtensionType = extension.Contains("/") ? extension.Substring(0, extension.IndexOf("/")) : extension;
+        }
+
+
+        #endregion
+
+    
+    }
+}

@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace VirtualTracker.Views
+{
+    public partial class Journey : ContentPage
+    {
+    }
+}

@@ -1,0 +1,11 @@
+namespace VirtualTracker.Models
+{
+    public class AppTourSlide : BaseModel
+    {
+        public AppTourSlide()
+        {
+        }
+
+        public string ImageUrl { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace VirtualTracker.Models
+{
+    public class BrowserOptions
+    {
+        public string StartUrl { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace VirtualTracker.Models
+{
+    public class BrowserResult
+    {
+        public string Response { get; set; }
+    }
+}

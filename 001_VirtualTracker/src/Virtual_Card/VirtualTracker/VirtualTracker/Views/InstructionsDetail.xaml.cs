@@ -1,0 +1,30 @@
+using System.Linq;
+using VirtualTrackerShared.DataContracts.InstructionSetUp;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace VirtualTracker.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class InstructionsDetail : ContentPage
+    {
+        public InstructionsDetail(Instruction item)
+        {
+            InitializeComponent();
+            PropertyLayout.ItemsSource = item.Properties.Where(e => e != null && e.Operator == null && e.Value.Trim() != "");
+            OperatorLayout.ItemsSource = item.Properties.Where(e => e != null && e.Operator != null);
+        }
+
+        public InstructionsDetail()
+        {
+            InitializeComponent();
+        }
+
+        private void ContentPage_BindingContextChanged(object sender, System.EventArgs e)
+        {
+            var Instruction = (Instruction)BindingContext;
+            PropertyLayout.ItemsSource = Instruction.Properties.Where(p => p != null && p.Operator == null && p.Value.Trim() != "");
+            OperatorLayout.ItemsSource = Instruction.Properties.Where(p => p != null && p.Operator != null);
+        }
+    }
+}

@@ -1,0 +1,96 @@
+using System;
+using VirtualTracker.ViewModels;
+using Xamarin.Forms;
+using Xamarin.Essentials;
+using VirtualTracker.Models;
+using VirtualTracker.Controls;
+using Xamarin.Forms.Maps;
+using VirtualTracker.Helpers;
+using System.Threading.Tasks;
+using VirtualTracker.Services;
+using Xamarin.Forms.PlatformConfiguration;
+using Microsoft.Extensions.DependencyInjection;
+using CoordinatorLayout.XamarinForms;
+
+namespace VirtualTracker.Views
+{
+    public partial class InstructionsDetail : ContentPage
+    {
+        public InstructionsDetail()
+        {
+            InitializeComponent();
+            
+            _coordinatorLayout.BackgroundColor = Color.FromHex("#3363aa");
+
+            var tapGestureRecognizer = new TapGestureRecognizer();
+            tapGestureRecognizer.NumberOfTapsRequired = 1;
+            tapGestureRecognizer.Tapped += TapGestureRecognizer_Tapped;
+            
+            warningAlert.GestureRecognizers.Add(tapGestureRecognizer);
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            Refresh();    
+        }
+
+        private async void TapGestureRecognizer_Tapped(object sender, EventArgs e)
+        {
+
+            var vc = (InstructionsDetailViewModel)BindingContext;
+            var syncTask = vc.SyncingCurrentTask();
+
+            while (!syncTask.IsCompleted)
+            {
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    vc.WarningAlert = false;
+                });
+                await Task.Delay(100);
+            }
+            
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                vc.WarningAlert = false;
+            });
+        }
+
+        private void SwipeGestureRecognizer_Swiped(object sender, SwipeEndedEventArgs e)
+        {
+        }
+        
+        public async void RefreshCurrentPage()
+        {
+            await ChangePageAsync(this);
+        }
+
+        public async Task ChangePageAsync(ContentPage page)
+        {
+            Application.Current.MainPage = page;
+        }
+
+        public void Refresh()
+        {
+            _coordinatorLayout.UpdateTopView(TopLabel, MainLabel);
+        }
+
+        void _coordinatorLayout_ExpansionEventHandler(object sender, ExpansionEventArgs e)
+        {
+        }
+
+        void _coordinatorLayout_ScrollEventHandler(object sender, ScrollEventArgs e)
+        {
+            if (_coordinatorLayout.State == CoordinatorLayoutState.Expanded || _coordinatorLayout.State == CoordinatorLayoutState.Expanding)
+            {
+                if (TopLabel.Text != MainLabel.Text)
+                    TopLabel.Text = MainLabel.Text;
+            }
+            else if (_coordinatorLayout.State == CoordinatorLayoutState.Collapsed || _coordinatorLayout.State == CoordinatorLayoutState.Collapsing)
+            {
+                if (TopLabel.Text != string.Empty)
+                    TopLabel.Text = string.Empty;           
+            }
+        }
+    }
+}
