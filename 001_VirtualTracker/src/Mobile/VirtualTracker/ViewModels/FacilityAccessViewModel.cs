@@ -107,8 +107,8 @@ namespace VirtualTracker.ViewModels
         }
         void MoreCommandExecuted(Location location)
         {
-            location.ImageMain = location.ImageMain == "resource://VirtualTracker.Resources.Icons.arrow_down.svg" ? "resource://VirtualTracker.Resources.Icons.arrow_up.svg" : "resource://VirtualTracker.Resources.Icons.arrow_down.svg";
-            location.IsExpanded = location.ImageMain == "resource://VirtualTracker.Resources.Icons.arrow_down.svg" ? false : true;
+            location.ImageLogo = location.ImageLogo == "resource://VirtualTracker.Resources.Icons.arrow_down.svg" ? "resource://VirtualTracker.Resources.Icons.arrow_up.svg" : "resource://VirtualTracker.Resources.Icons.arrow_down.svg";
+            location.IsExpanded = location.ImageLogo == "resource://VirtualTracker.Resources.Icons.arrow_down.svg" ? false : true;
         }
     }
 }

@@ -1,6 +1,5 @@
 using System.Runtime.CompilerServices;
 using VirtualTracker.Common;
-using VirtualTracker.FlyOut;
 using Xamarin.Forms;
 
 namespace VirtualTracker.ViewModels

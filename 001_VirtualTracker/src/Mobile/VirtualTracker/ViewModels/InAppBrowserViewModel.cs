@@ -6,7 +6,6 @@ using VirtualTracker.Helpers;
 using VirtualTracker.Enums;
 using System.Web;
 using VirtualTracker.Common;
-using VirtualTracker.Resx;
 using VirtualTracker.Validation;
 namespace VirtualTracker.ViewModels
 {

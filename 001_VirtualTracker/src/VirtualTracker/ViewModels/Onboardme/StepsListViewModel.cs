@@ -305,7 +305,7 @@ namespace VirtualTracker.ViewModels
 								PerformedByName = "Onboard Me"
 							};
 							await WebAPIService.Instance.PostAsync<Notification, Notification>("notifications", notification);
-							await WebAPIService.Instance.PutAsync<bool, string>($"candidate/update/notification/{CandidateData.CandidateNumber}/requisition/{CandidateData.RequisitionNumber}/{NotificationType.FirstStep}?type={(int)NotificationType.ProximityCheckin}", string.Empty);
+							await WebAPIService.Instance.PutAsync<bool, string>($"candidate/update/notification/{CandidateData.CandidateNumber}/requisition/{CandidateData.RequisitionNumber}/{NotificationType.FirstStep}?type={(int)FirstPositiuon.FirstStepComplete}", string.Empty);
 							CandidateData.IsFirstStepCompleted = true;
 						}
 					}

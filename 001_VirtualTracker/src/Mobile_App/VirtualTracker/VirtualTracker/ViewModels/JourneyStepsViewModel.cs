@@ -10,7 +10,6 @@ using VirtualTracker.Enums;
 using VirtualTracker.Helpers;
 using VirtualTracker.Models;
 using VirtualTracker.Resources;
-using VirtualTracker.ViewModels.Base;
 using VirtualTracker.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;

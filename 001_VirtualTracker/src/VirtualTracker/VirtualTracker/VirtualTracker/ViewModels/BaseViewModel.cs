@@ -170,7 +170,7 @@ namespace VirtualTracker.ViewModels
                 var endSessionUrl = new RequestUrl(AppConstant.EndSessionURI);
                 string idToken = LocalStorageHelper.GetValue("IdToken");
 
-                return endSessionUrl.CreateEndSessionUrl(idToken: idToken, postLogoutRedirectUri: "pvt://logout");
+                return endSessionUrl.CreateEndSessionUrl(idTokenHint: idToken, postLogoutRedirectUri: "pvt://logout");
             }
             catch (Exception ex)
             {

@@ -1,0 +1,10 @@
+namespace VirtualTracker.Enums
+{
+    public enum ChecklistTaskEnum
+    {
+        ReviewOrderAndCompensation,
+        BackgroundCheck,
+        DrugScreening,
+        HealthScreening
+    }
+}

@@ -1,0 +1,16 @@
+namespace VirtualTracker.Enums
+{
+    public enum TelemetryEventName
+    {
+        Step,
+        Task,
+        TaskInstruction,
+        TaskInstructions,
+        URLView,
+        Support,
+        Notifications,
+        Profile,
+        DigitalAccess,
+        FacilityAccess
+    }
+}

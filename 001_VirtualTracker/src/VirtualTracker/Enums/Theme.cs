@@ -1,0 +1,7 @@
+namespace VirtualTracker.Enums
+{
+    public enum Theme
+    {
+        ProvidenceBlue
+    }
+}

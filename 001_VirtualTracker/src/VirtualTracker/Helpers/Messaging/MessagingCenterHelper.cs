@@ -1,0 +1,11 @@
+namespace VirtualTracker.Helpers.Messaging
+{
+    /// <summary>
+    /// Message names sent through MessagingCenter.
+    /// </summary>
+    public static class MessagingCenterHelper
+    {
+        /// <summary>Asks for an instruction's paragraph (text block) to be shown.</summary>
+        public const string DisplayParagraphMessageCenterType = "DisplayParagraph";
+    }
+}

@@ -1,0 +1,38 @@
+using System.Linq;
+using Newtonsoft.Json;
+
+namespace VirtualTracker.Models
+{
+    /// <summary>
+    /// A facility the employee has access to (also called Facility).
+    /// </summary>
+    public class Location : BaseModel
+    {
+        private string _imageLogo = "resource://VirtualTracker.Resources.Icons.arrow_down.svg";
+        private bool _isExpanded;
+
+        public long LocationId { get; set; }
+        public string Name { get; set; }
+        public string Address1 { get; set; }
+        public string DisplayAddress { get; set; }
+        public string Description { get; set; }
+        public bool IsPrimary { get; set; }
+
+        [JsonIgnore]
+        public string FullLocation => string.Join(", ", new[] { Name, Address1, DisplayAddress }.Where(p => !string.IsNullOrWhiteSpace(p)));
+
+        [JsonIgnore]
+        public string ImageLogo
+        {
+            get { return _imageLogo; }
+            set { SetProperty(ref _imageLogo, value); }
+        }
+
+        [JsonIgnore]
+        public bool IsExpanded
+        {
+            get { return _isExpanded; }
+            set { SetProperty(ref _isExpanded, value); }
+        }
+    }
+}

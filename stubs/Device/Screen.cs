@@ -1,0 +1,230 @@
+// The phone's screen: prints the visible page as text (alerts, popups and dialogs on top) and numbers what can be used.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using Acr.UserDialogs;
+using CarouselView.FormsPlugin.Abstractions;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Forms;
+using Xamarin.Forms.AlertDialogModal;
+using Xamarin.Forms.Platform.Android;
+using FormsCarousel = Xamarin.Forms.CarouselView;
+
+namespace VirtualTracker.Device
+{
+    public class Screen
+    {
+        readonly StringBuilder text = new StringBuilder();
+
+        // What each number on the last screen stands for: an Element, or a ShellSection for a tab.
+        public List<object> Numbered { get; } = new List<object>();
+
+        // Every element printed on the last screen with its text, for finding by text.
+        public List<(Element Element, string Text)> Shown { get; } = new List<(Element, string)>();
+
+        public static Page CurrentPage(out List<Page> dialogs)
+        {
+            dialogs = new List<Page>();
+            var app = Application.Current;
+            if (app == null)
+                return null;
+            var modal = app.MainPage?.Navigation.ModalStack ?? new List<Page>();
+            int i = modal.Count - 1;
+            while (i >= 0 && modal[i] is AlertDialogPage)
+                dialogs.Insert(0, modal[i--]);
+            var page = i >= 0 ? modal[i] : app.MainPage;
+            for (int n = 0; n < 32 && page != null; n++)
+            {
+                var next = page is NavigationPage np ? np.CurrentPage : page is Shell shell ? shell.CurrentPage : null;
+                if (next == null)
+                    break;
+                page = next;
+            }
+            return page;
+        }
+
+        public string Print()
+        {
+            text.Clear();
+            Numbered.Clear();
+            Shown.Clear();
+            AndroidHost.Refresh();
+            var page = CurrentPage(out var dialogs);
+            if (page == null)
+            {
+                text.AppendLine("== (no page)");
+                return text.ToString();
+            }
+            text.AppendLine($"== {page.GetType().Name} {Quote(page.Title)}");
+            foreach (var alert in Host.Alerts.AsEnumerable().Reverse())
+            {
+                var buttons = string.Join(" ", alert.AllButtons.Select(b => "<" + b + ">"));
+                text.AppendLine($"## {alert.Kind} {Quote(alert.Title)} {Quote(alert.Message)} {buttons}".Replace("  ", " "));
+            }
+            foreach (var dialog in dialogs.AsEnumerable().Reverse())
+            {
+                text.AppendLine("## Dialog");
+                WalkChildren(dialog, 1);
+            }
+            foreach (var popup in PopupNavigation.Instance.PopupStack.Reverse())
+            {
+                text.AppendLine($"## Popup {popup.GetType().Name}");
+                WalkChildren(popup, 1);
+            }
+            if (UserDialogs.LoadingText != null)
+                text.AppendLine($"## Loading {Quote(UserDialogs.LoadingText)}");
+            foreach (var toast in UserDialogs.TakeToasts())
+                text.AppendLine($"## Toast {Quote(toast)}");
+            TabBar(page);
+            WalkChildren(page, 1);
+            return text.ToString();
+        }
+
+        void TabBar(Page page)
+        {
+            var shell = page.Parent as Shell ?? Shell.Current;
+            if (shell == null || !Shell.GetTabBarIsVisible(page) || shell.CurrentItem == null || !IsIn(page, shell))
+                return;
+            var line = new StringBuilder("Tabs:");
+            foreach (var section in shell.CurrentItem.Items.Where(s => s.IsVisible))
+            {
+                Numbered.Add(section);
+                line.Append($" [{Numbered.Count}] {Quote(section.Title ?? section.CurrentItem?.Title ?? section.Route)}");
+                if (section == shell.CurrentItem.CurrentItem)
+                    line.Append('*');
+            }
+            var native = AndroidHost.Describe(shell);
+            if (native != null)
+                line.Append($" {{{native}}}");
+            text.AppendLine(line.ToString());
+        }
+
+        static bool IsIn(Element e, Element ancestor)
+        {
+            for (; e != null; e = e.Parent)
+                if (e == ancestor)
+                    return true;
+            return false;
+        }
+
+        void WalkChildren(Element e, int depth)
+        {
+            IEnumerable<Element> children = Host.Children(e);
+            if (e is FormsCarousel cv)
+            {
+                var items = cv.RealizedItems;
+                children = cv.Position >= 0 && cv.Position < items.Count ? new Element[] { items[cv.Position].Value } : new Element[0];
+            }
+            foreach (var child in children)
+                Walk(child, depth);
+        }
+
+        void Walk(Element e, int depth)
+        {
+            if (e is VisualElement ve && !ve.IsVisible || e is BaseShellItem || e is Page)
+                return;
+            if (!(e is VisualElement || e is MenuItem || e is Cell))
+                return;
+            var own = Text(e);
+            var usable = Usable(e);
+            bool plain = own == null && !usable && e.GetType().Namespace == typeof(View).Namespace && (e is Layout || e is Cell);
+            if (!plain)
+            {
+                var line = new StringBuilder(new string(' ', depth * 2));
+                if (usable)
+                {
+                    Numbered.Add(e);
+                    line.Append($"[{Numbered.Count}] ");
+                    if (IsItem(e))
+                        line.Append("Item ");
+                    else if (Host.IsTappable(e) && !(e is Button || e is ImageButton || e is CheckBox || e is SwipeItem || e is MenuItem))
+                        line.Append("Tap ");
+                }
+                line.Append(Describe(e, own));
+                var native = AndroidHost.Describe(e);
+                if (native != null)
+                    line.Append($" {{{native}}}");
+                text.AppendLine(line.ToString().TrimEnd());
+                Shown.Add((e, own));
+                depth++;
+            }
+            if (e is Label label && label.FormattedText != null)
+            {
+                foreach (var span in label.FormattedText.Spans.Where(Host.IsTappable))
+                {
+                    Numbered.Add(span);
+                    text.AppendLine($"{new string(' ', depth * 2)}[{Numbered.Count}] Tap Span {Quote(span.Text)}");
+                    Shown.Add((span, span.Text));
+                }
+                return;
+            }
+            WalkChildren(e, depth);
+        }
+
+        static bool IsItem(Element e) => (e.Parent is SelectableItemsView s && s.SelectionMode != SelectionMode.None) || e.Parent is ListView;
+
+        public static bool Usable(Element e)
+            => Host.IsTappable(e) || Host.IsSwipeable(e) || e is InputView || e is Switch || e is RefreshView || e is CarouselViewControl
+                || (e is ListView lv && lv.IsPullToRefreshEnabled);
+
+        // The element's own text: a label's, a button's, an entry's, a span's.
+        public static string Text(Element e)
+        {
+            switch (e)
+            {
+                case Label l:
+                    return l.FormattedText != null ? l.FormattedText.ToString() : l.Text ?? "";
+                case Button b:
+                    return b.Text;
+                case InputView i:
+                    return i.Text;
+                case Span s:
+                    return s.Text;
+                case MenuItem m:
+                    return m.Text;
+                case SwipeItem si:
+                    return si.Text;
+                case TextCell tc:
+                    return tc.Text;
+            }
+            return null;
+        }
+
+        static string Describe(Element e, string own)
+        {
+            var type = e.GetType().Name;
+            switch (e)
+            {
+                case Label _ when e.GetType() == typeof(Label):
+                    return Quote(own);
+                case Entry entry:
+                    return $"{type} {Quote(entry.IsPassword && !string.IsNullOrEmpty(own) ? new string('*', own.Length) : own)}"
+                        + (string.IsNullOrEmpty(own) && entry.Placeholder != null ? $" (placeholder {Quote(entry.Placeholder)})" : "");
+                case CheckBox cb:
+                    return $"{type} [{(cb.IsChecked ? "x" : " ")}]";
+                case Switch sw:
+                    return $"{type} {(sw.IsToggled ? "on" : "off")}";
+                case ActivityIndicator ai:
+                    return $"{type} {(ai.IsRunning ? "running" : "stopped")}";
+                case FormsCarousel cv:
+                    return $"{type} {cv.Position + 1}/{cv.RealizedItems.Count}";
+                case CarouselViewControl cc:
+                    return $"{type} {cc.Position + 1}/{cc.ItemsSource?.Cast<object>().Count() ?? 0}";
+                case RefreshView rv:
+                    return rv.IsRefreshing ? $"{type} refreshing" : type;
+                case WebView wv:
+                    return $"{type} {Quote((wv.Source as UrlWebViewSource)?.Url ?? (wv.Source as HtmlWebViewSource)?.Html)}";
+            }
+            if (own != null)
+                return $"{type} {Quote(own)}" + (e is VisualElement v && !v.IsEnabled ? " (disabled)" : "");
+            var source = e.GetType().GetProperty("Source")?.GetValue(e);
+            if (source is ImageSource image)
+                return $"{type} {image}";
+            return type;
+        }
+
+        public static string Quote(string s) => s == null ? "" : "\"" + s.Replace("\r", "").Replace("\n", "\\n") + "\"";
+    }
+}

@@ -1,0 +1,51 @@
+// Stand-in for FFImageLoading.Forms and FFImageLoading.Svg.Forms (CachedImage, SvgCachedImage, ImageSourceConverter),
+// and the FFImageLoading.Transformations namespace the project imports: nothing is decoded or drawn; the views are Forms
+// Images, so their Source, Aspect and the other properties set in XAML are kept and shown like any image.
+using Xamarin.Forms;
+
+namespace FFImageLoading.Forms
+{
+    public class CachedImage : Image
+    {
+        public static readonly BindableProperty DownsampleWidthProperty = BindableProperty.Create(nameof(DownsampleWidth), typeof(double), typeof(CachedImage), 0d);
+
+        public static readonly BindableProperty DownsampleHeightProperty = BindableProperty.Create(nameof(DownsampleHeight), typeof(double), typeof(CachedImage), 0d);
+
+        public double DownsampleWidth
+        {
+            get => (double)GetValue(DownsampleWidthProperty);
+            set => SetValue(DownsampleWidthProperty, value);
+        }
+
+        public double DownsampleHeight
+        {
+            get => (double)GetValue(DownsampleHeightProperty);
+            set => SetValue(DownsampleHeightProperty, value);
+        }
+    }
+
+    // Turns "resource://Assembly.Folder.file.svg", a URL or a file name into an image source, as Forms does for Image.Source.
+    public class ImageSourceConverter : TypeConverter
+    {
+        public override object ConvertFromInvariantString(string value)
+        {
+            return new Xamarin.Forms.ImageSourceConverter().ConvertFromInvariantString(value);
+        }
+    }
+}
+
+namespace FFImageLoading.Svg.Forms
+{
+    public class SvgCachedImage : FFImageLoading.Forms.CachedImage
+    {
+    }
+}
+
+namespace FFImageLoading.Transformations
+{
+    // Tints an image; kept as data (nothing is drawn).
+    public class TintTransformation
+    {
+        public string HexColor { get; set; }
+    }
+}

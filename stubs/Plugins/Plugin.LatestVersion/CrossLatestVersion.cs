@@ -1,0 +1,66 @@
+// Stand-in for Plugin.LatestVersion (CrossLatestVersion.Current, Exceptions): the app store reports as latest the version in
+// VIRTUALTRACKER_STORE_VERSION or in StoreVersion (set by a test); unset, the installed version ("1.0.0"), so nothing is newer.
+using System;
+using System.Threading.Tasks;
+using Plugin.LatestVersion.Exceptions;
+
+namespace Plugin.LatestVersion
+{
+    public interface ILatestVersion
+    {
+        string InstalledVersionNumber { get; }
+
+        Task<string> GetLatestVersionNumber();
+
+        Task<bool> IsUsingLatestVersion();
+
+        Task OpenAppInStore();
+    }
+
+    public static class CrossLatestVersion
+    {
+        public static ILatestVersion Current { get; } = new StoreVersionChecker();
+
+        // Plumbing: the app's own version and the one the store offers (null: VIRTUALTRACKER_STORE_VERSION, else installed).
+        public static string InstalledVersion { get; set; } = "1.0.0";
+
+        public static string StoreVersion { get; set; }
+
+        class StoreVersionChecker : ILatestVersion
+        {
+            public string InstalledVersionNumber => InstalledVersion;
+
+            public Task<string> GetLatestVersionNumber()
+            {
+                var latest = StoreVersion ?? Environment.GetEnvironmentVariable("VIRTUALTRACKER_STORE_VERSION");
+                if (string.IsNullOrWhiteSpace(latest))
+                    latest = InstalledVersion;
+                if (!Version.TryParse(latest, out _))
+                    throw new LatestVersionException("The store reports an invalid version: " + latest);
+                return Task.FromResult(latest.Trim());
+            }
+
+            public async Task<bool> IsUsingLatestVersion()
+            {
+                var latest = Version.Parse(await GetLatestVersionNumber());
+                return Version.Parse(InstalledVersionNumber) >= latest;
+            }
+
+            public Task OpenAppInStore()
+            {
+                Console.Out.WriteLine(">> store: open");
+                return Task.CompletedTask;
+            }
+        }
+    }
+}
+
+namespace Plugin.LatestVersion.Exceptions
+{
+    public class LatestVersionException : Exception
+    {
+        public LatestVersionException(string message) : base(message)
+        {
+        }
+    }
+}

@@ -1,0 +1,341 @@
+// Stand-in for Xamarin.Forms (Xamarin.Forms.Core): Application, pages, NavigationPage and modal stacks, page lifecycle and alerts.
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows.Input;
+
+namespace Xamarin.Forms
+{
+    public interface INavigation
+    {
+        IReadOnlyList<Page> NavigationStack { get; }
+        IReadOnlyList<Page> ModalStack { get; }
+        Task PushAsync(Page page);
+        Task PushAsync(Page page, bool animated);
+        Task<Page> PopAsync();
+        Task<Page> PopAsync(bool animated);
+        Task PopToRootAsync();
+        Task PopToRootAsync(bool animated);
+        Task PushModalAsync(Page page);
+        Task PushModalAsync(Page page, bool animated);
+        Task<Page> PopModalAsync();
+        Task<Page> PopModalAsync(bool animated);
+        void InsertPageBefore(Page page, Page before);
+        void RemovePage(Page page);
+    }
+
+    // A navigation stack (NavigationPage or Shell section) that pages can be pushed on.
+    internal interface IPageStack
+    {
+        IReadOnlyList<Page> Stack { get; }
+        Task Push(Page page);
+        Task<Page> Pop();
+        Task PopToRoot();
+        void Insert(Page page, Page before);
+        void Remove(Page page);
+    }
+
+    internal sealed class NavigationProxy : INavigation
+    {
+        readonly Element owner;
+        NavigationProxy(Element owner) { this.owner = owner; }
+        internal static INavigation For(Element e) => new NavigationProxy(e);
+
+        IPageStack Stack
+        {
+            get
+            {
+                for (var e = owner; e != null; e = e.Parent)
+                {
+                    if (e is IPageStack s)
+                        return s;
+                    if (e is Shell shell)
+                        return shell.CurrentItem?.CurrentItem;
+                }
+                return null;
+            }
+        }
+
+        IPageStack Required => Stack ?? throw new InvalidOperationException("PushAsync is not supported globally on Android, please use a NavigationPage.");
+
+        public IReadOnlyList<Page> NavigationStack => Stack?.Stack ?? (owner is Page p ? new List<Page> { p } : new List<Page>());
+        public IReadOnlyList<Page> ModalStack => Application.Current?.modalStack ?? new List<Page>();
+        public Task PushAsync(Page page) => Required.Push(page);
+        public Task PushAsync(Page page, bool animated) => Required.Push(page);
+        public Task<Page> PopAsync() => Required.Pop();
+        public Task<Page> PopAsync(bool animated) => Required.Pop();
+        public Task PopToRootAsync() => Required.PopToRoot();
+        public Task PopToRootAsync(bool animated) => Required.PopToRoot();
+        public Task PushModalAsync(Page page) => Application.Current.PushModal(page);
+        public Task PushModalAsync(Page page, bool animated) => Application.Current.PushModal(page);
+        public Task<Page> PopModalAsync() => Application.Current.PopModal();
+        public Task<Page> PopModalAsync(bool animated) => Application.Current.PopModal();
+        public void InsertPageBefore(Page page, Page before) => Required.Insert(page, before);
+        public void RemovePage(Page page) => Required.Remove(page);
+    }
+
+    public class MenuItem : Element
+    {
+        public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(MenuItem), null);
+        public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(MenuItem), null);
+        public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(MenuItem), null);
+        public static readonly BindableProperty IconImageSourceProperty = BindableProperty.Create(nameof(IconImageSource), typeof(ImageSource), typeof(MenuItem), null);
+        public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
+        public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
+        public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
+        public ImageSource IconImageSource { get => (ImageSource)GetValue(IconImageSourceProperty); set => SetValue(IconImageSourceProperty, value); }
+        public event EventHandler Clicked;
+        public void Activate()
+        {
+            var cmd = Command;
+            if (cmd != null && cmd.CanExecute(CommandParameter))
+                cmd.Execute(CommandParameter);
+            Clicked?.Invoke(this, EventArgs.Empty);
+        }
+    }
+
+    public class ToolbarItem : MenuItem { }
+
+    public class Page : VisualElement
+    {
+        public static readonly BindableProperty TitleProperty = BindableProperty.Create(nameof(Title), typeof(string), typeof(Page), null);
+        public static readonly BindableProperty IconImageSourceProperty = BindableProperty.Create(nameof(IconImageSource), typeof(ImageSource), typeof(Page), null);
+        public static readonly BindableProperty BackgroundImageSourceProperty = BindableProperty.Create(nameof(BackgroundImageSource), typeof(ImageSource), typeof(Page), null);
+        public static readonly BindableProperty IsBusyProperty = BindableProperty.Create(nameof(IsBusy), typeof(bool), typeof(Page), false);
+        public static readonly BindableProperty PaddingProperty = BindableProperty.Create(nameof(Padding), typeof(Thickness), typeof(Page), default(Thickness));
+
+        public Page() { ToolbarItems = new ElementCollection<ToolbarItem>(this); }
+
+        public string Title { get => (string)GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
+        public ImageSource IconImageSource { get => (ImageSource)GetValue(IconImageSourceProperty); set => SetValue(IconImageSourceProperty, value); }
+        public ImageSource BackgroundImageSource { get => (ImageSource)GetValue(BackgroundImageSourceProperty); set => SetValue(BackgroundImageSourceProperty, value); }
+        public bool IsBusy { get => (bool)GetValue(IsBusyProperty); set => SetValue(IsBusyProperty, value); }
+        public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
+        public IList<ToolbarItem> ToolbarItems { get; }
+        public bool IsAppearing { get; private set; }
+
+        public event EventHandler Appearing;
+        public event EventHandler Disappearing;
+        public event EventHandler LayoutChanged;
+
+        protected virtual void OnAppearing() { }
+        protected virtual void OnDisappearing() { }
+        protected virtual bool OnBackButtonPressed() => false;
+
+        public void SendAppearing()
+        {
+            if (IsAppearing)
+                return;
+            IsAppearing = true;
+            OnAppearing();
+            Appearing?.Invoke(this, EventArgs.Empty);
+        }
+
+        public void SendDisappearing()
+        {
+            if (!IsAppearing)
+                return;
+            IsAppearing = false;
+            OnDisappearing();
+            Disappearing?.Invoke(this, EventArgs.Empty);
+        }
+
+        public bool SendBackButtonPressed() => OnBackButtonPressed();
+
+        public Task DisplayAlert(string title, string message, string cancel) => Host.OpenAlert(this, HostAlertKind.Alert, title, message, null, cancel, null, null);
+
+        public async Task<bool> DisplayAlert(string title, string message, string accept, string cancel)
+            => await Host.OpenAlert(this, HostAlertKind.Alert, title, message, accept, cancel, null, null) == accept;
+
+        public Task<string> DisplayActionSheet(string title, string cancel, string destruction, params string[] buttons)
+            => Host.OpenAlert(this, HostAlertKind.ActionSheet, title, null, null, cancel, destruction, buttons);
+
+        public Task<string> DisplayPromptAsync(string title, string message, string accept = "OK", string cancel = "Cancel", string placeholder = null,
+            int maxLength = -1, Keyboard keyboard = null, string initialValue = "")
+            => Host.OpenAlert(this, HostAlertKind.Prompt, title, message, accept, cancel, null, null);
+
+        public void ForceLayout() { }
+        public IPlatformElementConfiguration<T, Page> On<T>() where T : IConfigPlatform => new PlatformConfig<T, Page>(this);
+    }
+
+    [ContentProperty(nameof(Content))]
+    public class ContentPage : TemplatedPage
+    {
+        public static readonly BindableProperty ContentProperty = BindableProperty.Create(nameof(Content), typeof(View), typeof(ContentPage), null,
+            propertyChanged: (b, o, n) => { ((ContentPage)b).RemoveLogical((View)o); ((ContentPage)b).AddLogical((View)n); });
+        public View Content { get => (View)GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
+    }
+
+    public class NavigationEventArgs : EventArgs
+    {
+        public NavigationEventArgs(Page page) { Page = page; }
+        public Page Page { get; }
+    }
+
+    public class NavigationPage : Page, IPageStack
+    {
+        public static readonly BindableProperty HasNavigationBarProperty = BindableProperty.CreateAttached("HasNavigationBar", typeof(bool), typeof(NavigationPage), true);
+        public static readonly BindableProperty HasBackButtonProperty = BindableProperty.CreateAttached("HasBackButton", typeof(bool), typeof(NavigationPage), true);
+        public static readonly BindableProperty BackButtonTitleProperty = BindableProperty.CreateAttached("BackButtonTitle", typeof(string), typeof(NavigationPage), null);
+        public static readonly BindableProperty TitleViewProperty = BindableProperty.CreateAttached("TitleView", typeof(View), typeof(NavigationPage), null,
+            propertyChanged: (b, o, n) => Shell.TitleViewChanged(b, o, n));
+        public static readonly BindableProperty BarBackgroundColorProperty = BindableProperty.Create(nameof(BarBackgroundColor), typeof(Color), typeof(NavigationPage), Color.Default);
+        public static readonly BindableProperty BarTextColorProperty = BindableProperty.Create(nameof(BarTextColor), typeof(Color), typeof(NavigationPage), Color.Default);
+
+        public static bool GetHasNavigationBar(BindableObject page) => (bool)page.GetValue(HasNavigationBarProperty);
+        public static void SetHasNavigationBar(BindableObject page, bool value) => page.SetValue(HasNavigationBarProperty, value);
+        public static bool GetHasBackButton(Page page) => (bool)page.GetValue(HasBackButtonProperty);
+        public static void SetHasBackButton(Page page, bool value) => page.SetValue(HasBackButtonProperty, value);
+        public static string GetBackButtonTitle(BindableObject page) => (string)page.GetValue(BackButtonTitleProperty);
+        public static void SetBackButtonTitle(BindableObject page, string value) => page.SetValue(BackButtonTitleProperty, value);
+        public static View GetTitleView(BindableObject b) => (View)b.GetValue(TitleViewProperty);
+        public static void SetTitleView(BindableObject b, View value) => b.SetValue(TitleViewProperty, value);
+
+        readonly List<Page> stack = new List<Page>();
+        public NavigationPage() { }
+        public NavigationPage(Page root) { PushAsync(root); }
+
+        public Color BarBackgroundColor { get => (Color)GetValue(BarBackgroundColorProperty); set => SetValue(BarBackgroundColorProperty, value); }
+        public Color BarTextColor { get => (Color)GetValue(BarTextColorProperty); set => SetValue(BarTextColorProperty, value); }
+        public Page CurrentPage => stack.LastOrDefault();
+        public Page RootPage => stack.FirstOrDefault();
+        public event EventHandler<NavigationEventArgs> Pushed;
+        public event EventHandler<NavigationEventArgs> Popped;
+        public event EventHandler<NavigationEventArgs> PoppedToRoot;
+
+        IReadOnlyList<Page> IPageStack.Stack => stack.ToList();
+
+        Task IPageStack.Push(Page page) => PushAsync(page);
+        Task<Page> IPageStack.Pop() => PopAsync();
+        Task IPageStack.PopToRoot() => PopToRootAsync();
+        public Task PushAsync(Page page, bool animated) => PushAsync(page);
+        public Task<Page> PopAsync(bool animated) => PopAsync();
+
+        public Task PushAsync(Page page)
+        {
+            stack.Add(page);
+            AddLogical(page);
+            Host.VisibleMayHaveChanged();
+            Pushed?.Invoke(this, new NavigationEventArgs(page));
+            return Task.CompletedTask;
+        }
+
+        public Task<Page> PopAsync()
+        {
+            if (stack.Count <= 1)
+                return Task.FromResult<Page>(null);
+            var page = stack[stack.Count - 1];
+            stack.RemoveAt(stack.Count - 1);
+            RemoveLogical(page);
+            Host.VisibleMayHaveChanged();
+            Popped?.Invoke(this, new NavigationEventArgs(page));
+            return Task.FromResult(page);
+        }
+
+        public Task PopToRootAsync()
+        {
+            while (stack.Count > 1)
+                PopAsync();
+            PoppedToRoot?.Invoke(this, new NavigationEventArgs(RootPage));
+            return Task.CompletedTask;
+        }
+
+        public void Insert(Page page, Page before)
+        {
+            var i = stack.IndexOf(before);
+            stack.Insert(Math.Max(0, i), page);
+            AddLogical(page);
+        }
+
+        public void Remove(Page page)
+        {
+            if (stack.Remove(page))
+                RemoveLogical(page);
+            Host.VisibleMayHaveChanged();
+        }
+    }
+
+    public class Application : Element
+    {
+        static Application current;
+        Page mainPage;
+        ResourceDictionary resources;
+        internal readonly List<Page> modalStack = new List<Page>();
+
+        public Application()
+        {
+            current = this;
+        }
+
+        public static Application Current
+        {
+            get => current;
+            set => current = value;
+        }
+
+        public Page MainPage
+        {
+            get => mainPage;
+            set
+            {
+                if (mainPage == value)
+                    return;
+                if (mainPage != null)
+                    RemoveLogical(mainPage);
+                mainPage = value;
+                if (value != null)
+                    AddLogical(value);
+                OnPropertyChanged(nameof(MainPage));
+                Host.VisibleMayHaveChanged();
+            }
+        }
+
+        public ResourceDictionary Resources
+        {
+            get => resources ?? (resources = new ResourceDictionary());
+            set
+            {
+                resources = value;
+                ResourcesChanged();
+            }
+        }
+
+        internal override ResourceDictionary OwnResources => resources;
+
+        public IDictionary<string, object> Properties { get; } = new Dictionary<string, object>();
+        public Task SavePropertiesAsync() => Task.CompletedTask;
+        public OSAppTheme RequestedTheme => OSAppTheme.Light;
+        public OSAppTheme UserAppTheme { get; set; }
+
+        protected virtual void OnStart() { }
+        protected virtual void OnSleep() { }
+        protected virtual void OnResume() { }
+        protected virtual void OnAppLinkRequestReceived(Uri uri) { }
+
+        public void SendStart() => OnStart();
+        public void SendSleep() => OnSleep();
+        public void SendResume() => OnResume();
+        public void SendOnAppLinkRequestReceived(Uri uri) => OnAppLinkRequestReceived(uri);
+
+        internal Task PushModal(Page page)
+        {
+            modalStack.Add(page);
+            AddLogical(page);
+            Host.VisibleMayHaveChanged();
+            return Task.CompletedTask;
+        }
+
+        internal Task<Page> PopModal()
+        {
+            if (modalStack.Count == 0)
+                return Task.FromResult<Page>(null);
+            var page = modalStack[modalStack.Count - 1];
+            modalStack.RemoveAt(modalStack.Count - 1);
+            RemoveLogical(page);
+            Host.VisibleMayHaveChanged();
+            return Task.FromResult(page);
+        }
+    }
+}
