@@ -1,25 +1,66 @@
-// The phone's main thread: it pumps the Forms dispatcher (Host), reports the app's exceptions and waits until the app is idle.
+// The phone's main thread: a SynchronizationContext the phone pumps (Forms' dispatcher posts to it), the app's exceptions
+// printed, and the wait until the app is idle.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Reflection;
 using System.Linq;
+using System.Threading;
 using Xamarin.Forms;
 
 namespace VirtualTracker.Device
 {
-    public class MainLoop : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
+    public class MainLoop : SynchronizationContext, IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
     {
+        readonly BlockingCollection<(SendOrPostCallback, object, ManualResetEventSlim)> queue = new BlockingCollection<(SendOrPostCallback, object, ManualResetEventSlim)>();
         readonly ConcurrentDictionary<object, DateTime> requests = new ConcurrentDictionary<object, DateTime>();
+        readonly int mainThread = Environment.CurrentManagedThreadId;
         readonly IDisposable subscription;
+        int operations, markedOperations, markedTimers;
 
-        // Makes the calling thread the app's main thread (Forms' dispatcher) and starts following HTTP requests.
+        // Makes the calling thread the app's main thread: Forms' dispatcher and every await on it post here. Follows HTTP requests.
         public MainLoop()
         {
-            Host.BindToCurrentThread();
+            SetSynchronizationContext(this);
+            Host.SetMainThread(this);
             Host.UnhandledException += Report;
             subscription = DiagnosticListener.AllListeners.Subscribe(this);
+        }
+
+        public override void Post(SendOrPostCallback d, object state) => queue.Add((d, state, null));
+
+        public override void Send(SendOrPostCallback d, object state)
+        {
+            if (Environment.CurrentManagedThreadId == mainThread)
+            {
+                d(state);
+                return;
+            }
+            using var done = new ManualResetEventSlim();
+            queue.Add((d, state, done));
+            done.Wait();
+        }
+
+        public override SynchronizationContext CreateCopy() => this;
+        public override void OperationStarted() => Interlocked.Increment(ref operations);
+        public override void OperationCompleted() => Interlocked.Decrement(ref operations);
+
+        // Runs at most one queued item, waiting up to the timeout for one. The app's exceptions are printed, not thrown.
+        public bool Pump(int timeoutMs)
+        {
+            if (!queue.TryTake(out var item, timeoutMs))
+                return false;
+            try
+            {
+                item.Item1(item.Item2);
+            }
+            catch (Exception e)
+            {
+                Report(e);
+            }
+            item.Item3?.Set();
+            return true;
         }
 
         public static void Report(Exception e)
@@ -29,30 +70,30 @@ namespace VirtualTracker.Device
             Console.WriteLine($"!! {e.GetType().Name}: {e.Message}");
         }
 
-        // Runs queued main-thread work for up to the timeout.
-        public void Pump(int timeoutMs) => Host.PumpOne(TimeSpan.FromMilliseconds(timeoutMs));
-
         // HTTP requests in flight, except long-lived ones (a hub connection, a long poll).
         int PendingRequests() => requests.Values.Count(started => DateTime.UtcNow - started < TimeSpan.FromSeconds(5));
 
-        static int PendingOperations() => (int)(typeof(Host).GetProperty("PendingOperations")?.GetValue(null) ?? 0);
+        // Notes the async void work and timers running before a command, so that the wait after it knows what the command started.
+        public void Mark()
+        {
+            markedOperations = operations;
+            markedTimers = Host.PendingTimers;
+        }
 
-        // Pumps until the queue has been empty, with no HTTP request in flight and no new async void work or timer
-        // (unless the app waits for the user), for a quiet period; at most maxMs.
+        // Pumps until the queue has been empty, with no HTTP request in flight and no async void work or timer started since
+        // Mark (unless the app waits for the user), for a quiet period; at most maxMs.
         public void WaitIdle(Func<bool> waitingForUser, int quietMs = 150, int maxMs = 15000)
         {
             var clock = Stopwatch.StartNew();
-            int operations = PendingOperations(), timers = Host.PendingTimers;
             var lastBusy = 0L;
             while (clock.ElapsedMilliseconds < maxMs)
             {
-                if (Host.PumpOne(TimeSpan.FromMilliseconds(10)))
+                if (Pump(10))
                 {
                     lastBusy = clock.ElapsedMilliseconds;
                     continue;
                 }
-                bool background = clock.ElapsedMilliseconds < 6000 && !waitingForUser()
-                    && (PendingOperations() > operations || Host.PendingTimers > timers);
+                bool background = clock.ElapsedMilliseconds < 6000 && (operations > markedOperations || Host.PendingTimers > markedTimers) && !waitingForUser();
                 if (PendingRequests() > 0 || background)
                     lastBusy = clock.ElapsedMilliseconds;
                 else if (clock.ElapsedMilliseconds - lastBusy >= quietMs)

@@ -36,6 +36,7 @@ namespace VirtualTracker.Device
                 lines.CompleteAdding();
             }) { IsBackground = true }.Start();
 
+            loop.Mark();
             Execute(() => AndroidHost.Launch(Assembly.Load("VirtualTracker.Android")));
             Show();
             while (true)
@@ -54,6 +55,7 @@ namespace VirtualTracker.Device
                     Console.WriteLine("> " + line);
                 if (line == "quit")
                     return 0;
+                loop.Mark();
                 Execute(() => Command(line));
                 Show();
             }
@@ -91,10 +93,10 @@ namespace VirtualTracker.Device
                 case "screen":
                     break;
                 case "tap":
-                    Tap(Find(Unquote(rest), null));
+                    Tap(Find(Unquote(rest), e => e is ShellSection || e is InputView || Host.IsTappable((Element)e)));
                     break;
                 case "check":
-                    Check(Find(Unquote(rest), e => e is CheckBox || e is Switch));
+                    Check(Find(Unquote(rest), e => e is CheckBox));
                     break;
                 case "type":
                     var (target, value) = SplitTarget(rest);
@@ -178,9 +180,6 @@ namespace VirtualTracker.Device
                     else
                         item.CurrentItem = section;
                     return;
-                case Switch sw:
-                    sw.IsToggled = !sw.IsToggled;
-                    return;
                 case InputView input:
                     input.Focus();
                     return;
@@ -191,9 +190,7 @@ namespace VirtualTracker.Device
 
         static void Check(object target)
         {
-            if (target is Switch sw)
-                sw.IsToggled = !sw.IsToggled;
-            else if (target is CheckBox box)
+            if (target is CheckBox box)
                 Host.Check(box, !box.IsChecked);
             else
                 throw new PhoneError("not a check box");
@@ -208,7 +205,7 @@ namespace VirtualTracker.Device
                 direction = d;
                 rest = string.Join(" ", words.Take(words.Length - 1));
             }
-            var target = Find(Unquote(rest), null);
+            var target = Find(Unquote(rest), e => !(e is ShellSection) && !Host.IsTappable((Element)e) || Host.IsSwipeable((Element)e));
             if (target is CarouselView.FormsPlugin.Abstractions.CarouselViewControl cc)
             {
                 var position = cc.Position + (direction == SwipeDirection.Left || direction == SwipeDirection.Up ? 1 : -1);
@@ -231,11 +228,12 @@ namespace VirtualTracker.Device
                 return;
             }
             var activity = AndroidHost.CurrentActivity;
-            var onBack = activity?.GetType().GetMethod("OnBackPressed", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, Type.EmptyTypes, null);
-            if (onBack != null)
-                onBack.Invoke(activity, null);
-            else if (!Rg.Plugins.Popup.Popup.SendBackPressed() && !Host.Back())
-                throw new PhoneError("back at the first page: the app would close");
+            activity.OnBackPressed();
+            if (activity.IsFinishing)
+            {
+                Console.WriteLine(">> the app closed");
+                Environment.Exit(0);
+            }
         }
 
         // Presses a button of the open alert, dialog or popup.

@@ -90,8 +90,10 @@ namespace VirtualTracker.Device
             var line = new StringBuilder("Tabs:");
             foreach (var section in shell.CurrentItem.Items.Where(s => s.IsVisible))
             {
+                var title = section.Title ?? section.CurrentItem?.Title ?? section.Route;
                 Numbered.Add(section);
-                line.Append($" [{Numbered.Count}] {Quote(section.Title ?? section.CurrentItem?.Title ?? section.Route)}");
+                Shown.Add((section, title));
+                line.Append($" [{Numbered.Count}] {Quote(title)}");
                 if (section == shell.CurrentItem.CurrentItem)
                     line.Append('*');
             }
@@ -125,12 +127,12 @@ namespace VirtualTracker.Device
         {
             if (e is VisualElement ve && !ve.IsVisible || e is BaseShellItem || e is Page)
                 return;
-            if (!(e is VisualElement || e is MenuItem || e is Cell))
+            if (!(e is VisualElement || e is MenuItem || e is Cell || e is SwipeItem))
                 return;
             var own = Text(e);
             var usable = Usable(e);
-            bool plain = own == null && !usable && e.GetType().Namespace == typeof(View).Namespace && (e is Layout || e is Cell);
-            if (!plain)
+            bool plain = own == null && e.GetType().Namespace == typeof(View).Namespace && (e is Layout || e is Cell);
+            if (!plain || usable)
             {
                 var line = new StringBuilder(new string(' ', depth * 2));
                 if (usable)
@@ -142,12 +144,13 @@ namespace VirtualTracker.Device
                     else if (Host.IsTappable(e) && !(e is Button || e is ImageButton || e is CheckBox || e is SwipeItem || e is MenuItem))
                         line.Append("Tap ");
                 }
-                line.Append(Describe(e, own));
+                if (!(IsItem(e) && plain))
+                    line.Append(Describe(e, own));
                 var native = AndroidHost.Describe(e);
                 if (native != null)
                     line.Append($" {{{native}}}");
                 text.AppendLine(line.ToString().TrimEnd());
-                Shown.Add((e, own));
+                Shown.Add((e, e is Entry entry && string.IsNullOrEmpty(own) ? entry.Placeholder : own));
                 depth++;
             }
             if (e is Label label && label.FormattedText != null)
@@ -166,7 +169,7 @@ namespace VirtualTracker.Device
         static bool IsItem(Element e) => (e.Parent is SelectableItemsView s && s.SelectionMode != SelectionMode.None) || e.Parent is ListView;
 
         public static bool Usable(Element e)
-            => Host.IsTappable(e) || Host.IsSwipeable(e) || e is InputView || e is Switch || e is RefreshView || e is CarouselViewControl
+            => Host.IsTappable(e) || Host.IsSwipeable(e) || e is InputView || e is RefreshView || e is CarouselViewControl
                 || (e is ListView lv && lv.IsPullToRefreshEnabled);
 
         // The element's own text: a label's, a button's, an entry's, a span's.
@@ -200,12 +203,11 @@ namespace VirtualTracker.Device
                 case Label _ when e.GetType() == typeof(Label):
                     return Quote(own);
                 case Entry entry:
-                    return $"{type} {Quote(entry.IsPassword && !string.IsNullOrEmpty(own) ? new string('*', own.Length) : own)}"
-                        + (string.IsNullOrEmpty(own) && entry.Placeholder != null ? $" (placeholder {Quote(entry.Placeholder)})" : "");
+                    if (string.IsNullOrEmpty(own))
+                        return $"{type} \"\"" + (entry.Placeholder != null ? $" (placeholder {Quote(entry.Placeholder)})" : "");
+                    return $"{type} {Quote(entry.IsPassword ? new string('*', own.Length) : own)}";
                 case CheckBox cb:
                     return $"{type} [{(cb.IsChecked ? "x" : " ")}]";
-                case Switch sw:
-                    return $"{type} {(sw.IsToggled ? "on" : "off")}";
                 case ActivityIndicator ai:
                     return $"{type} {(ai.IsRunning ? "running" : "stopped")}";
                 case FormsCarousel cv:

@@ -19,7 +19,6 @@ namespace VirtualTracker.Server
             Root = Resolve(JsonNode.Parse(File.ReadAllText(seedFile), options), baseUrl).AsObject();
         }
 
-        /// <summary>Lock held around every read and change of Root.</summary>
         public object Sync { get; } = new object();
 
         public JsonObject Root { get; }

@@ -15,10 +15,8 @@ namespace VirtualTracker.Server
         public const string DefaultUrl = "http://127.0.0.1:5080/";
         public const string HubPath = "/hubs/journey";
 
-        /// <summary>When set, each request is written to the console as "server: GET /path -> 200".</summary>
         public static bool LogRequests { get; set; }
 
-        /// <summary>The address from VIRTUALTRACKER_SERVER, or the default.</summary>
         public static string UrlFromSetting()
         {
             var url = Environment.GetEnvironmentVariable("VIRTUALTRACKER_SERVER");
@@ -30,7 +28,6 @@ namespace VirtualTracker.Server
             return Start(url, null);
         }
 
-        /// <summary>Starts the servers at url (e.g. http://127.0.0.1:5080/) with the given seed file (default: seed.json beside the assembly).</summary>
         public static WebApplication Start(string url, string seedFile)
         {
             var baseUri = new Uri(url.EndsWith("/") ? url : url + "/");

@@ -1,5 +1,5 @@
 // Stand-in for the company's sign-in server (OpenID Connect, plain): authorize signs in the one seeded candidate without a
-// password, token exchanges the code (PKCE checked) or a refresh token for HS256 JWTs, endsession signs out; plus discovery and userinfo.
+// password, token exchanges the code (PKCE checked) or a refresh token for HS256 JWTs, endsession signs out.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -69,7 +69,6 @@ namespace VirtualTracker.Server
             }
         }
 
-        /// <summary>The signed-in candidate's claims: sub (candidate number), candidate_number, requisition_number, employee_id, names, email.</summary>
         public Dictionary<string, object> CandidateClaims()
         {
             lock (store.Sync)
@@ -117,7 +116,6 @@ namespace VirtualTracker.Server
             return $"{header}.{payload}.{Sign(header + "." + payload)}";
         }
 
-        /// <summary>The payload of a token this server issued and that has not expired; null otherwise.</summary>
         public JsonObject Validate(string token)
         {
             var parts = token?.Split('.');
@@ -130,9 +128,6 @@ namespace VirtualTracker.Server
             return (long)payload["exp"] > DateTimeOffset.UtcNow.ToUnixTimeSeconds() ? payload : null;
         }
 
-        /// <summary>
-        /// The bearer token's payload: (true, payload) when valid, (true, null) when the request has none, (false, null) when invalid.
-        /// </summary>
         public (bool ok, JsonObject payload) FromRequest(HttpRequest request)
         {
             string header = request.Headers.Authorization;
@@ -162,30 +157,6 @@ namespace VirtualTracker.Server
     {
         public static void Map(WebApplication app)
         {
-            app.MapGet("/.well-known/openid-configuration", (HttpContext context, TokenService tokens) =>
-            {
-                var issuer = tokens.Issuer;
-                return Results.Json(new Dictionary<string, object>
-                {
-                    ["issuer"] = issuer,
-                    ["authorization_endpoint"] = issuer + "/connect/authorize",
-                    ["token_endpoint"] = issuer + "/connect/token",
-                    ["userinfo_endpoint"] = issuer + "/connect/userinfo",
-                    ["end_session_endpoint"] = issuer + "/connect/endsession",
-                    ["jwks_uri"] = issuer + "/.well-known/openid-configuration/jwks",
-                    ["response_types_supported"] = new[] { "code", "code id_token", "id_token", "id_token token", "code id_token token" },
-                    ["grant_types_supported"] = new[] { "authorization_code", "refresh_token" },
-                    ["subject_types_supported"] = new[] { "public" },
-                    ["id_token_signing_alg_values_supported"] = new[] { "HS256" },
-                    ["code_challenge_methods_supported"] = new[] { "plain", "S256" },
-                    ["scopes_supported"] = new[] { "openid", "profile", "email", "offline_access" },
-                    ["token_endpoint_auth_methods_supported"] = new[] { "client_secret_post", "client_secret_basic", "none" }
-                });
-            });
-
-            // HS256 keys are not published; the set is empty.
-            app.MapGet("/.well-known/openid-configuration/jwks", () => Results.Json(new { keys = Array.Empty<object>() }));
-
             app.MapGet("/connect/authorize", (HttpRequest request, TokenService tokens) =>
             {
                 var q = request.Query;
@@ -278,12 +249,6 @@ namespace VirtualTracker.Server
                     ["expires_in"] = TokenService.AccessTokenLifetime,
                     ["scope"] = grant.Scope ?? "openid"
                 });
-            });
-
-            app.MapGet("/connect/userinfo", (HttpRequest request, TokenService tokens) =>
-            {
-                var (ok, payload) = tokens.FromRequest(request);
-                return ok && payload != null ? Results.Json(tokens.CandidateClaims()) : Results.Unauthorized();
             });
 
             app.MapGet("/connect/endsession", (HttpRequest request, TokenService tokens) =>

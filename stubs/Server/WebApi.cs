@@ -70,7 +70,6 @@ namespace VirtualTracker.Server
                 return Results.Json(true);
             });
 
-            // The hiring manager's or admin's side: set a task's status (its instructions follow), e.g. reset it to Open.
             app.MapPut("/candidate/{c}/requisition/{r}/journey/task/{id:long}/{status}", async (string c, string r, long id, string status, HttpRequest request, DataStore store, TokenService tokens) =>
             {
                 var denied = Check(request, store, tokens, c, r);
@@ -203,7 +202,6 @@ namespace VirtualTracker.Server
                 return Results.Json(true);
             });
 
-            // The signed-in employee (the token's subject; without a token, the seeded candidate) and their locations.
             app.MapGet("/identity", (HttpRequest request, DataStore store, TokenService tokens) =>
                 ForCandidate(request, store, tokens, null, null, () => store.Root["Employee"]));
 
@@ -278,8 +276,6 @@ namespace VirtualTracker.Server
             }
         }
 
-        /// <summary>A task is done when every instruction but the information ones is complete: Complete, or Verifying for
-        /// the tasks the seed names in VerifyingTasks. Reopening an instruction reopens a done task. Then its step follows.</summary>
         private static void UpdateTask(DataStore store, JsonObject step, JsonObject task, List<(long, string)> changes)
         {
             var status = (string)task["Status"];
@@ -298,7 +294,6 @@ namespace VirtualTracker.Server
             }
         }
 
-        /// <summary>A step is Complete when all its tasks are; completing it opens the next locked step and its locked tasks.</summary>
         private static void UpdateStep(DataStore store, JsonObject step)
         {
             var tasks = store.Tasks(step).ToList();
@@ -331,7 +326,6 @@ namespace VirtualTracker.Server
             }
         }
 
-        /// <summary>Null when the request may go on: no token or one this server issued, for the seeded candidate (and requisition).</summary>
         private static IResult Check(HttpRequest request, DataStore store, TokenService tokens, string candidateNumber, string requisitionNumber)
         {
             var (ok, payload) = tokens.FromRequest(request);

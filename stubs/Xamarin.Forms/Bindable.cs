@@ -217,6 +217,8 @@ namespace Xamarin.Forms
             s.Binding = null;
         }
 
+        internal void RefreshBinding(BindableProperty property) => GetSlot(property, false)?.Binding?.Apply();
+
         internal BindingBase GetBinding(BindableProperty property) => GetSlot(property, false)?.Binding?.Binding;
 
         internal void ReapplyBindings(bool contextOnly)

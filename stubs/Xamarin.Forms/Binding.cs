@@ -443,8 +443,6 @@ namespace Xamarin.Forms.Internals
                     return typeof(VisualMarker).GetProperty(s, BindingFlags.Public | BindingFlags.Static | BindingFlags.IgnoreCase)?.GetValue(null) ?? VisualMarker.Default;
                 if (under == typeof(double) && !double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out _) && Enum.TryParse<NamedSize>(s, true, out var named))
                     return Device.GetNamedSize(named, (Type)null);
-                if (under == typeof(Keyboard))
-                    return typeof(Keyboard).GetProperty(s, BindingFlags.Public | BindingFlags.Static | BindingFlags.IgnoreCase)?.GetValue(null) ?? Keyboard.Default;
                 if (under == typeof(Brush))
                     return new SolidColorBrush(ParseColor(s));
                 if (under == typeof(ImageSource))

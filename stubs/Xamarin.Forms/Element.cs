@@ -24,10 +24,8 @@ namespace Xamarin.Forms
         internal event EventHandler ParentSet;
 
         public static readonly BindableProperty AutomationIdProperty = BindableProperty.Create(nameof(AutomationId), typeof(string), typeof(Element), null);
-        public static readonly BindableProperty ClassIdProperty = BindableProperty.Create(nameof(ClassId), typeof(string), typeof(Element), null);
 
         public string AutomationId { get => (string)GetValue(AutomationIdProperty); set => SetValue(AutomationIdProperty, value); }
-        public string ClassId { get => (string)GetValue(ClassIdProperty); set => SetValue(ClassIdProperty, value); }
         public string StyleId { get; set; }
         public Guid Id { get; } = Guid.NewGuid();
 
@@ -51,9 +49,6 @@ namespace Xamarin.Forms
 
         public IReadOnlyList<Element> LogicalChildren => logicalChildren;
 
-        public event EventHandler<ElementEventArgs> ChildAdded;
-        public event EventHandler<ElementEventArgs> ChildRemoved;
-
         protected virtual void OnParentSet()
         {
             ResourcesChanged();
@@ -64,12 +59,13 @@ namespace Xamarin.Forms
         {
             if (child == null || logicalChildren.Contains(child))
                 return;
+            if (child.Parent != null && child.Parent != this)
+                child.Parent.logicalChildren.Remove(child);
             if (index < 0 || index > logicalChildren.Count)
                 logicalChildren.Add(child);
             else
                 logicalChildren.Insert(index, child);
             child.Parent = this;
-            OnChildAdded(child);
         }
 
         internal void RemoveLogical(Element child)
@@ -78,11 +74,7 @@ namespace Xamarin.Forms
                 return;
             if (child.Parent == this)
                 child.Parent = null;
-            OnChildRemoved(child);
         }
-
-        protected virtual void OnChildAdded(Element child) => ChildAdded?.Invoke(this, new ElementEventArgs(child));
-        protected virtual void OnChildRemoved(Element child) => ChildRemoved?.Invoke(this, new ElementEventArgs(child));
 
         protected override void OnBindingContextChanged()
         {
@@ -128,7 +120,6 @@ namespace Xamarin.Forms
 
         internal virtual void OnResourcesChanged() { }
 
-
         public object FindByName(string name)
         {
             for (var e = this; e != null; e = e.Parent)
@@ -144,12 +135,6 @@ namespace Xamarin.Forms
         public T FindByName<T>(string name) => FindByName(name) is T t ? t : default(T);
     }
 
-    public class ElementEventArgs : EventArgs
-    {
-        public ElementEventArgs(Element element) { Element = element; }
-        public Element Element { get; }
-    }
-
     public class NavigableElement : Element
     {
         public INavigation Navigation => NavigationProxy.For(this);
@@ -158,8 +143,6 @@ namespace Xamarin.Forms
             propertyChanged: (b, o, n) => ((NavigableElement)b).StyleChanged((Style)o, (Style)n));
 
         public Style Style { get => (Style)GetValue(StyleProperty); set => SetValue(StyleProperty, value); }
-
-        public IList<string> StyleClass { get; set; }
 
         Style implicitStyle;
 
@@ -182,9 +165,8 @@ namespace Xamarin.Forms
             if (Style != null)
                 return;
             Style found = null;
-            for (var t = GetType(); t != null && t != typeof(object) && found == null; t = t.BaseType)
-                if (TryFindResource(t.FullName, out var v) && v is Style s && (t == GetType() || s.ApplyToDerivedTypes))
-                    found = s;
+            if (TryFindResource(GetType().FullName, out var v) && v is Style s)
+                found = s;
             if (found == implicitStyle)
                 return;
             implicitStyle?.Unapply(this);
@@ -208,13 +190,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty VisualTypeProperty = BindableProperty.CreateAttached("VisualType", typeof(IVisual), typeof(VisualMarker), Default);
         public static IVisual GetVisualType(BindableObject b) => (IVisual)b.GetValue(VisualTypeProperty);
         public static void SetVisualType(BindableObject b, IVisual value) => b.SetValue(VisualTypeProperty, value);
-    }
-
-    public class FocusEventArgs : EventArgs
-    {
-        public FocusEventArgs(VisualElement visualElement, bool isFocused) { VisualElement = visualElement; IsFocused = isFocused; }
-        public VisualElement VisualElement { get; }
-        public bool IsFocused { get; }
     }
 
     public class VisualElement : NavigableElement
@@ -242,16 +217,9 @@ namespace Xamarin.Forms
         public static readonly BindableProperty BackgroundProperty = BindableProperty.Create(nameof(Background), typeof(Brush), typeof(VisualElement), null);
         public static readonly BindableProperty WidthRequestProperty = BindableProperty.Create(nameof(WidthRequest), typeof(double), typeof(VisualElement), -1.0);
         public static readonly BindableProperty HeightRequestProperty = BindableProperty.Create(nameof(HeightRequest), typeof(double), typeof(VisualElement), -1.0);
-        public static readonly BindableProperty MinimumWidthRequestProperty = BindableProperty.Create(nameof(MinimumWidthRequest), typeof(double), typeof(VisualElement), -1.0);
         public static readonly BindableProperty MinimumHeightRequestProperty = BindableProperty.Create(nameof(MinimumHeightRequest), typeof(double), typeof(VisualElement), -1.0);
-        public static readonly BindableProperty InputTransparentProperty = BindableProperty.Create(nameof(InputTransparent), typeof(bool), typeof(VisualElement), false);
         public static readonly BindableProperty VisualProperty = BindableProperty.Create(nameof(Visual), typeof(IVisual), typeof(VisualElement), VisualMarker.Default);
-        public static readonly BindableProperty TranslationXProperty = BindableProperty.Create(nameof(TranslationX), typeof(double), typeof(VisualElement), 0.0);
-        public static readonly BindableProperty TranslationYProperty = BindableProperty.Create(nameof(TranslationY), typeof(double), typeof(VisualElement), 0.0);
-        public static readonly BindableProperty ScaleProperty = BindableProperty.Create(nameof(Scale), typeof(double), typeof(VisualElement), 1.0);
-        public static readonly BindableProperty RotationProperty = BindableProperty.Create(nameof(Rotation), typeof(double), typeof(VisualElement), 0.0);
         public static readonly BindableProperty TabIndexProperty = BindableProperty.Create(nameof(TabIndex), typeof(int), typeof(VisualElement), 0);
-        public static readonly BindableProperty IsFocusedProperty = BindableProperty.Create(nameof(IsFocused), typeof(bool), typeof(VisualElement), false);
 
         public bool IsVisible { get => (bool)GetValue(IsVisibleProperty); set => SetValue(IsVisibleProperty, value); }
         public bool IsEnabled { get => (bool)GetValue(IsEnabledProperty); set => SetValue(IsEnabledProperty, value); }
@@ -260,21 +228,13 @@ namespace Xamarin.Forms
         public Brush Background { get => (Brush)GetValue(BackgroundProperty); set => SetValue(BackgroundProperty, value); }
         public double WidthRequest { get => (double)GetValue(WidthRequestProperty); set => SetValue(WidthRequestProperty, value); }
         public double HeightRequest { get => (double)GetValue(HeightRequestProperty); set => SetValue(HeightRequestProperty, value); }
-        public double MinimumWidthRequest { get => (double)GetValue(MinimumWidthRequestProperty); set => SetValue(MinimumWidthRequestProperty, value); }
         public double MinimumHeightRequest { get => (double)GetValue(MinimumHeightRequestProperty); set => SetValue(MinimumHeightRequestProperty, value); }
-        public bool InputTransparent { get => (bool)GetValue(InputTransparentProperty); set => SetValue(InputTransparentProperty, value); }
         public IVisual Visual { get => (IVisual)GetValue(VisualProperty); set => SetValue(VisualProperty, value); }
-        public double TranslationX { get => (double)GetValue(TranslationXProperty); set => SetValue(TranslationXProperty, value); }
-        public double TranslationY { get => (double)GetValue(TranslationYProperty); set => SetValue(TranslationYProperty, value); }
-        public double Scale { get => (double)GetValue(ScaleProperty); set => SetValue(ScaleProperty, value); }
-        public double Rotation { get => (double)GetValue(RotationProperty); set => SetValue(RotationProperty, value); }
         public int TabIndex { get => (int)GetValue(TabIndexProperty); set => SetValue(TabIndexProperty, value); }
-        public bool IsFocused => (bool)GetValue(IsFocusedProperty);
         public double Width => WidthRequest;
         public double Height => HeightRequest;
 
         public IList<TriggerBase> Triggers { get; }
-        public IList<Behavior> Behaviors { get; } = new List<Behavior>();
 
         public ResourceDictionary Resources
         {
@@ -288,24 +248,8 @@ namespace Xamarin.Forms
 
         internal override ResourceDictionary OwnResources => resources;
 
-        public event EventHandler<FocusEventArgs> Focused;
-        public event EventHandler<FocusEventArgs> Unfocused;
-
-        public bool Focus()
-        {
-            SetValue(IsFocusedProperty, true);
-            Focused?.Invoke(this, new FocusEventArgs(this, true));
-            return true;
-        }
-
-        public void Unfocus()
-        {
-            SetValue(IsFocusedProperty, false);
-            Unfocused?.Invoke(this, new FocusEventArgs(this, false));
-        }
+        public bool Focus() => true;
     }
-
-    public abstract class Behavior : BindableObject { }
 
     public static class ViewExtensions
     {
@@ -314,34 +258,11 @@ namespace Xamarin.Forms
             view.Opacity = opacity;
             return Task.FromResult(true);
         }
-
-        public static Task<bool> TranslateTo(this VisualElement view, double x, double y, uint length = 250, Easing easing = null)
-        {
-            view.TranslationX = x;
-            view.TranslationY = y;
-            return Task.FromResult(true);
-        }
-
-        public static Task<bool> ScaleTo(this VisualElement view, double scale, uint length = 250, Easing easing = null)
-        {
-            view.Scale = scale;
-            return Task.FromResult(true);
-        }
-
-        public static Task<bool> RotateTo(this VisualElement view, double rotation, uint length = 250, Easing easing = null)
-        {
-            view.Rotation = rotation;
-            return Task.FromResult(true);
-        }
     }
 
     public class Easing
     {
         public static readonly Easing Linear = new Easing();
-        public static readonly Easing SinIn = new Easing();
-        public static readonly Easing SinOut = new Easing();
-        public static readonly Easing CubicIn = new Easing();
-        public static readonly Easing CubicOut = new Easing();
     }
 
     public class View : VisualElement
@@ -411,11 +332,8 @@ namespace Xamarin.Forms
     {
         public static readonly BindableProperty PaddingProperty = BindableProperty.Create(nameof(Padding), typeof(Thickness), typeof(Layout), default(Thickness));
         public static readonly BindableProperty IsClippedToBoundsProperty = BindableProperty.Create(nameof(IsClippedToBounds), typeof(bool), typeof(Layout), false);
-        public static readonly BindableProperty CascadeInputTransparentProperty = BindableProperty.Create(nameof(CascadeInputTransparent), typeof(bool), typeof(Layout), true);
         public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
         public bool IsClippedToBounds { get => (bool)GetValue(IsClippedToBoundsProperty); set => SetValue(IsClippedToBoundsProperty, value); }
-        public bool CascadeInputTransparent { get => (bool)GetValue(CascadeInputTransparentProperty); set => SetValue(CascadeInputTransparentProperty, value); }
-        public void ForceLayout() { }
     }
 
     [ContentProperty(nameof(Children))]
@@ -423,8 +341,6 @@ namespace Xamarin.Forms
     {
         protected Layout() { Children = new ElementCollection<T>(this); }
         public IList<T> Children { get; }
-        public void RaiseChild(View view) { }
-        public void LowerChild(View view) { }
     }
 
     public sealed class ResourceDictionary : IDictionary<string, object>
@@ -486,10 +402,6 @@ namespace Xamarin.Forms
         public Style(Type targetType) { TargetType = targetType; }
         public Type TargetType { get; }
         public Style BasedOn { get; set; }
-        public string BaseResourceKey { get; set; }
-        public bool ApplyToDerivedTypes { get; set; }
-        public bool CanCascade { get; set; }
-        public string Class { get; set; }
         public IList<Setter> Setters { get; } = new List<Setter>();
         public IList<TriggerBase> Triggers { get; } = new List<TriggerBase>();
 

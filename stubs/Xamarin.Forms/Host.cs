@@ -9,35 +9,21 @@ using System.Threading.Tasks;
 
 namespace Xamarin.Forms
 {
-    public enum HostAlertKind { Alert, ActionSheet, Prompt }
+    public enum HostAlertKind { Alert }
 
+    // An open DisplayAlert waiting for the user's answer.
     public sealed class HostAlert
     {
         internal TaskCompletionSource<string> Result = new TaskCompletionSource<string>();
         public Page Page { get; internal set; }
-        public HostAlertKind Kind { get; internal set; }
+        public HostAlertKind Kind => HostAlertKind.Alert;
         public string Title { get; internal set; }
         public string Message { get; internal set; }
         public string Accept { get; internal set; }
         public string Cancel { get; internal set; }
-        public string Destruction { get; internal set; }
-        public IReadOnlyList<string> Buttons { get; internal set; }
 
         // Every button the user can press, in display order.
-        public IEnumerable<string> AllButtons
-        {
-            get
-            {
-                if (Destruction != null)
-                    yield return Destruction;
-                foreach (var b in Buttons ?? new string[0])
-                    yield return b;
-                if (Accept != null)
-                    yield return Accept;
-                if (Cancel != null)
-                    yield return Cancel;
-            }
-        }
+        public IEnumerable<string> AllButtons => new[] { Accept, Cancel }.Where(b => b != null);
     }
 
     public static class Host
@@ -124,20 +110,6 @@ namespace Xamarin.Forms
             return true;
         }
 
-        // Pumps until nothing has arrived for the quiet period (awaited I/O comes back through the queue), or the limit passes.
-        public static void RunUntilIdle(TimeSpan quiet, TimeSpan limit)
-        {
-            var end = DateTime.UtcNow + limit;
-            Pump();
-            while (DateTime.UtcNow < end)
-            {
-                var wait = quiet < end - DateTime.UtcNow ? quiet : end - DateTime.UtcNow;
-                if (!PumpOne(wait))
-                    break;
-            }
-        }
-
-        public static int QueuedCount => queue.Count;
         public static int PendingTimers => pendingTimers;
 
         public static event Action<Exception> UnhandledException;
@@ -256,9 +228,9 @@ namespace Xamarin.Forms
 
         public static event Action AlertsChanged;
 
-        internal static Task<string> OpenAlert(Page page, HostAlertKind kind, string title, string message, string accept, string cancel, string destruction, string[] buttons)
+        internal static Task<string> OpenAlert(Page page, string title, string message, string accept, string cancel)
         {
-            var a = new HostAlert { Page = page, Kind = kind, Title = title, Message = message, Accept = accept, Cancel = cancel, Destruction = destruction, Buttons = buttons ?? new string[0] };
+            var a = new HostAlert { Page = page, Title = title, Message = message, Accept = accept, Cancel = cancel };
             lock (alerts)
                 alerts.Add(a);
             AlertsChanged?.Invoke();
@@ -266,7 +238,7 @@ namespace Xamarin.Forms
         }
 
         // Answers the newest open alert that has a button with this text (case-insensitive); the awaiting code resumes through the queue.
-        public static bool Answer(string button, string promptText = null)
+        public static bool Answer(string button)
         {
             HostAlert a;
             string chosen;
@@ -279,10 +251,7 @@ namespace Xamarin.Forms
                 alerts.Remove(a);
             }
             AlertsChanged?.Invoke();
-            if (a.Kind == HostAlertKind.Prompt)
-                a.Result.SetResult(chosen == a.Accept ? promptText ?? "" : null);
-            else
-                a.Result.SetResult(chosen);
+            a.Result.SetResult(chosen);
             return true;
         }
 
@@ -307,32 +276,17 @@ namespace Xamarin.Forms
                 return false;
             if (e is Button || e is ImageButton || e is CheckBox || e is SwipeItem || e is MenuItem)
                 return true;
-            if (GestureList(e).OfType<TapGestureRecognizer>().Any())
-                return true;
-            return ItemOwner(e) != null;
+            return GestureList(e).OfType<TapGestureRecognizer>().Any();
         }
 
-        public static bool IsSwipeable(Element e) => e is SwipeView || e is CarouselView || GestureList(e).OfType<SwipeGestureRecognizer>().Any();
+        public static bool IsSwipeable(Element e) => e is SwipeView || e is CarouselView;
 
         static IEnumerable<IGestureRecognizer> GestureList(Element e)
             => (e as View)?.GestureRecognizers ?? (e as GestureElement)?.GestureRecognizers ?? Enumerable.Empty<IGestureRecognizer>();
 
-        // The CollectionView/ListView whose item view this element is, if selecting it means something.
-        static Element ItemOwner(Element e)
-        {
-            if (e?.Parent is SelectableItemsView siv && siv.SelectionMode != SelectionMode.None)
-                return siv;
-            if (e?.Parent is ListView)
-                return e.Parent;
-            if (e is ViewCell && e.Parent is ListView)
-                return e.Parent;
-            return null;
-        }
-
-        // Does what a finger tap does: clicks buttons, toggles check boxes, fires tap recognizers, selects list items.
+        // Does what a finger tap does: clicks buttons, toggles check boxes, fires tap recognizers.
         public static bool Tap(Element e)
         {
-            var done = false;
             switch (e)
             {
                 case Button b:
@@ -351,25 +305,10 @@ namespace Xamarin.Forms
                     mi.Activate();
                     return true;
             }
-            foreach (var tap in GestureList(e).OfType<TapGestureRecognizer>().ToList())
-            {
+            var taps = GestureList(e).OfType<TapGestureRecognizer>().ToList();
+            foreach (var tap in taps)
                 tap.SendTapped(e);
-                done = true;
-            }
-            var owner = ItemOwner(e);
-            if (owner is ListView lv)
-            {
-                var view = e is ViewCell vc ? vc.View : e;
-                var item = lv.RealizedItems.FirstOrDefault(kv => kv.Value == view || kv.Value == e).Key ?? (e as BindableObject)?.BindingContext;
-                lv.SendItemTapped(item);
-                done = true;
-            }
-            else if (owner is SelectableItemsView siv)
-            {
-                siv.SelectedItem = e.BindingContext;
-                done = true;
-            }
-            return done;
+            return taps.Count > 0;
         }
 
         public static void Click(Button button) => button.SendClicked();
@@ -378,9 +317,7 @@ namespace Xamarin.Forms
 
         public static void Type(InputView input, string text) => input.Text = text;
 
-        public static void MoveCarousel(CarouselView carousel, int position) => carousel.Position = position;
-
-        // Swipes a view: a carousel moves by one, a SwipeView raises its swipe, swipe recognizers fire.
+        // Swipes a view: a carousel moves by one, a SwipeView raises its swipe.
         public static bool Swipe(Element e, SwipeDirection direction)
         {
             if (e is CarouselView cv)
@@ -398,8 +335,6 @@ namespace Xamarin.Forms
                 sv.SendSwipe(direction);
                 done = true;
             }
-            foreach (var sw in GestureList(e).OfType<SwipeGestureRecognizer>().ToList())
-                done |= sw.SendSwiped(e, direction);
             return done;
         }
 

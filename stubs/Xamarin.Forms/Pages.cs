@@ -16,14 +16,10 @@ namespace Xamarin.Forms
         Task PushAsync(Page page, bool animated);
         Task<Page> PopAsync();
         Task<Page> PopAsync(bool animated);
-        Task PopToRootAsync();
-        Task PopToRootAsync(bool animated);
         Task PushModalAsync(Page page);
         Task PushModalAsync(Page page, bool animated);
         Task<Page> PopModalAsync();
         Task<Page> PopModalAsync(bool animated);
-        void InsertPageBefore(Page page, Page before);
-        void RemovePage(Page page);
     }
 
     // A navigation stack (NavigationPage or Shell section) that pages can be pushed on.
@@ -32,9 +28,6 @@ namespace Xamarin.Forms
         IReadOnlyList<Page> Stack { get; }
         Task Push(Page page);
         Task<Page> Pop();
-        Task PopToRoot();
-        void Insert(Page page, Page before);
-        void Remove(Page page);
     }
 
     internal sealed class NavigationProxy : INavigation
@@ -66,14 +59,10 @@ namespace Xamarin.Forms
         public Task PushAsync(Page page, bool animated) => Required.Push(page);
         public Task<Page> PopAsync() => Required.Pop();
         public Task<Page> PopAsync(bool animated) => Required.Pop();
-        public Task PopToRootAsync() => Required.PopToRoot();
-        public Task PopToRootAsync(bool animated) => Required.PopToRoot();
         public Task PushModalAsync(Page page) => Application.Current.PushModal(page);
         public Task PushModalAsync(Page page, bool animated) => Application.Current.PushModal(page);
         public Task<Page> PopModalAsync() => Application.Current.PopModal();
         public Task<Page> PopModalAsync(bool animated) => Application.Current.PopModal();
-        public void InsertPageBefore(Page page, Page before) => Required.Insert(page, before);
-        public void RemovePage(Page page) => Required.Remove(page);
     }
 
     public class MenuItem : Element
@@ -81,11 +70,9 @@ namespace Xamarin.Forms
         public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(MenuItem), null);
         public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(MenuItem), null);
         public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(MenuItem), null);
-        public static readonly BindableProperty IconImageSourceProperty = BindableProperty.Create(nameof(IconImageSource), typeof(ImageSource), typeof(MenuItem), null);
         public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
         public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
         public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
-        public ImageSource IconImageSource { get => (ImageSource)GetValue(IconImageSourceProperty); set => SetValue(IconImageSourceProperty, value); }
         public event EventHandler Clicked;
         public void Activate()
         {
@@ -96,29 +83,19 @@ namespace Xamarin.Forms
         }
     }
 
-    public class ToolbarItem : MenuItem { }
-
     public class Page : VisualElement
     {
         public static readonly BindableProperty TitleProperty = BindableProperty.Create(nameof(Title), typeof(string), typeof(Page), null);
-        public static readonly BindableProperty IconImageSourceProperty = BindableProperty.Create(nameof(IconImageSource), typeof(ImageSource), typeof(Page), null);
-        public static readonly BindableProperty BackgroundImageSourceProperty = BindableProperty.Create(nameof(BackgroundImageSource), typeof(ImageSource), typeof(Page), null);
         public static readonly BindableProperty IsBusyProperty = BindableProperty.Create(nameof(IsBusy), typeof(bool), typeof(Page), false);
         public static readonly BindableProperty PaddingProperty = BindableProperty.Create(nameof(Padding), typeof(Thickness), typeof(Page), default(Thickness));
 
-        public Page() { ToolbarItems = new ElementCollection<ToolbarItem>(this); }
-
         public string Title { get => (string)GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
-        public ImageSource IconImageSource { get => (ImageSource)GetValue(IconImageSourceProperty); set => SetValue(IconImageSourceProperty, value); }
-        public ImageSource BackgroundImageSource { get => (ImageSource)GetValue(BackgroundImageSourceProperty); set => SetValue(BackgroundImageSourceProperty, value); }
         public bool IsBusy { get => (bool)GetValue(IsBusyProperty); set => SetValue(IsBusyProperty, value); }
         public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
-        public IList<ToolbarItem> ToolbarItems { get; }
         public bool IsAppearing { get; private set; }
 
         public event EventHandler Appearing;
         public event EventHandler Disappearing;
-        public event EventHandler LayoutChanged;
 
         protected virtual void OnAppearing() { }
         protected virtual void OnDisappearing() { }
@@ -144,19 +121,11 @@ namespace Xamarin.Forms
 
         public bool SendBackButtonPressed() => OnBackButtonPressed();
 
-        public Task DisplayAlert(string title, string message, string cancel) => Host.OpenAlert(this, HostAlertKind.Alert, title, message, null, cancel, null, null);
+        public Task DisplayAlert(string title, string message, string cancel) => Host.OpenAlert(this, title, message, null, cancel);
 
         public async Task<bool> DisplayAlert(string title, string message, string accept, string cancel)
-            => await Host.OpenAlert(this, HostAlertKind.Alert, title, message, accept, cancel, null, null) == accept;
+            => await Host.OpenAlert(this, title, message, accept, cancel) == accept;
 
-        public Task<string> DisplayActionSheet(string title, string cancel, string destruction, params string[] buttons)
-            => Host.OpenAlert(this, HostAlertKind.ActionSheet, title, null, null, cancel, destruction, buttons);
-
-        public Task<string> DisplayPromptAsync(string title, string message, string accept = "OK", string cancel = "Cancel", string placeholder = null,
-            int maxLength = -1, Keyboard keyboard = null, string initialValue = "")
-            => Host.OpenAlert(this, HostAlertKind.Prompt, title, message, accept, cancel, null, null);
-
-        public void ForceLayout() { }
         public IPlatformElementConfiguration<T, Page> On<T>() where T : IConfigPlatform => new PlatformConfig<T, Page>(this);
     }
 
@@ -168,28 +137,14 @@ namespace Xamarin.Forms
         public View Content { get => (View)GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
     }
 
-    public class NavigationEventArgs : EventArgs
-    {
-        public NavigationEventArgs(Page page) { Page = page; }
-        public Page Page { get; }
-    }
-
     public class NavigationPage : Page, IPageStack
     {
         public static readonly BindableProperty HasNavigationBarProperty = BindableProperty.CreateAttached("HasNavigationBar", typeof(bool), typeof(NavigationPage), true);
-        public static readonly BindableProperty HasBackButtonProperty = BindableProperty.CreateAttached("HasBackButton", typeof(bool), typeof(NavigationPage), true);
-        public static readonly BindableProperty BackButtonTitleProperty = BindableProperty.CreateAttached("BackButtonTitle", typeof(string), typeof(NavigationPage), null);
         public static readonly BindableProperty TitleViewProperty = BindableProperty.CreateAttached("TitleView", typeof(View), typeof(NavigationPage), null,
             propertyChanged: (b, o, n) => Shell.TitleViewChanged(b, o, n));
-        public static readonly BindableProperty BarBackgroundColorProperty = BindableProperty.Create(nameof(BarBackgroundColor), typeof(Color), typeof(NavigationPage), Color.Default);
-        public static readonly BindableProperty BarTextColorProperty = BindableProperty.Create(nameof(BarTextColor), typeof(Color), typeof(NavigationPage), Color.Default);
 
         public static bool GetHasNavigationBar(BindableObject page) => (bool)page.GetValue(HasNavigationBarProperty);
         public static void SetHasNavigationBar(BindableObject page, bool value) => page.SetValue(HasNavigationBarProperty, value);
-        public static bool GetHasBackButton(Page page) => (bool)page.GetValue(HasBackButtonProperty);
-        public static void SetHasBackButton(Page page, bool value) => page.SetValue(HasBackButtonProperty, value);
-        public static string GetBackButtonTitle(BindableObject page) => (string)page.GetValue(BackButtonTitleProperty);
-        public static void SetBackButtonTitle(BindableObject page, string value) => page.SetValue(BackButtonTitleProperty, value);
         public static View GetTitleView(BindableObject b) => (View)b.GetValue(TitleViewProperty);
         public static void SetTitleView(BindableObject b, View value) => b.SetValue(TitleViewProperty, value);
 
@@ -197,19 +152,13 @@ namespace Xamarin.Forms
         public NavigationPage() { }
         public NavigationPage(Page root) { PushAsync(root); }
 
-        public Color BarBackgroundColor { get => (Color)GetValue(BarBackgroundColorProperty); set => SetValue(BarBackgroundColorProperty, value); }
-        public Color BarTextColor { get => (Color)GetValue(BarTextColorProperty); set => SetValue(BarTextColorProperty, value); }
         public Page CurrentPage => stack.LastOrDefault();
         public Page RootPage => stack.FirstOrDefault();
-        public event EventHandler<NavigationEventArgs> Pushed;
-        public event EventHandler<NavigationEventArgs> Popped;
-        public event EventHandler<NavigationEventArgs> PoppedToRoot;
 
         IReadOnlyList<Page> IPageStack.Stack => stack.ToList();
 
         Task IPageStack.Push(Page page) => PushAsync(page);
         Task<Page> IPageStack.Pop() => PopAsync();
-        Task IPageStack.PopToRoot() => PopToRootAsync();
         public Task PushAsync(Page page, bool animated) => PushAsync(page);
         public Task<Page> PopAsync(bool animated) => PopAsync();
 
@@ -218,7 +167,6 @@ namespace Xamarin.Forms
             stack.Add(page);
             AddLogical(page);
             Host.VisibleMayHaveChanged();
-            Pushed?.Invoke(this, new NavigationEventArgs(page));
             return Task.CompletedTask;
         }
 
@@ -230,31 +178,9 @@ namespace Xamarin.Forms
             stack.RemoveAt(stack.Count - 1);
             RemoveLogical(page);
             Host.VisibleMayHaveChanged();
-            Popped?.Invoke(this, new NavigationEventArgs(page));
             return Task.FromResult(page);
         }
 
-        public Task PopToRootAsync()
-        {
-            while (stack.Count > 1)
-                PopAsync();
-            PoppedToRoot?.Invoke(this, new NavigationEventArgs(RootPage));
-            return Task.CompletedTask;
-        }
-
-        public void Insert(Page page, Page before)
-        {
-            var i = stack.IndexOf(before);
-            stack.Insert(Math.Max(0, i), page);
-            AddLogical(page);
-        }
-
-        public void Remove(Page page)
-        {
-            if (stack.Remove(page))
-                RemoveLogical(page);
-            Host.VisibleMayHaveChanged();
-        }
     }
 
     public class Application : Element
@@ -304,20 +230,13 @@ namespace Xamarin.Forms
 
         internal override ResourceDictionary OwnResources => resources;
 
-        public IDictionary<string, object> Properties { get; } = new Dictionary<string, object>();
-        public Task SavePropertiesAsync() => Task.CompletedTask;
-        public OSAppTheme RequestedTheme => OSAppTheme.Light;
-        public OSAppTheme UserAppTheme { get; set; }
-
         protected virtual void OnStart() { }
         protected virtual void OnSleep() { }
         protected virtual void OnResume() { }
-        protected virtual void OnAppLinkRequestReceived(Uri uri) { }
 
         public void SendStart() => OnStart();
         public void SendSleep() => OnSleep();
         public void SendResume() => OnResume();
-        public void SendOnAppLinkRequestReceived(Uri uri) => OnAppLinkRequestReceived(uri);
 
         internal Task PushModal(Page page)
         {

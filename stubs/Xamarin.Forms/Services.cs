@@ -76,8 +76,6 @@ namespace Xamarin.Forms
         internal Type Implementor { get; }
     }
 
-    public enum DependencyFetchTarget { GlobalInstance, NewInstance }
-
     public static class DependencyService
     {
         static readonly List<Type> types = new List<Type>();
@@ -94,12 +92,6 @@ namespace Xamarin.Forms
                 types.Insert(0, typeof(TImpl));
                 instances.Remove(typeof(T));
             }
-        }
-
-        public static void RegisterSingleton<T>(T instance) where T : class
-        {
-            lock (types)
-                instances[typeof(T)] = instance;
         }
 
         static void Scan()
@@ -120,40 +112,31 @@ namespace Xamarin.Forms
             }
         }
 
-        public static T Get<T>(DependencyFetchTarget fetchTarget = DependencyFetchTarget.GlobalInstance) where T : class
+        public static T Get<T>() where T : class
         {
             lock (types)
             {
-                if (fetchTarget == DependencyFetchTarget.GlobalInstance && instances.TryGetValue(typeof(T), out var inst))
+                if (instances.TryGetValue(typeof(T), out var inst))
                     return (T)inst;
                 Scan();
                 var impl = types.FirstOrDefault(t => typeof(T).IsAssignableFrom(t));
                 if (impl == null)
                     return null;
                 var obj = (T)Activator.CreateInstance(impl);
-                if (fetchTarget == DependencyFetchTarget.GlobalInstance)
-                    instances[typeof(T)] = obj;
+                instances[typeof(T)] = obj;
                 return obj;
             }
         }
 
-        public static T Resolve<T>(DependencyFetchTarget fallbackFetchTarget = DependencyFetchTarget.GlobalInstance) where T : class => Get<T>(fallbackFetchTarget);
     }
 
     public static class Device
     {
         public const string iOS = "iOS";
         public const string Android = "Android";
-        public const string UWP = "UWP";
-        public const string macOS = "macOS";
-        public const string GTK = "GTK";
-        public const string Tizen = "Tizen";
-        public const string WPF = "WPF";
 
         public static string RuntimePlatform => Android;
         public static TargetIdiom Idiom { get; set; } = TargetIdiom.Phone;
-        public static FlowDirection FlowDirection => FlowDirection.LeftToRight;
-        public static bool IsInvokeRequired => !Host.IsMainThread;
 
         public static void BeginInvokeOnMainThread(Action action) => Host.Post(action);
 
@@ -183,7 +166,7 @@ namespace Xamarin.Forms
 
         public static void OpenUri(Uri uri) => Console.WriteLine(">> launcher: " + uri);
 
-        public static double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes = false)
+        public static double GetNamedSize(NamedSize size, Type targetElementType)
         {
             switch (size)
             {
@@ -199,13 +182,7 @@ namespace Xamarin.Forms
             }
         }
 
-        public static double GetNamedSize(NamedSize size, Element targetElement) => GetNamedSize(size, targetElement?.GetType());
-        public static double GetNamedSize(NamedSize size, Type targetElementType) => GetNamedSize(size, targetElementType, false);
-
-        public static T OnPlatform<T>(T iOS, T Android, T WinPhone) => Android;
     }
-
-    public enum FlowDirection { MatchParent, LeftToRight, RightToLeft }
 
     [ContentProperty(nameof(Value))]
     public class On
@@ -219,7 +196,9 @@ namespace Xamarin.Forms
     {
         public T Default { get; set; }
         public IList<On> Platforms { get; } = new List<On>();
-        public T Android { get; set; }
+        bool hasAndroid;
+        T android;
+        public T Android { get => android; set { android = value; hasAndroid = true; } }
         public T iOS { get; set; }
 
         public static implicit operator T(OnPlatform<T> onPlatform)
@@ -227,7 +206,7 @@ namespace Xamarin.Forms
             foreach (var on in onPlatform.Platforms)
                 if (on.Platform != null && on.Platform.Any(p => p.Trim() == Device.RuntimePlatform))
                     return on.Value is T t ? t : (T)Internals.ValueConversion.Convert(on.Value, typeof(T));
-            return onPlatform.Default;
+            return onPlatform.hasAndroid ? onPlatform.android : onPlatform.Default;
         }
     }
 
@@ -255,18 +234,24 @@ namespace Xamarin.Forms
     {
         public static readonly BindableProperty NameProperty = BindableProperty.CreateAttached("Name", typeof(string), typeof(AutomationProperties), null);
         public static readonly BindableProperty IsInAccessibleTreeProperty = BindableProperty.CreateAttached("IsInAccessibleTree", typeof(bool?), typeof(AutomationProperties), null);
-        public static readonly BindableProperty HelpTextProperty = BindableProperty.CreateAttached("HelpText", typeof(string), typeof(AutomationProperties), null);
         public static string GetName(BindableObject b) => (string)b.GetValue(NameProperty);
         public static void SetName(BindableObject b, string value) => b.SetValue(NameProperty, value);
         public static bool? GetIsInAccessibleTree(BindableObject b) => (bool?)b.GetValue(IsInAccessibleTreeProperty);
         public static void SetIsInAccessibleTree(BindableObject b, bool? value) => b.SetValue(IsInAccessibleTreeProperty, value);
-        public static string GetHelpText(BindableObject b) => (string)b.GetValue(HelpTextProperty);
-        public static void SetHelpText(BindableObject b, string value) => b.SetValue(HelpTextProperty, value);
     }
 }
 
 namespace Xamarin.Forms.Internals
 {
+    public static class EnumerableExtensions
+    {
+        public static void ForEach<T>(this IEnumerable<T> enumeration, Action<T> action)
+        {
+            foreach (var item in enumeration)
+                action(item);
+        }
+    }
+
     [AttributeUsage(AttributeTargets.All)]
     public sealed class PreserveAttribute : Attribute
     {
@@ -286,11 +271,6 @@ namespace Xamarin.Forms
 
     public interface IConfigPlatform { }
 
-    public interface IElementConfiguration<out TElement> where TElement : Element
-    {
-        IPlatformElementConfiguration<T, TElement> On<T>() where T : IConfigPlatform;
-    }
-
     internal sealed class PlatformConfig<TPlatform, TElement> : IPlatformElementConfiguration<TPlatform, TElement> where TPlatform : IConfigPlatform where TElement : Element
     {
         public PlatformConfig(TElement element) { Element = element; }
@@ -307,19 +287,11 @@ namespace Xamarin.Forms.PlatformConfiguration
 
 namespace Xamarin.Forms.PlatformConfiguration.iOSSpecific
 {
-    using FormsElement = Xamarin.Forms.Page;
-
     public static class Page
     {
         public static readonly BindableProperty UseSafeAreaProperty = BindableProperty.CreateAttached("UseSafeArea", typeof(bool), typeof(Page), false);
         public static bool GetUseSafeArea(BindableObject element) => (bool)element.GetValue(UseSafeAreaProperty);
         public static void SetUseSafeArea(BindableObject element, bool value) => element.SetValue(UseSafeAreaProperty, value);
-        public static IPlatformElementConfiguration<iOS, FormsElement> SetUseSafeArea(this IPlatformElementConfiguration<iOS, FormsElement> config, bool value)
-        {
-            SetUseSafeArea(config.Element, value);
-            return config;
-        }
-        public static bool UsingSafeArea(this IPlatformElementConfiguration<iOS, FormsElement> config) => GetUseSafeArea(config.Element);
     }
 }
 
@@ -345,7 +317,5 @@ namespace Xamarin.Forms.PlatformConfiguration.AndroidSpecific
             SetDisplayZoomControls(config.Element, value);
             return config;
         }
-        public static bool ZoomControlsEnabled(this IPlatformElementConfiguration<Android, FormsElement> config) => GetEnableZoomControls(config.Element);
-        public static bool ZoomControlsDisplayed(this IPlatformElementConfiguration<Android, FormsElement> config) => GetDisplayZoomControls(config.Element);
     }
 }

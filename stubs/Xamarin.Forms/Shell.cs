@@ -18,33 +18,24 @@ namespace Xamarin.Forms
         public string QueryId { get; }
     }
 
-    public interface IQueryAttributable
-    {
-        void ApplyQueryAttributes(IDictionary<string, string> query);
-    }
-
     public static class Routing
     {
         static readonly Dictionary<string, Type> routes = new Dictionary<string, Type>();
         public static readonly BindableProperty RouteProperty = BindableProperty.CreateAttached("Route", typeof(string), typeof(Routing), null);
         public static void RegisterRoute(string route, Type type) => routes[route] = type;
-        public static void UnRegisterRoute(string route) => routes.Remove(route);
         public static string GetRoute(BindableObject obj) => (string)obj.GetValue(RouteProperty);
         public static void SetRoute(BindableObject obj, string value) => obj.SetValue(RouteProperty, value);
         internal static Type Find(string route) => routes.TryGetValue(route, out var t) ? t : null;
-        public static IEnumerable<string> RegisteredRoutes => routes.Keys;
     }
 
     public class BaseShellItem : NavigableElement
     {
         public static readonly BindableProperty TitleProperty = BindableProperty.Create(nameof(Title), typeof(string), typeof(BaseShellItem), null);
         public static readonly BindableProperty IconProperty = BindableProperty.Create(nameof(Icon), typeof(ImageSource), typeof(BaseShellItem), null);
-        public static readonly BindableProperty FlyoutIconProperty = BindableProperty.Create(nameof(FlyoutIcon), typeof(ImageSource), typeof(BaseShellItem), null);
         public static readonly BindableProperty IsEnabledProperty = BindableProperty.Create(nameof(IsEnabled), typeof(bool), typeof(BaseShellItem), true);
         public static readonly BindableProperty IsVisibleProperty = BindableProperty.Create(nameof(IsVisible), typeof(bool), typeof(BaseShellItem), true);
         public string Title { get => (string)GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
         public ImageSource Icon { get => (ImageSource)GetValue(IconProperty); set => SetValue(IconProperty, value); }
-        public ImageSource FlyoutIcon { get => (ImageSource)GetValue(FlyoutIconProperty); set => SetValue(FlyoutIconProperty, value); }
         public bool IsEnabled { get => (bool)GetValue(IsEnabledProperty); set => SetValue(IsEnabledProperty, value); }
         public bool IsVisible { get => (bool)GetValue(IsVisibleProperty); set => SetValue(IsVisibleProperty, value); }
         public string Route { get => Routing.GetRoute(this); set => Routing.SetRoute(this, value); }
@@ -55,9 +46,7 @@ namespace Xamarin.Forms
     {
         public static readonly BindableProperty ContentProperty = BindableProperty.Create(nameof(Content), typeof(object), typeof(ShellContent), null,
             propertyChanged: (b, o, n) => ((ShellContent)b).ContentChanged(o, n));
-        public static readonly BindableProperty ContentTemplateProperty = BindableProperty.Create(nameof(ContentTemplate), typeof(DataTemplate), typeof(ShellContent), null);
         public object Content { get => GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
-        public DataTemplate ContentTemplate { get => (DataTemplate)GetValue(ContentTemplateProperty); set => SetValue(ContentTemplateProperty, value); }
         Page page;
 
         void ContentChanged(object o, object n)
@@ -76,11 +65,6 @@ namespace Xamarin.Forms
 
         internal Page GetOrCreatePage()
         {
-            if (page == null && ContentTemplate != null)
-            {
-                page = ContentTemplate.CreateContent() as Page;
-                AddLogical(page);
-            }
             if (page == null && Content is Type t)
             {
                 page = Activator.CreateInstance(t) as Page;
@@ -92,22 +76,10 @@ namespace Xamarin.Forms
         public static implicit operator ShellContent(TemplatedPage page) => new ShellContent { Content = page, Route = page.GetType().Name };
     }
 
-    public class TemplatedPage : Page
-    {
-        public static readonly BindableProperty ControlTemplateProperty = BindableProperty.Create(nameof(ControlTemplate), typeof(ControlTemplate), typeof(TemplatedPage), null);
-        public ControlTemplate ControlTemplate { get => (ControlTemplate)GetValue(ControlTemplateProperty); set => SetValue(ControlTemplateProperty, value); }
-    }
-
-    public class ShellGroupItem : BaseShellItem
-    {
-        public static readonly BindableProperty FlyoutDisplayOptionsProperty = BindableProperty.Create(nameof(FlyoutDisplayOptions), typeof(FlyoutDisplayOptions), typeof(ShellGroupItem), FlyoutDisplayOptions.AsSingleItem);
-        public FlyoutDisplayOptions FlyoutDisplayOptions { get => (FlyoutDisplayOptions)GetValue(FlyoutDisplayOptionsProperty); set => SetValue(FlyoutDisplayOptionsProperty, value); }
-    }
-
-    public enum FlyoutDisplayOptions { AsSingleItem, AsMultipleItems }
+    public class TemplatedPage : Page { }
 
     [ContentProperty(nameof(Items))]
-    public class ShellSection : ShellGroupItem, IPageStack
+    public class ShellSection : BaseShellItem, IPageStack
     {
         public static readonly BindableProperty CurrentItemProperty = BindableProperty.Create(nameof(CurrentItem), typeof(ShellContent), typeof(ShellSection), null,
             propertyChanged: (b, o, n) => ((ShellSection)b).CurrentChanged((ShellContent)n));
@@ -167,20 +139,6 @@ namespace Xamarin.Forms
             return Task.CompletedTask;
         }
 
-        void IPageStack.Insert(Page page, Page before)
-        {
-            var i = stack.IndexOf(before);
-            stack.Insert(Math.Max(0, i), page);
-            AddLogical(page);
-        }
-
-        void IPageStack.Remove(Page page)
-        {
-            if (stack.Remove(page))
-                RemoveLogical(page);
-            Host.VisibleMayHaveChanged();
-        }
-
         public static implicit operator ShellSection(ShellContent content)
         {
             var s = new ShellSection { Route = content.Route };
@@ -194,7 +152,7 @@ namespace Xamarin.Forms
     public class Tab : ShellSection { }
 
     [ContentProperty(nameof(Items))]
-    public class ShellItem : ShellGroupItem
+    public class ShellItem : BaseShellItem
     {
         public static readonly BindableProperty CurrentItemProperty = BindableProperty.Create(nameof(CurrentItem), typeof(ShellSection), typeof(ShellItem), null,
             propertyChanged: (b, o, n) => ((ShellItem)b).CurrentChanged((ShellSection)n));
@@ -232,7 +190,6 @@ namespace Xamarin.Forms
     }
 
     public class TabBar : ShellItem { }
-    public class FlyoutItem : ShellItem { }
 
     public class ShellNavigationState
     {
@@ -245,45 +202,6 @@ namespace Xamarin.Forms
         public override string ToString() => Location?.ToString();
     }
 
-    public class ShellNavigatingEventArgs : EventArgs
-    {
-        public ShellNavigatingEventArgs(ShellNavigationState current, ShellNavigationState target, ShellNavigationSource source, bool canCancel)
-        {
-            Current = current; Target = target; Source = source; CanCancel = canCancel;
-        }
-        public ShellNavigationState Current { get; }
-        public ShellNavigationState Target { get; }
-        public ShellNavigationSource Source { get; }
-        public bool CanCancel { get; }
-        public bool Cancelled { get; private set; }
-        public bool Cancel()
-        {
-            if (!CanCancel)
-                return false;
-            Cancelled = true;
-            return true;
-        }
-    }
-
-    public class ShellNavigatedEventArgs : EventArgs
-    {
-        public ShellNavigatedEventArgs(ShellNavigationState previous, ShellNavigationState current, ShellNavigationSource source)
-        {
-            Previous = previous; Current = current; Source = source;
-        }
-        public ShellNavigationState Previous { get; }
-        public ShellNavigationState Current { get; }
-        public ShellNavigationSource Source { get; }
-    }
-
-    public class BackButtonBehavior : BindableObject
-    {
-        public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(System.Windows.Input.ICommand), typeof(BackButtonBehavior), null);
-        public static readonly BindableProperty IsEnabledProperty = BindableProperty.Create(nameof(IsEnabled), typeof(bool), typeof(BackButtonBehavior), true);
-        public System.Windows.Input.ICommand Command { get => (System.Windows.Input.ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
-        public bool IsEnabled { get => (bool)GetValue(IsEnabledProperty); set => SetValue(IsEnabledProperty, value); }
-    }
-
     [ContentProperty(nameof(Items))]
     public class Shell : Page
     {
@@ -291,12 +209,8 @@ namespace Xamarin.Forms
             => BindableProperty.CreateAttached(name, type, typeof(Shell), def, propertyChanged: changed);
 
         public static readonly BindableProperty NavBarIsVisibleProperty = Attached("NavBarIsVisible", typeof(bool), true);
-        public static readonly BindableProperty NavBarHasShadowProperty = Attached("NavBarHasShadow", typeof(bool), true);
         public static readonly BindableProperty TabBarIsVisibleProperty = Attached("TabBarIsVisible", typeof(bool), true);
         public static readonly BindableProperty TitleViewProperty = Attached("TitleView", typeof(View), null, TitleViewChanged);
-        public static readonly BindableProperty PresentationModeProperty = Attached("PresentationMode", typeof(PresentationMode), PresentationMode.Animated);
-        public static readonly BindableProperty BackButtonBehaviorProperty = Attached("BackButtonBehavior", typeof(BackButtonBehavior));
-        public static readonly BindableProperty FlyoutBehaviorProperty = Attached("FlyoutBehavior", typeof(FlyoutBehavior), FlyoutBehavior.Flyout);
         public static readonly BindableProperty BackgroundColorProperty = Attached("BackgroundColor", typeof(Color), Color.Default);
         public static readonly BindableProperty ForegroundColorProperty = Attached("ForegroundColor", typeof(Color), Color.Default);
         public static readonly BindableProperty TitleColorProperty = Attached("TitleColor", typeof(Color), Color.Default);
@@ -306,22 +220,13 @@ namespace Xamarin.Forms
         public static readonly BindableProperty TabBarForegroundColorProperty = Attached("TabBarForegroundColor", typeof(Color), Color.Default);
         public static readonly BindableProperty TabBarTitleColorProperty = Attached("TabBarTitleColor", typeof(Color), Color.Default);
         public static readonly BindableProperty TabBarUnselectedColorProperty = Attached("TabBarUnselectedColor", typeof(Color), Color.Default);
-        public static readonly BindableProperty TabBarDisabledColorProperty = Attached("TabBarDisabledColor", typeof(Color), Color.Default);
 
         public static bool GetNavBarIsVisible(BindableObject obj) => (bool)obj.GetValue(NavBarIsVisibleProperty);
         public static void SetNavBarIsVisible(BindableObject obj, bool value) => obj.SetValue(NavBarIsVisibleProperty, value);
-        public static bool GetNavBarHasShadow(BindableObject obj) => (bool)obj.GetValue(NavBarHasShadowProperty);
-        public static void SetNavBarHasShadow(BindableObject obj, bool value) => obj.SetValue(NavBarHasShadowProperty, value);
         public static bool GetTabBarIsVisible(BindableObject obj) => (bool)obj.GetValue(TabBarIsVisibleProperty);
         public static void SetTabBarIsVisible(BindableObject obj, bool value) => obj.SetValue(TabBarIsVisibleProperty, value);
         public static View GetTitleView(BindableObject obj) => (View)obj.GetValue(TitleViewProperty);
         public static void SetTitleView(BindableObject obj, View value) => obj.SetValue(TitleViewProperty, value);
-        public static PresentationMode GetPresentationMode(BindableObject obj) => (PresentationMode)obj.GetValue(PresentationModeProperty);
-        public static void SetPresentationMode(BindableObject obj, PresentationMode value) => obj.SetValue(PresentationModeProperty, value);
-        public static BackButtonBehavior GetBackButtonBehavior(BindableObject obj) => (BackButtonBehavior)obj.GetValue(BackButtonBehaviorProperty);
-        public static void SetBackButtonBehavior(BindableObject obj, BackButtonBehavior value) => obj.SetValue(BackButtonBehaviorProperty, value);
-        public static FlyoutBehavior GetFlyoutBehavior(BindableObject obj) => (FlyoutBehavior)obj.GetValue(FlyoutBehaviorProperty);
-        public static void SetFlyoutBehavior(BindableObject obj, FlyoutBehavior value) => obj.SetValue(FlyoutBehaviorProperty, value);
         public static Color GetBackgroundColor(BindableObject obj) => (Color)obj.GetValue(BackgroundColorProperty);
         public static void SetBackgroundColor(BindableObject obj, Color value) => obj.SetValue(BackgroundColorProperty, value);
         public static Color GetForegroundColor(BindableObject obj) => (Color)obj.GetValue(ForegroundColorProperty);
@@ -340,8 +245,6 @@ namespace Xamarin.Forms
         public static void SetTabBarTitleColor(BindableObject obj, Color value) => obj.SetValue(TabBarTitleColorProperty, value);
         public static Color GetTabBarUnselectedColor(BindableObject obj) => (Color)obj.GetValue(TabBarUnselectedColorProperty);
         public static void SetTabBarUnselectedColor(BindableObject obj, Color value) => obj.SetValue(TabBarUnselectedColorProperty, value);
-        public static Color GetTabBarDisabledColor(BindableObject obj) => (Color)obj.GetValue(TabBarDisabledColorProperty);
-        public static void SetTabBarDisabledColor(BindableObject obj, Color value) => obj.SetValue(TabBarDisabledColorProperty, value);
 
         internal static void TitleViewChanged(BindableObject b, object o, object n)
         {
@@ -369,9 +272,6 @@ namespace Xamarin.Forms
         public static Shell Current => Application.Current?.MainPage as Shell;
         public IList<ShellItem> Items { get; }
         public ShellItem CurrentItem { get => (ShellItem)GetValue(CurrentItemProperty); set => SetValue(CurrentItemProperty, value); }
-        public FlyoutBehavior FlyoutBehavior { get => GetFlyoutBehavior(this); set => SetFlyoutBehavior(this, value); }
-        public event EventHandler<ShellNavigatingEventArgs> Navigating;
-        public event EventHandler<ShellNavigatedEventArgs> Navigated;
 
         void CurrentChanged(ShellItem n)
         {
@@ -402,20 +302,11 @@ namespace Xamarin.Forms
         // The page the shell shows now: the top of the current section's stack, else its current content's page.
         public Page CurrentPage => CurrentItem?.CurrentItem?.TopPage;
 
-        protected virtual void OnNavigating(ShellNavigatingEventArgs args) { }
-        protected virtual void OnNavigated(ShellNavigatedEventArgs args) { }
-
         public Task GoToAsync(ShellNavigationState state) => GoToAsync(state, true);
 
         public async Task GoToAsync(ShellNavigationState state, bool animate)
         {
             var target = state.Location.OriginalString;
-            var before = CurrentState;
-            var args = new ShellNavigatingEventArgs(before, state, ShellNavigationSource.Unknown, true);
-            OnNavigating(args);
-            Navigating?.Invoke(this, args);
-            if (args.Cancelled)
-                return;
             var query = new Dictionary<string, string>();
             var q = target.IndexOf('?');
             if (q >= 0)
@@ -429,11 +320,9 @@ namespace Xamarin.Forms
             }
             var absolute = target.StartsWith("//");
             var segments = target.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries).ToList();
-            var source = ShellNavigationSource.Push;
             Page last = null;
             if (absolute)
             {
-                source = ShellNavigationSource.ShellItemChanged;
                 var section = CurrentItem?.CurrentItem;
                 if (section != null)
                     await section.PopToRoot();
@@ -446,7 +335,6 @@ namespace Xamarin.Forms
                 var section = CurrentItem?.CurrentItem;
                 if (seg == "..")
                 {
-                    source = ShellNavigationSource.Pop;
                     if (section != null)
                         await section.Pop();
                     last = CurrentPage;
@@ -462,7 +350,6 @@ namespace Xamarin.Forms
                 }
                 else if (SelectRoute(seg))
                 {
-                    source = ShellNavigationSource.ShellSectionChanged;
                     last = CurrentPage;
                 }
                 else
@@ -470,9 +357,6 @@ namespace Xamarin.Forms
             }
             if (last != null && query.Count > 0)
                 ApplyQuery(last, query);
-            var after = new ShellNavigatedEventArgs(before, CurrentState, source);
-            OnNavigated(after);
-            Navigated?.Invoke(this, after);
         }
 
         bool SelectRoute(string route)
@@ -525,8 +409,6 @@ namespace Xamarin.Forms
             {
                 if (obj == null)
                     continue;
-                if (obj is IQueryAttributable qa)
-                    qa.ApplyQueryAttributes(query);
                 foreach (QueryPropertyAttribute attr in obj.GetType().GetCustomAttributes(typeof(QueryPropertyAttribute), true))
                 {
                     if (!query.TryGetValue(attr.QueryId, out var value))

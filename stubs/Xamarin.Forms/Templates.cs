@@ -18,7 +18,6 @@ namespace Xamarin.Forms
         protected TriggerBase(Type targetType) { TargetType = targetType; }
         public Type TargetType { get; }
         public IList<Setter> Setters { get; } = new List<Setter>();
-        public bool IsSealed { get; set; }
 
         internal void AttachTo(VisualElement ve)
         {
@@ -78,22 +77,6 @@ namespace Xamarin.Forms
                 return string.Equals(actual.ToString(), wanted.ToString(), StringComparison.OrdinalIgnoreCase);
             }
         }
-    }
-
-    public sealed class Trigger : TriggerBase
-    {
-        public Trigger(Type targetType) : base(targetType) { }
-        public BindableProperty Property { get; set; }
-        public object Value { get; set; }
-
-        internal override void OnAttached(VisualElement ve) => ve.PropertyChanged += Changed;
-        internal override void OnDetached(VisualElement ve) => ve.PropertyChanged -= Changed;
-        void Changed(object sender, System.ComponentModel.PropertyChangedEventArgs e)
-        {
-            if (Property != null && e.PropertyName == Property.PropertyName)
-                Evaluate((VisualElement)sender);
-        }
-        internal override bool Matches(VisualElement ve) => Property != null && ValueEquals(ve.GetValue(Property), Value);
     }
 
     public sealed class DataTrigger : TriggerBase
@@ -171,9 +154,9 @@ namespace Xamarin.Forms
         public ControlTemplate(Func<object> createTemplate) : base(createTemplate) { }
     }
 
-    public static class DataTemplateExtensions
+    internal static class DataTemplateExtensions
     {
-        public static DataTemplate SelectDataTemplate(this DataTemplate self, object item, BindableObject container)
+        internal static DataTemplate SelectDataTemplate(this DataTemplate self, object item, BindableObject container)
             => self is DataTemplateSelector s ? s.SelectTemplate(item, container) : self;
 
         // Creates the view for one item: the selected template's content (a ViewCell gives its View), with the item as BindingContext.
@@ -199,8 +182,6 @@ namespace Xamarin.Forms
             propertyChanged: (b, o, n) => Changed(b, null, null));
         public static readonly BindableProperty ItemTemplateSelectorProperty = BindableProperty.CreateAttached("ItemTemplateSelector", typeof(DataTemplateSelector), typeof(BindableLayout), null,
             propertyChanged: (b, o, n) => Changed(b, null, null));
-        public static readonly BindableProperty EmptyViewProperty = BindableProperty.CreateAttached("EmptyView", typeof(object), typeof(BindableLayout), null,
-            propertyChanged: (b, o, n) => Changed(b, null, null));
 
         public static IEnumerable GetItemsSource(BindableObject b) => (IEnumerable)b.GetValue(ItemsSourceProperty);
         public static void SetItemsSource(BindableObject b, IEnumerable value) => b.SetValue(ItemsSourceProperty, value);
@@ -208,8 +189,6 @@ namespace Xamarin.Forms
         public static void SetItemTemplate(BindableObject b, DataTemplate value) => b.SetValue(ItemTemplateProperty, value);
         public static DataTemplateSelector GetItemTemplateSelector(BindableObject b) => (DataTemplateSelector)b.GetValue(ItemTemplateSelectorProperty);
         public static void SetItemTemplateSelector(BindableObject b, DataTemplateSelector value) => b.SetValue(ItemTemplateSelectorProperty, value);
-        public static object GetEmptyView(BindableObject b) => b.GetValue(EmptyViewProperty);
-        public static void SetEmptyView(BindableObject b, object value) => b.SetValue(EmptyViewProperty, value);
 
         sealed class Tracker
         {
@@ -248,14 +227,8 @@ namespace Xamarin.Forms
             layout.Children.Clear();
             if (source == null)
                 return;
-            var any = false;
             foreach (var item in source.Cast<object>().ToList())
-            {
                 layout.Children.Add(DataTemplateExtensions.CreateItemView(template, item, layout));
-                any = true;
-            }
-            if (!any && GetEmptyView(layout) is object empty)
-                layout.Children.Add(empty as View ?? new Label { Text = empty.ToString() });
         }
     }
 
@@ -288,37 +261,6 @@ namespace Xamarin.Forms
         }
     }
 
-    public class SwipedEventArgs : EventArgs
-    {
-        public SwipedEventArgs(object parameter, SwipeDirection direction) { Parameter = parameter; Direction = direction; }
-        public object Parameter { get; }
-        public SwipeDirection Direction { get; }
-    }
-
-    public sealed class SwipeGestureRecognizer : GestureRecognizer
-    {
-        public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(SwipeGestureRecognizer), null);
-        public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(SwipeGestureRecognizer), null);
-        public static readonly BindableProperty DirectionProperty = BindableProperty.Create(nameof(Direction), typeof(SwipeDirection), typeof(SwipeGestureRecognizer), default(SwipeDirection));
-        public static readonly BindableProperty ThresholdProperty = BindableProperty.Create(nameof(Threshold), typeof(uint), typeof(SwipeGestureRecognizer), 100u);
-        public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
-        public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
-        public SwipeDirection Direction { get => (SwipeDirection)GetValue(DirectionProperty); set => SetValue(DirectionProperty, value); }
-        public uint Threshold { get => (uint)GetValue(ThresholdProperty); set => SetValue(ThresholdProperty, value); }
-        public event EventHandler<SwipedEventArgs> Swiped;
-
-        internal bool SendSwiped(Element sender, SwipeDirection direction)
-        {
-            if (Direction != 0 && (Direction & direction) == 0)
-                return false;
-            var cmd = Command;
-            if (cmd != null && cmd.CanExecute(CommandParameter))
-                cmd.Execute(CommandParameter);
-            Swiped?.Invoke(sender, new SwipedEventArgs(CommandParameter, direction));
-            return true;
-        }
-    }
-
     public class Command : ICommand
     {
         readonly Action<object> execute;
@@ -330,7 +272,6 @@ namespace Xamarin.Forms
         public event EventHandler CanExecuteChanged;
         public bool CanExecute(object parameter) => canExecute == null || canExecute(parameter);
         public void Execute(object parameter) => execute(parameter);
-        public void ChangeCanExecute() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
     }
 
     public sealed class Command<T> : Command

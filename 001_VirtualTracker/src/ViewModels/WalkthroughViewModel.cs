@@ -16,7 +16,7 @@ namespace VirtualTracker.ViewModels
             GetStartedCommand = new Command(async () =>
             {
                 await LocalStorageHelper.StoreValue("logincount", "1");
-                Application.Current.MainPage = new MainShell();
+                Application.Current.MainPage = new HomePage();
                 EventHelpers.NavigationByMenu();
             });
 

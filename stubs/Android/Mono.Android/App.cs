@@ -1,5 +1,6 @@
 // Stand-in for Mono.Android's Android.App, Android.Content, Android.OS and Android.Runtime: activities and their attributes,
-// the application context with its data folders (VIRTUALTRACKER_DATA), intents, bundles and the Resource id lookup.
+// the application context with its data folders (VIRTUALTRACKER_DATA), intents, bundles, Android.Net.Uri, Java.IO.File on the
+// real file system, and the Resource id lookup.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -95,8 +96,6 @@ namespace Android.Net
         }
 
         public static Uri Parse(string text) => new Uri(text);
-
-        public string Scheme => text.Contains(":") ? text.Substring(0, text.IndexOf(':')) : null;
 
         public override string ToString() => text;
     }

@@ -57,13 +57,11 @@ namespace Xamarin.Essentials
 
     public static class Browser
     {
-        public static Task<bool> OpenAsync(string uri, BrowserLaunchOptions options) => OpenAsync(new Uri(uri), options);
-
-        public static Task<bool> OpenAsync(Uri uri, BrowserLaunchOptions options)
+        public static Task<bool> OpenAsync(string uri, BrowserLaunchOptions options)
         {
-            if (uri == null)
+            if (string.IsNullOrEmpty(uri))
                 throw new ArgumentNullException(nameof(uri));
-            Phone.Print("browser", uri.OriginalString);
+            Phone.Print("browser", uri);
             return Task.FromResult(true);
         }
     }

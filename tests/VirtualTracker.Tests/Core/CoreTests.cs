@@ -129,6 +129,28 @@ namespace VirtualTracker.Tests.Core
         }
 
         [Fact]
+        public void ModelRules_StatusIconsInitialsAndColours()
+        {
+            var instruction = new TaskInstruction { Status = "Open" };
+            Assert.False(instruction.InstructionStatus);
+            instruction.Status = "Complete";
+            Assert.True(instruction.InstructionStatus);
+            instruction.InstructionStatus = false;
+            Assert.Equal("Open", instruction.Status);
+
+            Assert.Equal(Enums.TaskStatus.Verifying, new ChecklistTask { Status = "Verifying" }.TaskStatus);
+            var stage = new ChecklistStage { Status = "Open" };
+            stage.Tasks.Add(new ChecklistTask { Status = "Open", DueDate = DateTimeOffset.Now.AddDays(-1) });
+            Assert.True(stage.IsDueDateExpired);
+            Assert.EndsWith("icon-status-icon-warning.svg", stage.GetStepIconSource(stage.Status));
+            Assert.EndsWith("task-status-locked-icon.svg", stage.GetStepIconSource("Locked"));
+
+            Assert.Equal("JR", new HiringManager { EmployeeName = "jordan  rivera" }.ShortName);
+            Assert.Null(new HiringManager().ShortName);
+            Assert.Equal("#00338e", ColorHelpers.GetHexString(Xamarin.Forms.Color.FromHex("#00338E")));
+        }
+
+        [Fact]
         public async Task LoadCandidateData_FillsCandidateAndStoresItsNumbers()
         {
             await SignInAsSeededCandidate();
@@ -274,6 +296,34 @@ namespace VirtualTracker.Tests.Core
             await LocalStorageHelper.StoreValue("LastActiveDateTime", now.AddMinutes(-AppConstant.SessionTimeoutMinutes - 1).ToString());
             Assert.True(WebAPIService.Instance.IsSessionExpired(now));
         }
+        [Fact]
+        public async Task WebApiService_ReachesTheOtherPathsTheAppCalls()
+        {
+            string c = servers.Store.CandidateNumber, r = servers.Store.RequisitionNumber;
+            var support = await WebAPIService.Instance.GetAsync<Support>($"candidate/{c}/requisition/{r}/journey/support", "");
+            Assert.NotEmpty(support.Steps);
+            Assert.NotNull(support.HiringManager);
+            Assert.NotEmpty((await WebAPIService.Instance.GetAsync<Entitlement>("identity/entitlements", "")).entitlements);
+            Assert.NotNull(await WebAPIService.Instance.GetAsync<SupportedVersion>("configuration/android/1.0.0/support", ""));
+
+            var posted = await WebAPIService.Instance.PostAsync<Notification, Notification>("notifications", new Notification
+            {
+                IsRead = false,
+                Date = DateTime.Now,
+                NotificationMessage = "core test",
+                NotificationType = Enums.NotificationType.FirstTask,
+                CandidateId = (long)servers.Store.Candidate["CandidateId"],
+                PerformedBy = 1,
+                PerformedByName = "Onboard Me"
+            });
+            Assert.True(posted.NotificationId > 0);
+            var notifications = await WebAPIService.Instance.GetAsync<IEnumerable<Notification>>($"notifications/candidate/{c}/requisition/{r}");
+            Assert.Contains(notifications, n => n.NotificationId == posted.NotificationId && n.NotificationType == Enums.NotificationType.FirstTask && !n.IsRead);
+
+            Assert.True(await WebAPIService.Instance.PutAsync<bool, string>($"candidate/update/notification/{c}/requisition/{r}/FirstTask?type={(int)Enums.NotificationType.FirstTask}", string.Empty));
+            Assert.True((await WebAPIService.Instance.GetAsync<Candidate>($"candidate/{c}/requisition/{r}")).IsFirstTaskCompleted);
+        }
+
         [Fact]
         public async Task WebApiService_SendsTheStoredTokenAsBearer()
         {

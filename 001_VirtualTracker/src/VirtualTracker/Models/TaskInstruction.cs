@@ -34,6 +34,11 @@ namespace VirtualTracker.Models
 
         public bool IsDescriptionUrlVisible => !string.IsNullOrWhiteSpace(DescriptionUrl);
 
+        /// <summary>The instruction's text as the instruction templates show it (its description).</summary>
+        public string Instruction => Description;
+
+        public string Label => Title;
+
         /// <summary>
         /// "Open" or "Complete".
         /// </summary>
@@ -61,7 +66,13 @@ namespace VirtualTracker.Models
         public string Description
         {
             get { return _description; }
-            set { SetProperty(ref _description, value); }
+            set
+            {
+                if (SetProperty(ref _description, value))
+                {
+                    OnPropertyChanged(nameof(Instruction));
+                }
+            }
         }
 
         public string InstructionType

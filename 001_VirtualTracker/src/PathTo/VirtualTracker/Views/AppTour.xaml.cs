@@ -72,14 +72,14 @@ namespace VirtualTracker.Views
             }
             else
             {
-                Application.Current.MainPage = new NavigationPage(new GetStartedPage());
+                Application.Current.MainPage = new NavigationPage(new Walkthrough());
                 appTourCarousal.Position = 0;
             }
         }
 
         private void SkipTourClicked(object sender, EventArgs e)
         {
-            Application.Current.MainPage = new NavigationPage(new GetStartedPage());
+            Application.Current.MainPage = new NavigationPage(new Walkthrough());
             appTourCarousal.Position = 0;
         }
 

@@ -40,8 +40,8 @@ namespace VirtualTracker.Views
             Routing.RegisterRoute(nameof(Walkthrough), typeof(Walkthrough));
             Routing.RegisterRoute(nameof(Checklist), typeof(Checklist));
             Routing.RegisterRoute(nameof(Journey), typeof(Journey));
-            Routing.RegisterRoute(nameof(FacilityAccess), typeof(FacilityAccess));
-            Routing.RegisterRoute(nameof(DigitalAccess), typeof(DigitalAccess));
+            Routing.RegisterRoute("FacilityAccess", typeof(FacilityAccessPage));
+            Routing.RegisterRoute("DigitalAccess", typeof(DigitalAccessPage));
             Routing.RegisterRoute(nameof(ScreeningDetail), typeof(ScreeningDetail));
             Routing.RegisterRoute(nameof(InAppBrowser), typeof(InAppBrowser));
             Routing.RegisterRoute(nameof(ProfilePage), typeof(ProfilePage));

@@ -204,6 +204,7 @@ namespace VirtualTracker.ViewModels
             {
                 _displayDueDateWarning = value;
                 OnPropertyChanged("DisplayDueDateWarning");
+                OnPropertyChanged("DueDateLabelColor");
             }
         }
 
