@@ -1,5 +1,4 @@
-// Stand-in for Xamarin.Forms' platform side: the plumbing a host (the phone, the Android platform stand-in, tests) uses to run the app:
-// the main-thread dispatcher, the visible page and its lifecycle, open alerts, the element tree and user actions.
+// Stand-in for Xamarin.Forms' platform side, plumbing for hosts (phone, Android stand-in, tests): main-thread dispatcher, visible page and lifecycle, alerts, element tree, user actions.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
