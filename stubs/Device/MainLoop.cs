@@ -11,21 +11,29 @@ using Xamarin.Forms;
 
 namespace VirtualTracker.Device
 {
-    public class MainLoop : SynchronizationContext, IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
+    public class MainLoop : SynchronizationContext, IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>, IDisposable
     {
         readonly BlockingCollection<(SendOrPostCallback, object, ManualResetEventSlim)> queue = new BlockingCollection<(SendOrPostCallback, object, ManualResetEventSlim)>();
         readonly ConcurrentDictionary<object, DateTime> requests = new ConcurrentDictionary<object, DateTime>();
         readonly int mainThread = Environment.CurrentManagedThreadId;
         readonly IDisposable subscription;
+        readonly Action<Exception> report;
         int operations, markedOperations, markedTimers;
 
         // Makes the calling thread the app's main thread: Forms' dispatcher and every await on it post here. Follows HTTP requests.
-        public MainLoop()
+        public MainLoop(Action<Exception> report)
         {
+            this.report = report;
             SetSynchronizationContext(this);
             Host.SetMainThread(this);
-            Host.UnhandledException += Report;
+            Host.UnhandledException += report;
             subscription = DiagnosticListener.AllListeners.Subscribe(this);
+        }
+
+        public void Dispose()
+        {
+            Host.UnhandledException -= report;
+            subscription.Dispose();
         }
 
         public override void Post(SendOrPostCallback d, object state) => queue.Add((d, state, null));
@@ -57,17 +65,10 @@ namespace VirtualTracker.Device
             }
             catch (Exception e)
             {
-                Report(e);
+                report(e);
             }
             item.Item3?.Set();
             return true;
-        }
-
-        public static void Report(Exception e)
-        {
-            while ((e is TargetInvocationException || e is AggregateException) && e.InnerException != null)
-                e = e.InnerException;
-            Console.WriteLine($"!! {e.GetType().Name}: {e.Message}");
         }
 
         // HTTP requests in flight, except long-lived ones (a hub connection, a long poll).

@@ -160,6 +160,19 @@ namespace Xamarin.Forms
             UpdateVisiblePage();
         }
 
+        // Back to a fresh process's state (tests running the app again): no queued work, open alerts or visible page.
+        public static void Reset()
+        {
+            while (queue.TryTake(out _))
+            {
+            }
+            lock (alerts)
+                alerts.Clear();
+            visiblePage = null;
+            started = false;
+            visibleUpdateQueued = false;
+        }
+
         public static void Sleep() => Application.Current?.SendSleep();
         public static void Resume() => Application.Current?.SendResume();
 

@@ -28,6 +28,26 @@ namespace VirtualTracker.ViewModels
             //Nothing to do
         }
 
+        public SupportViewModel(INavigation navigation) : this()
+        {
+            _navigation = navigation;
+        }
+
+        private INavigation _navigation;
+
+        private ICommand _detailCommand;
+
+        public ICommand DetailCommand => _detailCommand ?? (_detailCommand = new Command<SupportSteps>(async step =>
+        {
+            if (_navigation != null && step != null)
+                await _navigation.PushAsync(new Views.SupportDetailPage(step), false);
+        }));
+
+        public void Dispose()
+        {
+            _navigation = null;
+        }
+
         public Support SupportData
         {
             get => _supporttData;

@@ -10,12 +10,10 @@ using VirtualTracker.API.Model;
 using VirtualTracker.API.Responses;
 using VirtualTracker.Controls;
 using VirtualTracker.Dependencies.Interfaces;
-using VirtualTracker.Exceptions;
 using VirtualTracker.Helpers;
 using VirtualTracker.ViewModels;
 using Acr.UserDialogs;
 using Microsoft.Extensions.DependencyInjection;
-using Plugin.VersionTracking;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -25,6 +23,22 @@ namespace VirtualTracker.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class InstructionsDetail : ContentPage
     {
+        private readonly Lazy<LocalizationResourceManager> _localizationResourceManager = new Lazy<LocalizationResourceManager>(() => new LocalizationResourceManager());
+        private TrackerTarget _target;
+        private bool _isResetConfigChecked;
+
+        public void ShowControllers(TrackerTarget target, bool resetConfig = false)
+        {
+            _target = target;
+            _isResetConfigChecked = resetConfig;
+            _stackLayout.Children.Clear();
+            foreach (var controller in ((TrackersResponse.Tracker)target.Details).Controllers)
+            {
+                _stackLayout.Children.Add(new CheckBox { BindingContext = controller });
+            }
+            TrackerSection.IsVisible = true;
+        }
+
         private async void Submit_Click(object sender, EventArgs e)
         {
             try

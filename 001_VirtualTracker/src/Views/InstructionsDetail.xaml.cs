@@ -1,42 +1,37 @@
 using System;
+using System.Linq;
 using System.Threading.Tasks;
-using System.Web;
 using FFImageLoading.Svg.Forms;
-using FFImageLoading.Transformations;
 using VirtualTracker.Helpers;
 using VirtualTracker.Services;
 using VirtualTracker.ViewModels;
 using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
 
 namespace VirtualTracker.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class InstructionsDetail : ContentPage
     {
-        public InstructionsDetail(InstructionsViewModel viewModel)
+        public InstructionsDetail(InstructionsDetailViewModel viewModel) : this()
         {
+            screenDetailViewModel = viewModel;
             BindingContext = viewModel;
             Title = "Instructions";
 
             AssignLocalizedText();
             AssignLocalizedUrlText();
+            viewModel.PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName == nameof(viewModel.Attachments) && viewModel.Attachments.Any())
+                    PdfLinkClicked();
+                else if (e.PropertyName == nameof(viewModel.Links) && viewModel.Links.Any())
+                    HyperlinkClicked();
+            };
         }
 
-        protected override void OnAppearing()
+        private void AssignLocalizedText()
         {
-            try
-            {
-                var viewModel = BindingContext as InstructionsViewModel;
-                var navigationParams = Shell.Current.CurrentState.Location.OriginalString.Split(new[] { '?' }, StringSplitOptions.RemoveEmptyEntries)[1];
-                var additionalProperties = HttpUtility.ParseQueryString(navigationParams);
-
-                viewModel.GetInstructions(additionalProperties);
-            }
-            catch (Exception ex)
-            {
-                AppCenterLogger.TrackError(ex);
-            }
+            FileStackHeader.Text = "ATTACHMENTS";
+            HyperlinkStackHeader.Text = "LINKS";
         }
 
         public void PdfLinkClicked()
@@ -58,6 +53,7 @@ namespace VirtualTracker.Views
                     Device.BeginInvokeOnMainThread(() =>
                     {
                         layout.Opacity = 0;
+                        layout.IsVisible = true;
                     });
 
                     await Task.Delay(650);

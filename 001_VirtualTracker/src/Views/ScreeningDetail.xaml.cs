@@ -1,7 +1,5 @@
 using Xamarin.Forms;
-using VirtualTracker.Service;
 using VirtualTracker.Models;
-using VirtualTracker.Models.ApplicationDTOs;
 using VirtualTracker.Enums;
 using Xamarin.Essentials;
 using VirtualTracker.ViewModels;

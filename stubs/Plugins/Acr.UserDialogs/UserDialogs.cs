@@ -1,5 +1,4 @@
-// Stand-in for Acr.UserDialogs (UserDialogs.Instance: ShowLoading, HideLoading, Loading, Toast): keeps what is shown in static
-// state that the phone prints on its screen (LoadingText while a loading dialog shows, Toasts until the phone takes them).
+// Stand-in for Acr.UserDialogs (UserDialogs.Instance): the loading dialog and toasts are kept for the phone to print.
 using System;
 using System.Collections.Generic;
 

@@ -1,5 +1,4 @@
-// Stand-in for CarouselView.FormsPlugin.Abstractions (CarouselViewControl): shows one page at a time, the ItemTemplate's view
-// for the item at Position (its BindingContext is the item); the indicator and animation settings set in XAML are kept.
+// Stand-in for CarouselView.FormsPlugin.Abstractions (CarouselViewControl): shows the ItemTemplate's view for the item at Position.
 using System.Collections;
 using System.Collections.Specialized;
 using System.Linq;
@@ -12,24 +11,11 @@ namespace CarouselView.FormsPlugin.Abstractions
         public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create(nameof(ItemsSource), typeof(IEnumerable), typeof(CarouselViewControl), null,
             propertyChanged: (bindable, oldValue, newValue) => ((CarouselViewControl)bindable).OnItemsSourceChanged(oldValue as IEnumerable, newValue as IEnumerable));
 
-        public static readonly BindableProperty ItemTemplateProperty = BindableProperty.Create(nameof(ItemTemplate), typeof(DataTemplate), typeof(CarouselViewControl), null,
-            propertyChanged: (bindable, oldValue, newValue) => ((CarouselViewControl)bindable).ShowCurrent());
-
         public static readonly BindableProperty PositionProperty = BindableProperty.Create(nameof(Position), typeof(int), typeof(CarouselViewControl), 0, BindingMode.TwoWay,
             coerceValue: (bindable, value) => ((CarouselViewControl)bindable).Clamp((int)value),
             propertyChanged: (bindable, oldValue, newValue) => ((CarouselViewControl)bindable).ShowCurrent());
 
-        public static readonly BindableProperty ShowIndicatorsProperty = BindableProperty.Create(nameof(ShowIndicators), typeof(bool), typeof(CarouselViewControl), false);
-
-        public static readonly BindableProperty ShowArrowsProperty = BindableProperty.Create(nameof(ShowArrows), typeof(bool), typeof(CarouselViewControl), false);
-
-        public static readonly BindableProperty AnimateTransitionProperty = BindableProperty.Create(nameof(AnimateTransition), typeof(bool), typeof(CarouselViewControl), true);
-
-        public static readonly BindableProperty IsSwipeEnabledProperty = BindableProperty.Create(nameof(IsSwipeEnabled), typeof(bool), typeof(CarouselViewControl), true);
-
-        public static readonly BindableProperty IndicatorsTintColorProperty = BindableProperty.Create(nameof(IndicatorsTintColor), typeof(Color), typeof(CarouselViewControl), Color.Default);
-
-        public static readonly BindableProperty CurrentPageIndicatorTintColorProperty = BindableProperty.Create(nameof(CurrentPageIndicatorTintColor), typeof(Color), typeof(CarouselViewControl), Color.Default);
+        DataTemplate itemTemplate;
 
         public IEnumerable ItemsSource
         {
@@ -39,8 +25,12 @@ namespace CarouselView.FormsPlugin.Abstractions
 
         public DataTemplate ItemTemplate
         {
-            get => (DataTemplate)GetValue(ItemTemplateProperty);
-            set => SetValue(ItemTemplateProperty, value);
+            get => itemTemplate;
+            set
+            {
+                itemTemplate = value;
+                ShowCurrent();
+            }
         }
 
         public int Position
@@ -49,50 +39,22 @@ namespace CarouselView.FormsPlugin.Abstractions
             set => SetValue(PositionProperty, value);
         }
 
-        public bool ShowIndicators
-        {
-            get => (bool)GetValue(ShowIndicatorsProperty);
-            set => SetValue(ShowIndicatorsProperty, value);
-        }
+        public bool ShowIndicators { get; set; }
 
-        public bool ShowArrows
-        {
-            get => (bool)GetValue(ShowArrowsProperty);
-            set => SetValue(ShowArrowsProperty, value);
-        }
+        public bool ShowArrows { get; set; }
 
-        public bool AnimateTransition
-        {
-            get => (bool)GetValue(AnimateTransitionProperty);
-            set => SetValue(AnimateTransitionProperty, value);
-        }
+        public bool AnimateTransition { get; set; }
 
-        public bool IsSwipeEnabled
-        {
-            get => (bool)GetValue(IsSwipeEnabledProperty);
-            set => SetValue(IsSwipeEnabledProperty, value);
-        }
+        public bool IsSwipeEnabled { get; set; } = true;
 
-        public Color IndicatorsTintColor
-        {
-            get => (Color)GetValue(IndicatorsTintColorProperty);
-            set => SetValue(IndicatorsTintColorProperty, value);
-        }
+        public Color IndicatorsTintColor { get; set; }
 
-        public Color CurrentPageIndicatorTintColor
-        {
-            get => (Color)GetValue(CurrentPageIndicatorTintColorProperty);
-            set => SetValue(CurrentPageIndicatorTintColorProperty, value);
-        }
-
-        int Count => ItemsSource?.Cast<object>().Count() ?? 0;
+        public Color CurrentPageIndicatorTintColor { get; set; }
 
         int Clamp(int position)
         {
-            var count = Count;
-            if (count == 0 || position < 0)
-                return 0;
-            return position >= count ? count - 1 : position;
+            var count = ItemsSource?.Cast<object>().Count() ?? 0;
+            return count == 0 || position < 0 ? 0 : position >= count ? count - 1 : position;
         }
 
         void OnItemsSourceChanged(IEnumerable oldItems, IEnumerable newItems)
@@ -104,10 +66,7 @@ namespace CarouselView.FormsPlugin.Abstractions
             ShowCurrent();
         }
 
-        void OnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
-        {
-            ShowCurrent();
-        }
+        void OnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e) => ShowCurrent();
 
         void ShowCurrent()
         {
@@ -118,12 +77,12 @@ namespace CarouselView.FormsPlugin.Abstractions
                 return;
             }
             var item = ItemsSource?.Cast<object>().ElementAtOrDefault(position);
-            if (item == null || ItemTemplate == null)
+            if (item == null || itemTemplate == null)
             {
                 Content = null;
                 return;
             }
-            var template = ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, this) : ItemTemplate;
+            var template = itemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, this) : itemTemplate;
             var view = template.CreateContent() as View;
             if (view != null)
                 view.BindingContext = item;

@@ -1,6 +1,4 @@
-// Stand-in for FFImageLoading.Forms and FFImageLoading.Svg.Forms (CachedImage, SvgCachedImage, ImageSourceConverter),
-// and the FFImageLoading.Transformations namespace the project imports: nothing is decoded or drawn; the views are Forms
-// Images, so their Source, Aspect and the other properties set in XAML are kept and shown like any image.
+// Stand-in for FFImageLoading.Forms, FFImageLoading.Svg.Forms and FFImageLoading.Transformations: cached images are Forms Images (Source kept, nothing decoded).
 using Xamarin.Forms;
 
 namespace FFImageLoading.Forms

@@ -1,5 +1,4 @@
-// Stand-in for Microsoft.AppCenter (AppCenter, Analytics, Crashes): nothing is sent anywhere; the phone's log (stderr)
-// gets one line per start, event and error, with its properties.
+// Stand-in for Microsoft.AppCenter (AppCenter, Analytics, Crashes): start, events and errors go to the phone's log (stderr).
 using System;
 using System.Collections.Generic;
 using System.Linq;

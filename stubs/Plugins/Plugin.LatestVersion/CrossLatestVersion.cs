@@ -1,5 +1,4 @@
-// Stand-in for Plugin.LatestVersion (CrossLatestVersion.Current, Exceptions): the app store reports as latest the version in
-// VIRTUALTRACKER_STORE_VERSION or in StoreVersion (set by a test); unset, the installed version ("1.0.0"), so nothing is newer.
+// Stand-in for Plugin.LatestVersion: the store's latest is StoreVersion, else VIRTUALTRACKER_STORE_VERSION, else the installed "1.0.0".
 using System;
 using System.Threading.Tasks;
 using Plugin.LatestVersion.Exceptions;

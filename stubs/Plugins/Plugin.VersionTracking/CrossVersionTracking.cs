@@ -1,4 +1,4 @@
-// Stand-in for Plugin.VersionTracking: the project only imports its namespace; the installed version is the app's, "1.0.0".
+// Stand-in for Plugin.VersionTracking (only its namespace is imported): the installed version.
 namespace Plugin.VersionTracking
 {
     public static class CrossVersionTracking

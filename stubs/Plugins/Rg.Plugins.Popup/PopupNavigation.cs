@@ -1,6 +1,4 @@
-// Stand-in for Rg.Plugins.Popup (PopupPage, PopupNavigation.Instance, INavigation extensions, Popup.SendBackPressed):
-// popups are pages kept on a stack above the current page (PopupStack, which the phone shows on top); pushing and popping
-// one runs its OnAppearing/OnDisappearing. The page below does not disappear.
+// Stand-in for Rg.Plugins.Popup: popups are kept on PopupStack above the current page (the phone shows them); push/pop run their lifecycle.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,4 @@
-// Stand-in for SkiaSharp.Views.Forms (SKCanvasView, SKPaintSurfaceEventArgs): PaintSurface is raised on a real SkiaSharp
-// raster surface of the view's requested size (100 for a side not requested) when InvalidateSurface() is called and when
-// the view is first shown: its page becomes the visible one, or it is added to the visible page (or the phone calls SendShown()).
+// Stand-in for SkiaSharp.Views.Forms (SKCanvasView): PaintSurface on a real SKSurface when first shown and on InvalidateSurface().
 using System;
 using System.Linq;
 using SkiaSharp;

@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Essentials (Connectivity): the phone reports Internet unless told otherwise through SetNetworkAccess.
+// Stand-in for Xamarin.Essentials (Connectivity): Internet unless the phone or a test calls SetNetworkAccess.
 using System;
 
 namespace Xamarin.Essentials

@@ -1,5 +1,4 @@
-// Stand-in for Xamarin.Essentials (Launcher, Browser, PhoneDialer, Email, Clipboard): the phone has no apps to hand these to,
-// so each request is printed (">> dialer: ..."); the clipboard really keeps its text.
+// Stand-in for Xamarin.Essentials (Launcher, Browser, PhoneDialer, Email, Clipboard): requests are printed (">> dialer: ..."); the clipboard keeps its text.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Essentials (Permissions, DeviceInfo): a permission is denied until requested; a request is printed and granted.
+// Stand-in for Xamarin.Essentials (Permissions, DeviceInfo): denied until requested; a request is printed and granted.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -1,5 +1,4 @@
-// Stand-in for Xamarin.Essentials (Preferences): string values kept in a JSON file in the phone's data folder,
-// $VIRTUALTRACKER_DATA/shared_prefs/prefs.json (default ./.data), read and written on every call.
+// Stand-in for Xamarin.Essentials (Preferences): strings in $VIRTUALTRACKER_DATA/shared_prefs/prefs.json (default ./.data), read on every call.
 using System;
 using System.Collections.Generic;
 using System.IO;

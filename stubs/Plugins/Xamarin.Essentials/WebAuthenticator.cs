@@ -1,7 +1,4 @@
-// Stand-in for Xamarin.Essentials (WebAuthenticator, WebAuthenticatorResult): instead of a browser tab, follows the sign-in
-// server's redirects over HTTP until a URL with the callback's scheme, then hands that URL to the platform (CallbackLauncher,
-// which starts the callback activity) or directly to OnCallback, which completes AuthenticateAsync with its parameters.
-// Only the Server's own address (VIRTUALTRACKER_SERVER) and loopback addresses are fetched; any other page stays "open" (printed).
+// Stand-in for Xamarin.Essentials (WebAuthenticator): follows the sign-in server's redirects over HTTP (only the Server / loopback) to the callback URL.
 using System;
 using System.Collections.Generic;
 using System.Net;

@@ -1,5 +1,4 @@
-// Stand-in for Xamarin.Forms.AlertDialogModal (AlertDialogBuilder): builds a real modal ContentPage with the title, the message
-// and the negative and positive buttons; a button runs its action and, with auto-dismiss, closes the page.
+// Stand-in for Xamarin.Forms.AlertDialogModal (AlertDialogBuilder): a modal ContentPage with title, message and buttons.
 using System;
 using System.Threading.Tasks;
 

@@ -1,5 +1,4 @@
-// Stand-in for Xamarin.Forms.Maps (Geocoder): asks the Server's geocoding table,
-// GET {VIRTUALTRACKER_SERVER}geocoding?address=... → [{"Latitude":..,"Longitude":..}] (empty when the address is unknown).
+// Stand-in for Xamarin.Forms.Maps (Geocoder): GET {VIRTUALTRACKER_SERVER}geocoding?address=... on the Server.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Forms.PinchZoomImage (PinchZoom): a container for the image; the phone has no pinch, so it only holds its Content.
+// Stand-in for Xamarin.Forms.PinchZoomImage (PinchZoom): holds its Content; the phone has no pinch.
 namespace Xamarin.Forms.PinchZoomImage
 {
     public class PinchZoom : ContentView

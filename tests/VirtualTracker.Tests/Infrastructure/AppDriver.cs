@@ -1,23 +1,24 @@
-// The app on the phone for a test: a fresh data folder (VIRTUALTRACKER_DATA) and the server's address set before the app reads
-// them, the head's MainLauncher activity launched on the test's thread as the phone does (stubs/Device MainLoop), the screen
-// read with the phone's Screen, and fingers: tap a shown text, answer an alert or dialog, run anything on the main thread.
+// The app on the phone for a test: the server's address and a fresh data folder (VIRTUALTRACKER_DATA) set before the app
+// reads them, the Forms host reset as in a new process, then the phone (stubs/Device Phone) launches the head's MainLauncher
+// activity on the test's thread and runs its commands (tap, answer, network, ...) exactly as typed on the phone.
 using System;
 using System.IO;
 using System.Linq;
 using Plugin.LatestVersion;
 using Rg.Plugins.Popup.Services;
-using PhoneScreen = VirtualTracker.Device.Screen;
-using MainLoop = VirtualTracker.Device.MainLoop;
+using VirtualTracker.Device;
 using VirtualTracker.Helpers;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using Xamarin.Forms.Platform.Android;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace VirtualTracker.Tests.Infrastructure
 {
     public sealed class AppDriver : IDisposable
     {
-        private MainLoop loop;
+        private Phone phone;
 
         public AppDriver(ServerFixture server)
         {
@@ -34,75 +35,51 @@ namespace VirtualTracker.Tests.Infrastructure
         /// <summary>The page the user sees (under any alert or dialog).</summary>
         public Page Page => Host.VisiblePage;
 
-        /// <summary>Starts (or restarts) the app as the phone does, and waits until it is idle.</summary>
-        public void Launch()
+        /// <summary>Starts (or restarts) the app as the phone does; returns the first screen.</summary>
+        public string Launch()
         {
-            loop = new MainLoop();
-            Do(() => AndroidHost.Launch(typeof(VirtualTracker.Droid.MainActivity).Assembly));
+            phone?.Dispose();
+            Host.Reset();
+            PopupNavigation.Instance.PopAllAsync();
+            phone = new Phone();
+            return Check(phone.Launch(typeof(VirtualTracker.Droid.MainActivity).Assembly));
         }
 
-        /// <summary>Runs an action on the main thread and waits until the app is idle again.</summary>
-        public void Do(Action action)
+        /// <summary>One phone command as typed (tap Next, answer CANCEL, network off, ...); returns the screen.</summary>
+        public string Run(string command) => Check(phone.Run(command));
+
+        public string Tap(string text) => Run("tap " + text);
+
+        /// <summary>Taps an element that shows no text (an icon): by its number on the screen.</summary>
+        public string Tap(Element element) => Run("tap " + (phone.Screen.Numbered.IndexOf(element) + 1));
+
+        /// <summary>Runs app code on the main thread, then waits until the app is idle; returns the screen.</summary>
+        public string Do(Action action)
         {
-            loop.Mark();
             action();
-            loop.WaitIdle(() => Host.Alerts.Count > 0 || PopupNavigation.Instance.PopupStack.Count > 0);
+            return Run("screen");
         }
 
-        /// <summary>The screen as the phone prints it.</summary>
-        public string ScreenText() => new PhoneScreen().Print();
+        public string ScreenText() => Run("screen");
 
-        /// <summary>Taps the usable element showing the text (exactly, else containing it).</summary>
-        public void Tap(string text)
-        {
-            var screen = new PhoneScreen();
-            screen.Print();
-            var shown = screen.Shown.Where(s => s.Text != null).ToList();
-            var element = shown.Where(s => string.Equals(s.Text.Trim(), text, StringComparison.OrdinalIgnoreCase))
-                .Concat(shown.Where(s => s.Text.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0))
-                .Select(s => Usable(screen, s.Element)).FirstOrDefault(e => e != null)
-                ?? throw new InvalidOperationException($"nothing usable shows \"{text}\" on\n{screen.Print()}");
-            Do(() =>
-            {
-                if (element is ShellSection section)
-                    ((ShellItem)section.Parent).CurrentItem = section;
-                else if (!Host.Tap(element))
-                    throw new InvalidOperationException("nothing happens on " + text);
-            });
-        }
-
-        /// <summary>Presses a button of the open alert or dialog.</summary>
-        public void Answer(string button)
-        {
-            Do(() =>
-            {
-                if (Host.Answer(button))
-                    return;
-                PhoneScreen.CurrentPage(out var dialogs);
-                var found = dialogs.SelectMany(Host.Descendants).OfType<Button>()
-                    .First(b => b.IsVisible && string.Equals(b.Text, button, StringComparison.OrdinalIgnoreCase));
-                Host.Click(found);
-            });
-        }
-
-        public void Network(bool on) => Do(() => Connectivity.SetNetworkAccess(on ? NetworkAccess.Internet : NetworkAccess.None));
+        /// <summary>The shown image whose source names the text (icons have no text).</summary>
+        public Image Image(string source) => Host.Descendants(Page).OfType<Image>().First(i => i.IsVisible && $"{i.Source}".Contains(source));
 
         public string Stored(string key) => LocalStorageHelper.GetValue(key);
 
         public void Store(string key, string value) => LocalStorageHelper.StoreValue(key, value);
 
-        private static Element Usable(PhoneScreen screen, Element element)
+        // The phone's and the app's errors ("!! ...") fail the test.
+        private static string Check(string screen)
         {
-            for (var e = element; e != null; e = e.Parent)
-            {
-                if (screen.Numbered.Contains(e))
-                    return e;
-            }
-            return null;
+            if (screen.StartsWith("!! ") || screen.Contains("\n!! "))
+                throw new InvalidOperationException(screen);
+            return screen;
         }
 
         public void Dispose()
         {
+            phone?.Dispose();
             Connectivity.SetNetworkAccess(NetworkAccess.Internet);
             CrossLatestVersion.StoreVersion = null;
             try

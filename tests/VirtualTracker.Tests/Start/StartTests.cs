@@ -58,7 +58,7 @@ namespace VirtualTracker.Tests.Start
             CrossLatestVersion.StoreVersion = "2.0.0";
             app.Launch();
             Assert.Contains("We noticed you are using an old version (1.0.0)", app.ScreenText());
-            app.Answer("CANCEL");
+            app.Run("answer CANCEL");
             Assert.Equal("1.0.0", app.Stored("MyVersionKey"));
             Assert.DoesNotContain("New Version Update", app.ScreenText());
         }
@@ -88,13 +88,13 @@ namespace VirtualTracker.Tests.Start
         public void Job3_OfflineAlertsOnceAndOnlineShowsLogin()
         {
             app.Launch();
-            app.Network(false);
+            app.Run("network off");
             app.Do(() => new BaseViewModel().CheckNetworkConnectivity());
             Assert.Single(Host.Alerts);
             Assert.Equal("No connection", Host.Alerts[0].Title);
-            app.Answer("OK");
+            app.Run("answer OK");
             var before = app.Page;
-            app.Network(true);
+            app.Run("network on");
             Assert.IsType<Login>(app.Page);
             Assert.NotSame(before, app.Page);
         }
@@ -154,7 +154,7 @@ namespace VirtualTracker.Tests.Start
             var carousel = Host.Descendants(app.Page).OfType<Xamarin.Forms.CarouselView>().Single();
             Assert.Equal(8, carousel.ItemsSource.Cast<object>().Count());
             Assert.DoesNotContain("chevronleft", app.ScreenText());
-            app.Tap("chevronright");
+            app.Tap(app.Image("chevronright"));
             Assert.Equal(1, carousel.Position);
             Assert.Contains("chevronleft", app.ScreenText());
             app.Tap("Skip Tour");
@@ -176,7 +176,7 @@ namespace VirtualTracker.Tests.Start
             app.Do(() => BaseViewModel.Notification.UpdateNotificationIcon(false));
             Assert.Equal("notification.png", ((FileImageSource)tabs[2].Icon).File);
 
-            app.Do(() => _ = Shell.Current.GoToAsync("FacilityAccess"));
+            app.Run("open FacilityAccess");
             Assert.IsType<FacilityAccessPage>(app.Page);
         }
 

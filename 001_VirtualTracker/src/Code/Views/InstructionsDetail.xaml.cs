@@ -1,17 +1,15 @@
 using System;
 
 using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
 
 using VirtualTracker.Models;
 using VirtualTracker.Services;
 
 namespace VirtualTracker.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class InstructionsDetail : ContentPage
     {
-        void CheckBox_CheckedChanged(object sender, CheckedChangedEventArgs e)
+        void InstructionStep_CheckedChanged(object sender, CheckedChangedEventArgs e)
         {
             try
             {

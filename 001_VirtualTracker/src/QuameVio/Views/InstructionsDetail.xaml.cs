@@ -2,21 +2,14 @@ using System;
 using VirtualTracker.Models;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
 
 namespace VirtualTracker.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class InstructionsDetail : ContentPage
     {
 
 
-        public InstructionsDetail()
-        {
-            BindingContext = this;
-        }
-
-        ControlTemplate CreateInstructionItemTemplate()
+        ControlTemplate CreateInstructionBaseTemplate()
         {
             return new ControlTemplate(() =>
             {
@@ -25,20 +18,20 @@ namespace VirtualTracker.Views
 
                 var titleLabel = new Label();
                 titleLabel.SetBinding(VisualElement.IsVisibleProperty, new TemplateBinding("BindingContext.TitleUrl",
-                    converter: (IValueConverter)FindResource("EmptyStringToBoolConverter"), converterParameter: "0"));
+                    converter: (IValueConverter)FindPageResource("EmptyStringToBoolConverter"), converterParameter: "0"));
                 titleLabel.SetBinding(Label.TextProperty, new TemplateBinding("BindingContext.Title"));
-                titleLabel.Style = (Style)FindResource("ItemHeaderLabel");
+                titleLabel.Style = (Style)FindPageResource("ItemHeaderLabel");
                 header.Children.Add(titleLabel);
 
                 var linkLabel = new Label();
                 linkLabel.SetBinding(VisualElement.IsVisibleProperty, new TemplateBinding("BindingContext.TitleUrl",
-                    converter: (IValueConverter)FindResource("EmptyStringToBoolConverter"), converterParameter: "1"));
+                    converter: (IValueConverter)FindPageResource("EmptyStringToBoolConverter"), converterParameter: "1"));
                 linkLabel.SetBinding(BindableObject.BindingContextProperty, new TemplateBinding("BindingContext"));
-                linkLabel.Style = (Style)FindResource("ItemHeaderLabel");
+                linkLabel.Style = (Style)FindPageResource("ItemHeaderLabel");
 
                 var linkSpan = new Span();
                 linkSpan.SetBinding(Span.TextProperty, new TemplateBinding("BindingContext.Title"));
-                linkSpan.Style = (Style)FindResource("ItemHeaderLinkLabel");
+                linkSpan.Style = (Style)FindPageResource("ItemHeaderLinkLabel");
                 var linkTap = new TapGestureRecognizer();
                 linkTap.Tapped += TapGestureRecognizer_LinkToUrl;
                 linkSpan.GestureRecognizers.Add(linkTap);
@@ -50,7 +43,7 @@ namespace VirtualTracker.Views
                 content.Children.Add(header);
 
                 var descriptionLabel = new Label();
-                descriptionLabel.Style = (Style)FindResource("ItemBodyLabel");
+                descriptionLabel.Style = (Style)FindPageResource("ItemBodyLabel");
                 descriptionLabel.TextType = TextType.Html;
                 descriptionLabel.SetBinding(Label.TextProperty, new TemplateBinding("BindingContext.Description"));
                 content.Children.Add(descriptionLabel);
@@ -59,16 +52,16 @@ namespace VirtualTracker.Views
             });
         }
 
-        object FindResource(string key)
+        object FindPageResource(string key)
         {
             if (Resources != null && Resources.TryGetValue(key, out var value))
                 return value;
             return Application.Current.Resources[key];
         }
 
-        void TapGestureRecognizer_LinkToUrl(object sender, EventArgs args)
+        void TitleLink_Tapped(object sender, EventArgs args)
         {
-            var uri = ((Span)sender).BindingContext as string;
+            var uri = ((BindableObject)sender).BindingContext as string;
             Browser.OpenAsync(uri, new BrowserLaunchOptions
             {
                 LaunchMode = BrowserLaunchMode.SystemPreferred,

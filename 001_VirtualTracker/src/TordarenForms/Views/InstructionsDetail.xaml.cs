@@ -17,12 +17,7 @@ namespace VirtualTracker.Views
 {
     public partial class InstructionsDetail : ContentPage
     {		
-        public InstructionsDetail()
-        {
-            InitializeComponent();
-        }
-
-        void CheckBox_CheckedChanged(object sender, CheckedChangedEventArgs e)
+        void ScreeningInstruction_CheckedChanged(object sender, CheckedChangedEventArgs e)
         {
             var checkbox = (CheckBox)sender;
 
@@ -45,7 +40,7 @@ namespace VirtualTracker.Views
             }
             else
             {
-                MessagingCenter.Send<INavigation, INavigationItem>(App.NavigationService, DisplayParagraphMessageCenterType, instruction);
+                MessagingCenter.Send<INavigation, INavigationItem>(Application.Current.MainPage.Navigation, DisplayParagraphMessageCenterType, instruction);
             }
         }
 
@@ -53,7 +48,7 @@ namespace VirtualTracker.Views
         {
             if (checkBox != null)
             {
-                var instructions = App.CandidateData.UserSubmission.ScreeningInstructions;
+                var instructions = AppUtilities.Candidate.UserSubmission.ScreeningInstructions;
 
                 var instructionToUpdate = instructions.Find(x => x.Id == instruction.Id);
 
@@ -70,7 +65,7 @@ namespace VirtualTracker.Views
                     instruction.Status = (int)InstructionStatus.NotCompleted;
                 }
 
-                App.CandidateData.UserSubmission.ScreeningInstructions[index] = instruction;
+                AppUtilities.Candidate.UserSubmission.ScreeningInstructions[index] = instruction;
            }
         }
     }

@@ -5,6 +5,7 @@ using Microsoft.AppCenter.Crashes;
 using Rg.Plugins.Popup.Extensions;
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
@@ -288,6 +289,11 @@ namespace VirtualTracker.ViewModels
 			{
 				CandidateData = AppUtilities.Candidate;
 			}
+			Title = string.Empty;
+			if (CurrentTask == null)
+			{
+				return;
+			}
 
 			switch ((Enums.TaskStatus)Enum.Parse(typeof(Enums.TaskStatus), CurrentTask.Status))
 			{
@@ -430,9 +436,10 @@ namespace VirtualTracker.ViewModels
 		/// <summary>
 		/// Binds the instructions to view.
 		/// </summary>
-		public void BindInstructionsToView()
+		public Task BindInstructionsToView()
 		{
 			if (CurrentTask == null) { CurrentTask = AppUtilities.CurrentTask; }
+			if (CurrentTask == null) { return Task.CompletedTask; }
 
 			switch (CurrentTask.Status)
 			{
@@ -497,6 +504,7 @@ namespace VirtualTracker.ViewModels
 			}
 
 			Instructions = CurrentTask.Instructions;
+			return Task.CompletedTask;
 		}
         #region Command Executions
         /// <summary>
@@ -679,6 +687,98 @@ namespace VirtualTracker.ViewModels
             }
         }
         #endregion Command Executions
+
+        public bool WarningAlert
+        {
+            get { return DueDateWarningAlert; }
+            set { DueDateWarningAlert = value; }
+        }
+
+        public Color DueDateLabelColor => DisplayDueDateWarning ? Color.FromHex("#E74C3C") : Color.FromHex("#00338e");
+
+        public IEnumerable<TaskInstruction> Attachments => Instructions?.Where(i => i.IsAttachmentVisible).ToList();
+
+        public IEnumerable<TaskInstruction> Links => Instructions?.Where(i => i.IsDescriptionUrlVisible).ToList();
+
+        public ICommand InstructionTappedCommand => new Command<TaskInstruction>(instruction =>
+        {
+            if (instruction.IsAttachmentVisible)
+                AttachmentLinkClickCommand.Execute(instruction);
+            else if (instruction.IsDescriptionUrlVisible)
+                DescriptionLinkClickCommand.Execute(instruction.DescriptionUrl);
+            else
+                MoreCommandExecuted(instruction);
+        });
+
+        public async Task ScreenDetailsViewAppearing()
+        {
+            if (CurrentTask == null)
+                return;
+            await SyncingCurrentTask();
+        }
+
+        public async Task SyncingCurrentTask()
+        {
+            var task = await LoadTask(CurrentTask.Id);
+            if (task == null)
+                return;
+            CurrentTask.Status = task.Status;
+            foreach (var instruction in task.Instructions ?? new Instruction[0])
+            {
+                var shown = CurrentTask.Instructions.FirstOrDefault(i => i.InstructionId == instruction.InstructionId);
+                if (shown != null && instruction.InstructionType != "Information")
+                    shown.Status = instruction.Status;
+            }
+        }
+
+        public async void GetInstructions(NameValueCollection query)
+        {
+            if (!long.TryParse(query["taskId"], out var taskId))
+                return;
+            var task = AppUtilities.AllSteps.Where(s => s.Tasks != null).SelectMany(s => s.Tasks).FirstOrDefault(t => t.TaskId == taskId) ?? await LoadTask(taskId);
+            if (task == null)
+                return;
+            CurrentTask = new JourneyTask
+            {
+                Id = task.TaskId,
+                StepId = task.StepId,
+                Name = task.TaskName,
+                Description = task.Description,
+                DueDate = task.DueDate,
+                DisplayDate = task.DueDate.ToString("MMM dd, yyyy"),
+                ReadTime = task.ReadTime,
+                Status = task.Status,
+                Instructions = new ObservableCollection<TaskInstruction>((task.Instructions ?? new Instruction[0]).Select(i => new TaskInstruction
+                {
+                    InstructionId = i.InstructionId,
+                    TaskId = i.TaskId,
+                    Title = i.Title,
+                    TitleUrl = i.TitleUrl,
+                    Description = i.Description,
+                    DescriptionUrl = i.DescriptionUrl,
+                    InstructionType = i.InstructionType,
+                    InstructionTypeID = i.InstructionTypeID,
+                    Status = i.InstructionType == "Information" ? "Complete" : i.Status,
+                    Attachment = i.Attachment,
+                    TaskInstructionCheckboxes = i.TaskInstructionCheckboxes
+                }))
+            };
+            AppUtilities.CurrentTask = CurrentTask;
+            Title = CurrentTask.Name;
+            OnPropertyChanged(nameof(CurrentTask));
+            await BindInstructionsToView();
+            OnPropertyChanged(nameof(Attachments));
+            OnPropertyChanged(nameof(Links));
+            IsDataLoaded = true;
+        }
+
+        private async Task<ChecklistTask> LoadTask(long taskId)
+        {
+            var candidateNumber = LocalStorageHelper.GetValue("CandiateNumber");
+            var requisitionNumber = LocalStorageHelper.GetValue("RequisitionNumber");
+            var journey = await WebAPIService.Instance.GetAsync<Models.Journey>($"candidate/{candidateNumber}/requisition/{requisitionNumber}/journey/attachments");
+            return journey?.Steps?.Where(s => s.Tasks != null).SelectMany(s => s.Tasks).FirstOrDefault(t => t.TaskId == taskId);
+        }
         /// <summary>
         /// Gets the lat and long.
         /// </summary>

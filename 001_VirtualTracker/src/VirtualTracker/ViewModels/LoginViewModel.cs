@@ -71,7 +71,7 @@ namespace VirtualTracker.ViewModels
             }
             var logoutUrl = CreateLogoutRequest();
             WebAPIService.Instance.CheckIfLogoutNeed();
-            if (!string.IsNullOrEmpty(logoutUrl) && IsConnectionAvailable())
+            if (!string.IsNullOrEmpty(logoutUrl) && WebAPIService.Instance.IsConnectionAvailable())
             {
                 _ = EndServerSessionAsync(logoutUrl);
             }
@@ -169,11 +169,6 @@ namespace VirtualTracker.ViewModels
             {
                 IsBusy = false;
             }
-        }
-
-        private static bool IsConnectionAvailable()
-        {
-            return WebAPIService.Instance.IsConnectionAvailable();
         }
 
         private static async Task EndServerSessionAsync(string logoutUrl)

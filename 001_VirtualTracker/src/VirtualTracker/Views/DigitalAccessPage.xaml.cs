@@ -8,7 +8,6 @@ using VirtualTracker.Helpers;
 using VirtualTracker.Models;
 using VirtualTracker.Services;
 using VirtualTracker.ViewModels;
-using VirtualTracker.Views.Alert;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -18,6 +17,10 @@ namespace VirtualTracker.Views
 	public partial class DigitalAccessPage : ContentPage
 	{
 		DigitalAccessViewModel viewModel;
+
+		public DigitalAccessPage() : this(null)
+		{
+		}
 
 		public DigitalAccessPage(DigitalAccessTool digitalAccess)
 		{

@@ -10,6 +10,9 @@ namespace VirtualTracker.Views
     {
         readonly FacilityAccessViewModel viewModel;
 
+        [Obsolete]
+        public System.Windows.Input.ICommand LocationCommand => viewModel.LocationCommand;
+
         public FacilityAccessDetail(Models.Location facilityAccess)
         {
             InitializeComponent();

@@ -16,7 +16,11 @@ namespace VirtualTracker.Views
         FacilityAccessViewModel viewModel;
 
 
-		public FacilityAccessPage(Facility facilityAccess)
+        public FacilityAccessPage() : this(null)
+        {
+        }
+
+		public FacilityAccessPage(Location facilityAccess)
         {
             InitializeComponent();
             viewModel = new FacilityAccessViewModel();            

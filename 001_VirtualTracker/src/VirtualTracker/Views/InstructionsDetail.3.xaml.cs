@@ -1,11 +1,9 @@
 using FFImageLoading.Svg.Forms;
 using VirtualTracker.Helpers;
 using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
 
 namespace VirtualTracker.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class InstructionsDetail : ContentPage
     {
         private DataTemplate CreateLockedInstructionTemplate()

@@ -4,7 +4,6 @@ namespace VirtualTracker.Views
     using Microsoft.AppCenter.Analytics;
     using Newtonsoft.Json;
     using VirtualTracker.Models;
-    using VirtualTracker.Repository;
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
 

@@ -13,8 +13,11 @@ namespace VirtualTracker.Views
 
     public partial class Journey : ContentPage
     {
-        private sealed partial class StageTemplate
+        internal sealed partial class StageTemplate
         {
+            internal object[] parentValues;
+            internal JourneySteps root;
+
             internal object LoadDataTemplate()
             {
                 var stageGrid = new Grid

@@ -12,6 +12,8 @@ namespace VirtualTracker.Views
     public partial class JourneySteps : ContentPage
     {
         JourneyStepsViewModel journeyViewModel;
+        private JourneySteps journey;
+        private Xamarin.Forms.CarouselView stepsList;
 
         public JourneySteps()
         {
@@ -86,7 +88,7 @@ namespace VirtualTracker.Views
             canvas.DrawPath(path, paint);
         }
 
-        void OnCanvasViewPaintSurfaceLine(object sender, SKPaintSurfaceEventArgs args)
+        internal void OnCanvasViewPaintSurfaceLine(object sender, SKPaintSurfaceEventArgs args)
         {
             SKImageInfo info = args.Info;
             SKSurface surface = args.Surface;

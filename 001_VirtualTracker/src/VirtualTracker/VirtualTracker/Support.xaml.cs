@@ -1,10 +1,12 @@
 using FFImageLoading.Svg.Forms;
+using Microsoft.AppCenter.Crashes;
+using System;
+using System.Collections.Generic;
+using VirtualTracker.Enums;
 using VirtualTracker.Helpers;
 using VirtualTracker.Resources;
 using VirtualTracker.Services;
-using VirtualTracker.Services.Interfaces;
 using VirtualTracker.ViewModels;
-using VirtualTracker.ViewModels.Interfaces;
 using Xamarin.Forms;
 
 namespace VirtualTracker.Views
@@ -17,6 +19,45 @@ namespace VirtualTracker.Views
         public Support ()
         {
             InitializeComponent ();
+            supportViewModel = new SupportViewModel();
+            if (Device.RuntimePlatform == Device.iOS)
+            {
+                Padding = new Thickness(0, 20, 0, 0);
+                support.Padding = new Thickness(5, 0, 5, 0);
+                NavigationPage.SetHasNavigationBar(this, false);
+            }
+            this.BackgroundColor = Color.FromHex("#E8E7E7");
+        }
+
+        protected override async void OnAppearing()
+        {
+            base.OnAppearing();
+            supportViewModel = new SupportViewModel(Navigation);
+            BindableLayout.SetItemTemplate(stepList, new SupportStepTemplateSelector { StepTemplate = new DataTemplate(CreateSupportItemView), CardTemplate = new DataTemplate(CreateSupportCardView) });
+
+            try
+            {
+                supportViewModel.IsBusy = true;
+                await supportViewModel.LoadSupportData();
+                BindingContext = supportViewModel;
+                //Track Screenview Telemetry Event
+                var properties = new Dictionary<string, string> {
+                        {"ScreenName", "In Support Screen"}
+                    };
+                supportViewModel.TrackEvent(TelemetryEventName.Support, TelemetryAction.ScreenViewed, properties);
+            }
+            catch (Exception ex)
+            {
+                var properties = new Dictionary<string, string> {
+                        {"SupportView", "Binding Error"},
+                        { "CandidateNumber", AppUtilities.Candidate.CandidateNumber }
+                    };
+                Crashes.TrackError(ex, properties);
+            }
+            finally
+            {
+                supportViewModel.IsBusy = false;
+            }
         }
 
         private void InitializeComponent ()
@@ -43,6 +84,10 @@ namespace VirtualTracker.Views
             frameCycle.Setters.Add (new Setter { Property = Frame.HasShadowProperty, Value = false });
             frameCycle.Setters.Add (new Setter { Property = Layout.PaddingProperty, Value = OnPlatformValue (new Thickness (0), new Thickness (10)) });
             Resources.Add ("framecycle", frameCycle);
+
+            var awesomeLabel = new Style (typeof (Label));
+            awesomeLabel.Setters.Add (new Setter { Property = Label.FontFamilyProperty, Value = "FontAwesome" });
+            Resources.Add ("LableWithAwesomeBlack", awesomeLabel);
 
             var nullToVisibility = new NullToVisibilityConverter ();
             var converters = new ResourceDictionary ();
@@ -307,7 +352,7 @@ namespace VirtualTracker.Views
                 Spacing = 0
             };
             stepList.SetBinding (BindableLayout.ItemsSourceProperty, new Binding ("SupportData.Steps"));
-            BindableLayout.SetItemTemplate (stepList, new DataTemplate (LoadStepTemplate));
+            BindableLayout.SetItemTemplate (stepList, new DataTemplate (CreateSupportItemView));
             content.Children.Add (stepList);
 
             // Additional information

@@ -1,4 +1,6 @@
 using System.Runtime.CompilerServices;
+using System.Windows.Input;
+using Rg.Plugins.Popup.Services;
 using VirtualTracker.Common;
 using Xamarin.Forms;
 
@@ -9,5 +11,15 @@ namespace VirtualTracker.ViewModels
         public FirstTaskCompleteViewModel()
         {
         }
+
+        public FirstTaskCompleteViewModel(string message)
+        {
+            Message = message;
+            CloseCommand = new Command(async () => await PopupNavigation.Instance.PopAsync());
+        }
+
+        public string Message { get; }
+
+        public ICommand CloseCommand { get; }
     }
 }

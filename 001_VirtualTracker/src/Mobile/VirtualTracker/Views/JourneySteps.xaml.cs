@@ -1,5 +1,5 @@
 using System;
-using VirtualTracker.Models.Leg;
+using VirtualTracker.Models;
 using VirtualTracker.ViewModels;
 using SkiaSharp.Views.Forms;
 using Xamarin.Forms;
@@ -12,19 +12,18 @@ namespace VirtualTracker.Views
     {
         private JourneyViewModel vm;
 
-        public JourneySteps(JourneyViewModel vm)
+        public JourneySteps(JourneyViewModel vm) : this()
         {
-            InitializeComponent();
             this.AssignVM(vm);
         }
 
-        public BindableProperty SelectedStepProperty = BindableProperty.Create("SelectedStep", typeof(JourneyStep), typeof(JourneyViewModel.JourneyStepViewModel), null, BindingMode.TwoWay);
+        public BindableProperty SelectedStepProperty = BindableProperty.Create("SelectedStep", typeof(ChecklistStage), typeof(JourneyViewModel.JourneyStepViewModel), null, BindingMode.TwoWay);
 
-        public JourneyStep SelectedStep
+        public ChecklistStage SelectedStep
         {
             get
             {
-                return (JourneyStep)this.GetValue(SelectedStepProperty);
+                return (ChecklistStage)this.GetValue(SelectedStepProperty);
             }
             set
             {

@@ -8,8 +8,11 @@ namespace VirtualTracker.Views
 
 	public partial class Journey : global::Xamarin.Forms.ContentPage
 	{
-		private sealed partial class bg
+		internal sealed partial class bg
 		{
+			internal object[] parentValues;
+			internal JourneySteps root;
+
 			internal object LoadDataTemplate()
 			{
 				var root = new Grid

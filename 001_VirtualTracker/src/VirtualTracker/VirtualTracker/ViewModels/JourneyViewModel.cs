@@ -167,6 +167,12 @@ namespace VirtualTracker.ViewModels
 
         #region Properties  
 
+        public string RaceId { get; set; }
+
+        public class JourneyStepViewModel : BindableObject
+        {
+        }
+
         public ObservableCollection<ChecklistStage> ChecklistData
         {
             get

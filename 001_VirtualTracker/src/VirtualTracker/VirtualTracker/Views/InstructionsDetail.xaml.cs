@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Web;
+using VirtualTracker.Services;
 
 using Xamarin.Forms;
 
@@ -8,7 +10,6 @@ using VirtualTracker.Models;
 using VirtualTracker.Helpers;
 using Microsoft.AppCenter.Crashes;
 using VirtualTracker.Enums;
-using VirtualTracker.SignalRClient;
 using CoordinatorLayout.XamarinForms;
 using Xamarin.Essentials;
 
@@ -22,14 +23,45 @@ namespace VirtualTracker.Views
         public InstructionsDetail()
         {
             InitializeComponent();
+            BindingContext = this;
             NavigationPage.SetHasNavigationBar(this, false);
             screenDetailViewModel = new InstructionsDetailViewModel();
+
+            _coordinatorLayout.BackgroundColor = Color.FromHex("#3363aa");
+
+            var tapGestureRecognizer = new TapGestureRecognizer();
+            tapGestureRecognizer.NumberOfTapsRequired = 1;
+            tapGestureRecognizer.Tapped += WarningAlert_Tapped;
+
+            warningAlert.GestureRecognizers.Add(tapGestureRecognizer);
+            UseInstructionTemplates();
         }
 
 
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            Refresh();
+            if (screenDetailViewModel == null)
+            {
+                return;
+            }
+
+            try
+            {
+                var location = Shell.Current?.CurrentState?.Location?.OriginalString;
+                if (location != null && location.Contains("?"))
+                {
+                    var navigationParams = location.Split(new[] { '?' }, StringSplitOptions.RemoveEmptyEntries)[1];
+                    var additionalProperties = HttpUtility.ParseQueryString(navigationParams);
+
+                    screenDetailViewModel.GetInstructions(additionalProperties);
+                }
+            }
+            catch (Exception ex)
+            {
+                AppCenterLogger.TrackError(ex);
+            }
 
             try
             {
@@ -81,7 +113,6 @@ namespace VirtualTracker.Views
             {
                 screenDetailViewModel.IsBusy = false;
             }
-
         }
 
         async void TapGestureRecognizer_Tapped(object sender, EventArgs e)
@@ -104,7 +135,11 @@ namespace VirtualTracker.Views
         {
             //Passing URL to In App Browser
             //Passing Instruction title to In App Browser
-            TaskInstruction data = (TaskInstruction)((sender as Label).BindingContext);
+            if (!(((BindableObject)sender).BindingContext is TaskInstruction data))
+            {
+                TitleLink_Tapped(sender, e);
+                return;
+            }
             AppUtilities.InAppBrowserURL = data.TitleUrl;
             AppUtilities.InstructionTitle = data.Title;
             AppUtilities.EventName = TelemetryEventName.URLView;
@@ -116,6 +151,18 @@ namespace VirtualTracker.Views
             warningAlert.IsVisible = false;
             screenDetailViewModel.DueDateWarningAlert = false;
         }
+        private void UseInstructionTemplates()
+        {
+            Resources["instructionBaseTemplate"] = CreateInstructionBaseTemplate();
+            var selector = (InstructionDataTemplateSelector)Resources["instructionDataTemplateSelector"];
+            selector.InstructionCheckboxTemplate = new DataTemplate(LoadInstructionTemplate);
+            selector.InstructionCheckboxWithMapTemplate = (DataTemplate)Resources["tordarenInstructionsItem"];
+            selector.InstructionCheckboxWithFormTemplate = new DataTemplate(CreateInstructionItemView);
+            selector.InstructionInformationTemplate = CreateInstructionItemTemplate();
+            selector.InstructionLockTemplate = CreateLockedInstructionTemplate();
+            selector.InstructionContentTemplate = new DataTemplate(new InstructionItemTemplate { root = this }.LoadDataTemplate);
+        }
+
         protected override bool OnBackButtonPressed()
         {
             return true;
@@ -124,7 +171,17 @@ namespace VirtualTracker.Views
 
         async void CheckBox_CheckedChanged(object sender, CheckedChangedEventArgs e)
         {
-            if (screenDetailViewModel.IsDataLoaded == true)
+            var context = ((BindableObject)sender).BindingContext;
+            if (context is ScreeningInstructionResponse)
+            {
+                ScreeningInstruction_CheckedChanged(sender, e);
+                return;
+            }
+            if (context is InstructionStep)
+            {
+                InstructionStep_CheckedChanged(sender, e);
+            }
+            if (screenDetailViewModel?.IsDataLoaded == true)
             {
                 TaskInstruction data = (TaskInstruction)((sender as CheckBox).BindingContext);
                 await screenDetailViewModel.UpdateStatusCommandExecuted(data);

@@ -1,4 +1,5 @@
 using FFImageLoading.Svg.Forms;
+using VirtualTracker.Helpers;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -19,6 +20,10 @@ namespace VirtualTracker.Views
 				FontSize = 14
 			};
 			titleLabel.SetBinding(Label.TextProperty, "Title");
+			var detailTap = new TapGestureRecognizer();
+			detailTap.SetBinding(TapGestureRecognizer.CommandProperty, new Binding("BindingContext.DetailCommand", source: this));
+			detailTap.SetBinding(TapGestureRecognizer.CommandParameterProperty, ".");
+			titleLabel.GestureRecognizers.Add(detailTap);
 
 			var moreTap = new TapGestureRecognizer();
 			moreTap.SetBinding(TapGestureRecognizer.CommandProperty, new Binding("BindingContext.MoreCommand", source: this));
@@ -128,6 +133,36 @@ namespace VirtualTracker.Views
 			rootLayout.Children.Add(contentLayout);
 			rootLayout.Children.Add(separator);
 			return rootLayout;
+		}
+
+		private View CreateContactItemView()
+		{
+			var titleLabel = new Label { FontAttributes = FontAttributes.Bold, FontSize = 14, TextColor = Color.FromHex("#002454") };
+			titleLabel.SetBinding(Label.TextProperty, "Title");
+
+			var phoneLabel = new Label { FontSize = 14 };
+			phoneLabel.SetBinding(Label.TextProperty, "Phone");
+			phoneLabel.SetBinding(VisualElement.IsVisibleProperty, new Binding("Phone", converter: (IValueConverter)LookupResource("NullToVisibilityConverter")));
+			var callTap = new TapGestureRecognizer();
+			callTap.SetBinding(TapGestureRecognizer.CommandProperty, new Binding("BindingContext.PhoneCall", source: this));
+			callTap.SetBinding(TapGestureRecognizer.CommandParameterProperty, "Phone");
+			phoneLabel.GestureRecognizers.Add(callTap);
+
+			var emailLabel = new Label { FontSize = 14 };
+			emailLabel.SetBinding(Label.TextProperty, "Email");
+			emailLabel.SetBinding(VisualElement.IsVisibleProperty, new Binding("Email", converter: (IValueConverter)LookupResource("NullToVisibilityConverter")));
+			var emailTap = new TapGestureRecognizer();
+			emailTap.SetBinding(TapGestureRecognizer.CommandProperty, new Binding("BindingContext.EmailCommand", source: this));
+			emailTap.SetBinding(TapGestureRecognizer.CommandParameterProperty, ".");
+			emailLabel.GestureRecognizers.Add(emailTap);
+
+			var websiteLabel = new HyperlinkLabel { FontSize = 14, EventName = "Support" };
+			websiteLabel.SetBinding(Label.TextProperty, "Website");
+			websiteLabel.SetBinding(HyperlinkLabel.UrlProperty, "Website");
+			websiteLabel.SetBinding(HyperlinkLabel.TitleProperty, "Title");
+			websiteLabel.SetBinding(VisualElement.IsVisibleProperty, new Binding("Website", converter: (IValueConverter)LookupResource("NullToVisibilityConverter")));
+
+			return new StackLayout { Padding = new Thickness(0, 0, 0, 10), Children = { titleLabel, phoneLabel, emailLabel, websiteLabel } };
 		}
 
 		private object LookupResource(string key)

@@ -4,9 +4,7 @@ using System.Collections.Generic;
 using VirtualTracker.Enums;
 using VirtualTracker.Helpers;
 using VirtualTracker.Models;
-using VirtualTracker.Models.Responses;
 using VirtualTracker.ViewModels;
-using VirtualTracker.Views.Popups;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -60,7 +58,7 @@ namespace VirtualTracker.Views
         private async void TapGestureRecognizer_FacilityAccess(object sender, EventArgs e)
         {
             var svg = sender as SvgCachedImage;
-            var facility = svg.BindingContext as Facility;
+            var facility = svg.BindingContext as Location;
             await Shell.Current.Navigation.PushAsync(new FacilityAccessPage(facility), false);
         }
 

@@ -1,11 +1,9 @@
 using System.Linq;
 using VirtualTrackerShared.DataContracts.InstructionSetUp;
 using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
 
 namespace VirtualTracker.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class InstructionsDetail : ContentPage
     {
         public InstructionsDetail(Instruction item)
@@ -13,11 +11,8 @@ namespace VirtualTracker.Views
             InitializeComponent();
             PropertyLayout.ItemsSource = item.Properties.Where(e => e != null && e.Operator == null && e.Value.Trim() != "");
             OperatorLayout.ItemsSource = item.Properties.Where(e => e != null && e.Operator != null);
-        }
-
-        public InstructionsDetail()
-        {
-            InitializeComponent();
+            PropertySection.IsVisible = true;
+            BindingContextChanged += ContentPage_BindingContextChanged;
         }
 
         private void ContentPage_BindingContextChanged(object sender, System.EventArgs e)

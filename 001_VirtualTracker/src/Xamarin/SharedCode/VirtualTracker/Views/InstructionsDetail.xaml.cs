@@ -16,26 +16,7 @@ namespace VirtualTracker.Views
 {
     public partial class InstructionsDetail : ContentPage
     {
-        public InstructionsDetail()
-        {
-            InitializeComponent();
-            
-            _coordinatorLayout.BackgroundColor = Color.FromHex("#3363aa");
-
-            var tapGestureRecognizer = new TapGestureRecognizer();
-            tapGestureRecognizer.NumberOfTapsRequired = 1;
-            tapGestureRecognizer.Tapped += TapGestureRecognizer_Tapped;
-            
-            warningAlert.GestureRecognizers.Add(tapGestureRecognizer);
-        }
-
-        protected override void OnAppearing()
-        {
-            base.OnAppearing();
-            Refresh();    
-        }
-
-        private async void TapGestureRecognizer_Tapped(object sender, EventArgs e)
+        private async void WarningAlert_Tapped(object sender, EventArgs e)
         {
 
             var vc = (InstructionsDetailViewModel)BindingContext;
@@ -56,10 +37,6 @@ namespace VirtualTracker.Views
             });
         }
 
-        private void SwipeGestureRecognizer_Swiped(object sender, SwipeEndedEventArgs e)
-        {
-        }
-        
         public async void RefreshCurrentPage()
         {
             await ChangePageAsync(this);
@@ -75,11 +52,7 @@ namespace VirtualTracker.Views
             _coordinatorLayout.UpdateTopView(TopLabel, MainLabel);
         }
 
-        void _coordinatorLayout_ExpansionEventHandler(object sender, ExpansionEventArgs e)
-        {
-        }
-
-        void _coordinatorLayout_ScrollEventHandler(object sender, ScrollEventArgs e)
+        void _coordinatorLayout_ScrollTitleHandler(object sender, ScrollEventArgs e)
         {
             if (_coordinatorLayout.State == CoordinatorLayoutState.Expanded || _coordinatorLayout.State == CoordinatorLayoutState.Expanding)
             {

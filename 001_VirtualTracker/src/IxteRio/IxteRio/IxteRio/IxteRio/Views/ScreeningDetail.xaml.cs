@@ -4,24 +4,58 @@ using VirtualTracker.Enums;
 using VirtualTracker.Models;
 using VirtualTracker.ViewModels;
 using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
+using Microsoft.AppCenter.Crashes;
+using VirtualTracker.Helpers;
 
 namespace VirtualTracker.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ScreeningDetail : ContentPage
     {
-        private ScreenDetailViewModel screenDetailViewModel;
+        private InstructionsDetailViewModel screenDetailViewModel;
         public ScreeningDetail()
         {
             InitializeComponent();
-            screenDetailViewModel = new ScreenDetailViewModel();
+            screenDetailViewModel = new InstructionsDetailViewModel();
         }
         protected async override void OnAppearing()
         {
             base.OnAppearing();
             await screenDetailViewModel.ScreenDetailsViewAppearing();
-           
+            try
+            {
+                screenDetailViewModel.IsBusy = true; // showing the busy indicator
+
+                //Binding with view model
+                await screenDetailViewModel.BindInstructionsToView();
+                BindingContext = this.screenDetailViewModel;
+                screenDetailViewModel.IsDataLoaded = true; // has the data been loaded
+
+                var telemetryProperties = new Dictionary<string, string> // Telemetry properties
+                {
+                    { "TaskId", screenDetailViewModel.CurrentTask?.Id.ToString() },
+                    { "TaskName", screenDetailViewModel.CurrentTask?.Name }
+                };
+
+                // Track the view of the screening details
+                screenDetailViewModel.TrackEvent(TelemetryEventName.Task, TelemetryAction.TaskInstructionsViewed, telemetryProperties);
+            }
+            catch (Exception e)
+            {
+                screenDetailViewModel.AlertMessage();              
+                var properties = new Dictionary<string, string>
+                {
+                    { "ProfileView", "Binding Error" },
+                    {"CandidateNumber", AppUtilities.Candidate.CandidateNumber}
+
+                };
+
+                Crashes.TrackError(e, properties); // Track any errors
+            }
+            finally
+            {
+                screenDetailViewModel.IsBusy = false; // no longer show the busy indicator
+            }
+
         }
         protected override void OnDisappearing()
         {
@@ -53,7 +87,7 @@ namespace VirtualTracker.Views
             }
             else if (Device.RuntimePlatform == Device.Android)
             {
-                uri = "http://maps.google.com/?daddr=San+Francisco,+CA&saddr=Mountain+View";
+                uri = "http://maps.google.com/?daddr=" + Uri.EscapeDataString(screenDetailViewModel.Address ?? "San Francisco, CA") + "&saddr=Mountain+View";
             }
             Device.OpenUri(new Uri(uri));
         }

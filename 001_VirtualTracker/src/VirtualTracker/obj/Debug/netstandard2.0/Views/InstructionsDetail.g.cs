@@ -6,6 +6,8 @@ namespace VirtualTracker.Views
     {
         private sealed partial class InstructionItemTemplate
         {
+            internal InstructionsDetail root;
+
             internal object LoadDataTemplate()
             {
                 var grid = new Grid
@@ -96,6 +98,16 @@ namespace VirtualTracker.Views
                 if (root.Resources != null && root.Resources.TryGetValue(key, out var value))
                     return (ControlTemplate)value;
                 return (ControlTemplate)Application.Current.Resources[key];
+            }
+        }
+
+        private sealed class CheckboxItemTemplate
+        {
+            internal InstructionsDetail root;
+
+            internal object LoadDataTemplate()
+            {
+                return root.CreateControllerItemTemplate().CreateContent();
             }
         }
     }

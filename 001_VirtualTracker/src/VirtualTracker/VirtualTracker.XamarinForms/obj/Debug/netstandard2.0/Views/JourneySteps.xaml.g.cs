@@ -97,7 +97,7 @@ namespace VirtualTracker.Views {
             carouselView.SetBinding(CarouselView.CurrentItemChangedCommandParameterProperty, new Binding("CurrentItem", source: RelativeBindingSource.Self));
             carouselView.HorizontalOptions = LayoutOptions.Start;
             carouselView.ItemsLayout = new LinearItemsLayout(ItemsLayoutOrientation.Horizontal);
-            var stageTemplateLoader = new bi();
+            var stageTemplateLoader = new Journey.StageTemplate();
             var stageTemplate = new DataTemplate(stageTemplateLoader.LoadDataTemplate);
             stageTemplateLoader.parentValues = new object[] {
                 stageTemplate,
@@ -111,6 +111,7 @@ namespace VirtualTracker.Views {
                 this };
             stageTemplateLoader.root = this;
             carouselView.ItemTemplate = stageTemplate;
+            stepsList = carouselView;
             carouselContainer.Content = carouselView;
             primaryGrid.Children.Add(carouselContainer);
 
@@ -266,7 +267,7 @@ namespace VirtualTracker.Views {
             Grid.SetRow(checklistScrollView, 4);
             var journeyTasksLayout = new StackLayout();
             journeyTasksLayout.SetBinding(BindableLayout.ItemsSourceProperty, new Binding("JourneyTasks"));
-            var taskTemplateLoader = new bj();
+            var taskTemplateLoader = new Journey.bg();
             var taskTemplate = new DataTemplate(taskTemplateLoader.LoadDataTemplate);
             taskTemplateLoader.parentValues = new object[] {
                 taskTemplate,

@@ -1,8 +1,0 @@
-using Xamarin.Forms;
-
-namespace VirtualTracker.Views
-{
-    public partial class Journey : ContentPage
-    {
-    }
-}

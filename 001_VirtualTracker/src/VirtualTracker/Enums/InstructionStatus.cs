@@ -1,0 +1,8 @@
+namespace VirtualTracker.Constants
+{
+    public enum InstructionStatus
+    {
+        NotCompleted,
+        Completed
+    }
+}

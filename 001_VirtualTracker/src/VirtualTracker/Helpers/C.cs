@@ -1,0 +1,7 @@
+namespace VirtualTracker.Services
+{
+    public static class C
+    {
+        public const string RefreshInstructions = "RefreshInstructions";
+    }
+}

@@ -1,0 +1,8 @@
+using Xamarin.Forms.Maps;
+
+namespace VirtualTracker.Helpers
+{
+    public class MapView : Map
+    {
+    }
+}

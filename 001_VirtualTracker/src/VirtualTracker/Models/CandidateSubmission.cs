@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace VirtualTracker.Models
+{
+    public class CandidateSubmission
+    {
+        public List<ScreeningInstructionResponse> ScreeningInstructions { get; set; } = new List<ScreeningInstructionResponse>();
+    }
+}

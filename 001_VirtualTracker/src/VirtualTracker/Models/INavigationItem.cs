@@ -1,0 +1,7 @@
+namespace VirtualTracker.Interfaces
+{
+    public interface INavigationItem
+    {
+        string Title { get; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace VirtualTracker.Models
+{
+    public static class Status
+    {
+        public const string Completed = "Complete";
+        public const string Open = "Open";
+    }
+}

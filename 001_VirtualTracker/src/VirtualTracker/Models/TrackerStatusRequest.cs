@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace VirtualTracker.API.Model
+{
+    public class TrackerStatusRequest
+    {
+        public List<int> Controllers { get; set; }
+        public bool Reset { get; set; }
+    }
+}
