@@ -126,7 +126,7 @@ namespace VirtualTracker.Device
                 case "open":
                     if (Shell.Current == null)
                         throw new PhoneError("no Shell to open " + rest);
-                    Open(rest);
+                    Await(Shell.Current.GoToAsync(rest));
                     break;
                 case "network":
                     if (rest != "on" && rest != "off")
@@ -156,6 +156,8 @@ namespace VirtualTracker.Device
         {
             if (target.Length == 0)
                 throw new PhoneError("which element? give its number or its text");
+            if (target == "<-")
+                return Screen.Numbered.OfType<UpButton>().FirstOrDefault() ?? throw new PhoneError("no back arrow on the screen");
             if (int.TryParse(target, out var n))
             {
                 if (n < 1 || n > Screen.Numbered.Count)
@@ -193,6 +195,12 @@ namespace VirtualTracker.Device
                 case InputView input:
                     input.Focus();
                     return;
+                case UpButton up:
+                    if (up.Page.Parent is NavigationPage np)
+                        Await(np.PopAsync());
+                    else
+                        Await(Shell.Current.GoToAsync(".."));
+                    return;
             }
             if (!Host.Tap((Element)target))
                 throw new PhoneError("nothing happens");
@@ -218,6 +226,8 @@ namespace VirtualTracker.Device
             var target = Find(Unquote(rest), e => !(e is ShellSection) && !Host.IsTappable((Element)e) || Host.IsSwipeable((Element)e));
             if (target is CarouselView.FormsPlugin.Abstractions.CarouselViewControl cc)
             {
+                if (!cc.IsSwipeEnabled)
+                    throw new PhoneError("this carousel does not swipe");
                 var position = cc.Position + (direction == SwipeDirection.Left || direction == SwipeDirection.Up ? 1 : -1);
                 if (position < 0 || position >= (cc.ItemsSource?.Cast<object>().Count() ?? 0))
                     throw new PhoneError("no more slides that way");
@@ -260,11 +270,11 @@ namespace VirtualTracker.Device
             Host.Click(found);
         }
 
-        async void Open(string route)
+        async void Await(System.Threading.Tasks.Task task)
         {
             try
             {
-                await Shell.Current.GoToAsync(route);
+                await task;
             }
             catch (Exception e)
             {

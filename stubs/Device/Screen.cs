@@ -14,6 +14,12 @@ using FormsCarousel = Xamarin.Forms.CarouselView;
 
 namespace VirtualTracker.Device
 {
+    // The navigation bar's back arrow of a pushed page.
+    public class UpButton
+    {
+        public Page Page;
+    }
+
     public class Screen
     {
         readonly StringBuilder text = new StringBuilder();
@@ -57,7 +63,7 @@ namespace VirtualTracker.Device
                 text.AppendLine("== (no page)");
                 return text.ToString();
             }
-            text.AppendLine($"== {page.GetType().Name} {Quote(page.Title)}");
+            text.AppendLine($"== {page.GetType().Name} {Quote(page.Title ?? "")}");
             foreach (var alert in Host.Alerts.AsEnumerable().Reverse())
             {
                 var buttons = string.Join(" ", alert.AllButtons.Select(b => "<" + b + ">"));
@@ -78,6 +84,7 @@ namespace VirtualTracker.Device
             foreach (var toast in UserDialogs.TakeToasts())
                 text.AppendLine($"## Toast {Quote(toast)}");
             TabBar(page);
+            NavBar(page);
             WalkChildren(page, 1);
             return text.ToString();
         }
@@ -101,6 +108,20 @@ namespace VirtualTracker.Device
             if (native != null)
                 line.Append($" {{{native}}}");
             text.AppendLine(line.ToString());
+        }
+
+        void NavBar(Page page)
+        {
+            bool arrow;
+            if (page.Parent is NavigationPage np)
+                arrow = np.CurrentPage != np.RootPage && NavigationPage.GetHasNavigationBar(page);
+            else
+                arrow = page.Parent is ShellContent && Shell.GetNavBarIsVisible(page) && page.Navigation.NavigationStack.Count > 1
+                    && page == page.Navigation.NavigationStack.Last();
+            if (!arrow)
+                return;
+            Numbered.Add(new UpButton { Page = page });
+            text.AppendLine($"NavBar: [{Numbered.Count}] \"<-\"");
         }
 
         static bool IsIn(Element e, Element ancestor)
@@ -131,6 +152,8 @@ namespace VirtualTracker.Device
                 return;
             var own = Text(e);
             var usable = Usable(e);
+            if (e is Label && own.Length == 0 && !usable)
+                return;
             bool plain = own == null && e.GetType().Namespace == typeof(View).Namespace && (e is Layout || e is Cell);
             if (!plain || usable)
             {
@@ -169,7 +192,7 @@ namespace VirtualTracker.Device
         static bool IsItem(Element e) => (e.Parent is SelectableItemsView s && s.SelectionMode != SelectionMode.None) || e.Parent is ListView;
 
         public static bool Usable(Element e)
-            => Host.IsTappable(e) || Host.IsSwipeable(e) || e is InputView || e is RefreshView || e is CarouselViewControl
+            => Host.IsTappable(e) || Host.IsSwipeable(e) || e is InputView || e is RefreshView || (e is CarouselViewControl cc && cc.IsSwipeEnabled)
                 || (e is ListView lv && lv.IsPullToRefreshEnabled);
 
         // The element's own text: a label's, a button's, an entry's, a span's.

@@ -19,6 +19,11 @@ namespace VirtualTracker.Views
 
             AssignLocalizedText();
             AssignLocalizedUrlText();
+            WatchSections(viewModel);
+        }
+
+        private void WatchSections(InstructionsDetailViewModel viewModel)
+        {
             viewModel.PropertyChanged += (sender, e) =>
             {
                 if (e.PropertyName == nameof(viewModel.Attachments) && viewModel.Attachments.Any())

@@ -129,6 +129,7 @@ namespace Android.Webkit
 
     public class WebViewClient
     {
+        [Obsolete("deprecated")]
         public virtual bool ShouldOverrideUrlLoading(WebView view, string url) => false;
 
         public virtual void OnPageStarted(WebView view, string url, Android.Graphics.Bitmap favicon)

@@ -6,7 +6,7 @@ namespace Acr.UserDialogs
 {
     public interface IProgressDialog : IDisposable
     {
-        string Title { get; set; }
+        string Title { get; }
 
         bool IsShowing { get; }
 
@@ -34,10 +34,8 @@ namespace Acr.UserDialogs
 
         public static IUserDialogs Instance { get; set; } = new UserDialogs();
 
-        // Text of the loading dialog on screen, null when none is shown.
         public static string LoadingText => shown?.Title;
 
-        // Toasts shown since the phone last took them.
         public static IList<string> TakeToasts()
         {
             lock (toasts)
@@ -78,18 +76,12 @@ namespace Acr.UserDialogs
 
         class ProgressDialog : IProgressDialog
         {
-            string title;
-
             public ProgressDialog(string title)
             {
-                this.title = title ?? "Loading";
+                Title = title ?? "Loading";
             }
 
-            public string Title
-            {
-                get => title;
-                set => title = value ?? "Loading";
-            }
+            public string Title { get; }
 
             public bool IsShowing => shown == this;
 

@@ -70,7 +70,6 @@ namespace CoordinatorLayout.XamarinForms
 
         public CoordinatorLayoutState State => InitialExpansionState;
 
-        // As the page's own scroll handler: the bar's label repeats the header while expanded, empty when collapsed.
         public void UpdateTopView(Label topLabel, Label mainLabel)
         {
             var expanded = State == CoordinatorLayoutState.Expanded || State == CoordinatorLayoutState.Expanding;

@@ -5,24 +5,11 @@ namespace FFImageLoading.Forms
 {
     public class CachedImage : Image
     {
-        public static readonly BindableProperty DownsampleWidthProperty = BindableProperty.Create(nameof(DownsampleWidth), typeof(double), typeof(CachedImage), 0d);
+        public double DownsampleWidth { get; set; }
 
-        public static readonly BindableProperty DownsampleHeightProperty = BindableProperty.Create(nameof(DownsampleHeight), typeof(double), typeof(CachedImage), 0d);
-
-        public double DownsampleWidth
-        {
-            get => (double)GetValue(DownsampleWidthProperty);
-            set => SetValue(DownsampleWidthProperty, value);
-        }
-
-        public double DownsampleHeight
-        {
-            get => (double)GetValue(DownsampleHeightProperty);
-            set => SetValue(DownsampleHeightProperty, value);
-        }
+        public double DownsampleHeight { get; set; }
     }
 
-    // Turns "resource://Assembly.Folder.file.svg", a URL or a file name into an image source, as Forms does for Image.Source.
     public class ImageSourceConverter : TypeConverter
     {
         public override object ConvertFromInvariantString(string value)
@@ -41,7 +28,6 @@ namespace FFImageLoading.Svg.Forms
 
 namespace FFImageLoading.Transformations
 {
-    // Tints an image; kept as data (nothing is drawn).
     public class TintTransformation
     {
         public string HexColor { get; set; }

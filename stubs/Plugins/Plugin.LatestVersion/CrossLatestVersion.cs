@@ -20,7 +20,6 @@ namespace Plugin.LatestVersion
     {
         public static ILatestVersion Current { get; } = new StoreVersionChecker();
 
-        // Plumbing: the app's own version and the one the store offers (null: VIRTUALTRACKER_STORE_VERSION, else installed).
         public static string InstalledVersion { get; set; } = "1.0.0";
 
         public static string StoreVersion { get; set; }

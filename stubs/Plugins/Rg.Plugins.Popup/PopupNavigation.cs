@@ -81,7 +81,6 @@ namespace Rg.Plugins.Popup
 {
     public static class Popup
     {
-        // Android's back button: the top popup handles it (or is popped); true when there was one, else backPressedHandler runs.
         public static bool SendBackPressed(Action backPressedHandler = null)
         {
             var top = PopupNavigation.Instance.PopupStack.LastOrDefault();

@@ -35,7 +35,6 @@ namespace SkiaSharp.Views.Forms
 
         public event EventHandler<SKPaintSurfaceEventArgs> PaintSurface;
 
-        // Size of the last painted surface; empty until painted.
         public SKSize CanvasSize { get; private set; }
 
         public void InvalidateSurface()
@@ -43,7 +42,6 @@ namespace SkiaSharp.Views.Forms
             Paint();
         }
 
-        // Plumbing for the phone: the view is on screen; paints it if it has not been painted yet.
         public void SendShown()
         {
             if (CanvasSize.IsEmpty)

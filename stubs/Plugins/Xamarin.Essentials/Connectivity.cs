@@ -30,7 +30,6 @@ namespace Xamarin.Essentials
 
         public static event EventHandler<ConnectivityChangedEventArgs> ConnectivityChanged;
 
-        // Plumbing for the phone (`network on|off`) and tests.
         public static void SetNetworkAccess(NetworkAccess value)
         {
             if (access == value)

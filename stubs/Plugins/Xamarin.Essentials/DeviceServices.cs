@@ -28,7 +28,6 @@ namespace Xamarin.Essentials
         {
             if (uri == null)
                 throw new ArgumentNullException(nameof(uri));
-            // Android hands geo: links to the maps app.
             Phone.Print(uri.Scheme == "geo" ? "maps" : "launcher", uri.OriginalString);
             return Task.CompletedTask;
         }

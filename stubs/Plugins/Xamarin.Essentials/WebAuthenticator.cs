@@ -31,7 +31,6 @@ namespace Xamarin.Essentials
         static TaskCompletionSource<WebAuthenticatorResult> pending;
         static Uri pendingCallback;
 
-        // Set by the Android platform stand-in: launches the activity registered for the URL's scheme; true when it did.
         public static Func<Uri, bool> CallbackLauncher { get; set; }
 
         public static Task<WebAuthenticatorResult> AuthenticateAsync(Uri url, Uri callbackUrl)
@@ -43,7 +42,6 @@ namespace Xamarin.Essentials
             var source = new TaskCompletionSource<WebAuthenticatorResult>(TaskCreationOptions.RunContinuationsAsynchronously);
             lock (gate)
             {
-                // A sign-in left open in the browser is abandoned (never completes).
                 pending = source;
                 pendingCallback = callbackUrl;
             }
@@ -85,7 +83,6 @@ namespace Xamarin.Essentials
                             var status = (int)response.StatusCode;
                             if (status < 300 || status >= 400 || response.Headers.Location == null)
                             {
-                                // A page the user would have to act on: the browser stays open on it.
                                 if (current != url)
                                     Console.Out.WriteLine(">> browser: " + current.AbsoluteUri);
                                 return;

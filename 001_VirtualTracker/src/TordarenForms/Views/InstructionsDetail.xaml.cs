@@ -48,7 +48,7 @@ namespace VirtualTracker.Views
         {
             if (checkBox != null)
             {
-                var instructions = AppUtilities.Candidate.UserSubmission.ScreeningInstructions;
+                var instructions = new CandidateSubmission().ScreeningInstructions;
 
                 var instructionToUpdate = instructions.Find(x => x.Id == instruction.Id);
 
@@ -65,7 +65,7 @@ namespace VirtualTracker.Views
                     instruction.Status = (int)InstructionStatus.NotCompleted;
                 }
 
-                AppUtilities.Candidate.UserSubmission.ScreeningInstructions[index] = instruction;
+                new CandidateSubmission().ScreeningInstructions[index] = instruction;
            }
         }
     }

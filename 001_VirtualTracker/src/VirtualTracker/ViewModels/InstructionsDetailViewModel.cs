@@ -706,6 +706,13 @@ namespace VirtualTracker.ViewModels
                 AttachmentLinkClickCommand.Execute(instruction);
             else if (instruction.IsDescriptionUrlVisible)
                 DescriptionLinkClickCommand.Execute(instruction.DescriptionUrl);
+            else if (!string.IsNullOrWhiteSpace(instruction.TitleUrl))
+            {
+                AppUtilities.InAppBrowserURL = instruction.TitleUrl;
+                AppUtilities.InstructionTitle = instruction.Title;
+                AppUtilities.EventName = TelemetryEventName.URLView;
+                Shell.Current.GoToAsync("InAppBrowser");
+            }
             else
                 MoreCommandExecuted(instruction);
         });

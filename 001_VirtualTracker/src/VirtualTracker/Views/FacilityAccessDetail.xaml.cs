@@ -17,6 +17,7 @@ namespace VirtualTracker.Views
         {
             InitializeComponent();
             viewModel = new FacilityAccessViewModel();
+            OnPropertyChanged(nameof(LocationCommand));
             BindingContext = facilityAccess;
         }
         protected override async void OnAppearing()

@@ -35,6 +35,8 @@ namespace VirtualTracker.Views
 
             warningAlert.GestureRecognizers.Add(tapGestureRecognizer);
             UseInstructionTemplates();
+            WatchSections(screenDetailViewModel);
+            AssignLocalizedText();
         }
 
 
@@ -184,6 +186,7 @@ namespace VirtualTracker.Views
             if (screenDetailViewModel?.IsDataLoaded == true)
             {
                 TaskInstruction data = (TaskInstruction)((sender as CheckBox).BindingContext);
+                data.InstructionStatus = e.Value;
                 await screenDetailViewModel.UpdateStatusCommandExecuted(data);
             }
         }

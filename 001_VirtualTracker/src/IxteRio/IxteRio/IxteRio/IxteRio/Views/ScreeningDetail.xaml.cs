@@ -73,6 +73,7 @@ namespace VirtualTracker.Views
             {
                 var checkBox = sender as CheckBox;
                 var taskInstruction = (TaskInstruction)checkBox.BindingContext;
+                taskInstruction.InstructionStatus = e.Value;
                 await screenDetailViewModel.UpdateStatusCommandExecuted(taskInstruction);
             }
 
