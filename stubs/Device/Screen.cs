@@ -1,6 +1,5 @@
 // The phone's screen: prints the visible page as text (alerts, popups and dialogs on top) and numbers what can be used.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -91,7 +90,7 @@ namespace VirtualTracker.Device
 
         void TabBar(Page page)
         {
-            var shell = page.Parent as Shell ?? Shell.Current;
+            var shell = Shell.Current;
             if (shell == null || !Shell.GetTabBarIsVisible(page) || shell.CurrentItem == null || !IsIn(page, shell))
                 return;
             var line = new StringBuilder("Tabs:");
@@ -116,8 +115,7 @@ namespace VirtualTracker.Device
             if (page.Parent is NavigationPage np)
                 arrow = np.CurrentPage != np.RootPage && NavigationPage.GetHasNavigationBar(page);
             else
-                arrow = page.Parent is ShellContent && Shell.GetNavBarIsVisible(page) && page.Navigation.NavigationStack.Count > 1
-                    && page == page.Navigation.NavigationStack.Last();
+                arrow = page.Parent is ShellSection && Shell.GetNavBarIsVisible(page);
             if (!arrow)
                 return;
             Numbered.Add(new UpButton { Page = page });
@@ -146,7 +144,7 @@ namespace VirtualTracker.Device
 
         void Walk(Element e, int depth)
         {
-            if (e is VisualElement ve && !ve.IsVisible || e is BaseShellItem || e is Page)
+            if (e is VisualElement ve && !ve.IsVisible || e is SwipeItem si && !si.IsVisible || e is BaseShellItem || e is Page)
                 return;
             if (!(e is VisualElement || e is MenuItem || e is Cell || e is SwipeItem))
                 return;
@@ -237,6 +235,8 @@ namespace VirtualTracker.Device
                     return $"{type} {cv.Position + 1}/{cv.RealizedItems.Count}";
                 case CarouselViewControl cc:
                     return $"{type} {cc.Position + 1}/{cc.ItemsSource?.Cast<object>().Count() ?? 0}";
+                case Xamarin.Forms.Maps.Map map:
+                    return $"{type} {map.VisibleRegion}" + string.Concat(map.Pins.Select(p => $"; pin {Quote(p.Label)} {Quote(p.Address)} {p.Position}"));
                 case RefreshView rv:
                     return rv.IsRefreshing ? $"{type} refreshing" : type;
                 case WebView wv:

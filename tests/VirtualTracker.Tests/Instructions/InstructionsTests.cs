@@ -1,13 +1,22 @@
 // Issue 7: task instructions (InstructionsDetail, ScreeningDetail), attachments, links, the health-screening map and the variants
 // (jobs 10-13, 27-32, 35), driven on the phone against the in-process Server.
 using System;
+using System.Collections.Specialized;
+using System.IO;
 using System.Linq;
+using System.Reflection;
+using Acr.UserDialogs;
+using VirtualTracker.API.Model;
+using VirtualTracker.API.Responses;
+using VirtualTracker.Controls;
 using VirtualTracker.Helpers;
+using VirtualTracker.Models;
+using VirtualTracker.Server;
 using VirtualTracker.Tests.Infrastructure;
+using VirtualTracker.ViewModels;
 using VirtualTracker.Views;
 using Xamarin.Forms;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace VirtualTracker.Tests.Instructions
 {
@@ -16,30 +25,259 @@ namespace VirtualTracker.Tests.Instructions
     {
         private readonly ServerFixture server;
         private readonly AppDriver app;
-        private readonly ITestOutputHelper output;
 
-        public InstructionsTests(ServerFixture server, ITestOutputHelper output)
+        public InstructionsTests(ServerFixture server)
         {
             this.server = server;
-            this.output = output;
             app = new AppDriver(server);
         }
 
         public void Dispose() => app.Dispose();
 
-        private string OpenTask(string taskName)
+        // The Journey tab's task → ScreeningDetail (the app's own opener).
+        private string OpenScreening(string taskName, bool secondStep = false)
         {
             app.Store("logincount", "1");
-            app.Launch();
-            app.Tap("Sign in");
+            if (app.Launch().Contains("Sign in"))
+                app.Tap("Sign in");
+            if (secondStep)
+                app.Do(() => Host.Descendants(app.Page).OfType<Xamarin.Forms.CarouselView>().First().Position = 1);
             return app.Tap(taskName);
         }
 
-        [Fact]
-        public void Scratch()
+        // The same task on InstructionsDetail, pushed as TasksList does.
+        private string OpenInstructions(string taskName, bool secondStep = false)
         {
-            OpenTask("Review Offer Letter");
-            output.WriteLine(app.Do(() => Shell.Current.Navigation.PushAsync(new InstructionsDetail())));
+            OpenScreening(taskName, secondStep);
+            return app.Do(() => Shell.Current.Navigation.PushAsync(new InstructionsDetail()));
+        }
+
+        private string ServerStatus(long instructionId)
+        {
+            lock (server.Store.Sync)
+                return (string)server.Store.Steps.SelectMany(server.Store.Tasks).SelectMany(server.Store.Instructions)
+                    .First(i => DataStore.Id(i, "InstructionId") == instructionId)["Status"];
+        }
+
+        private CheckBox Box(long instructionId) => Host.Descendants(app.Page).OfType<CheckBox>()
+            .First(c => (c.BindingContext as TaskInstruction)?.InstructionId == instructionId);
+
+        private T Shown<T>(Func<T, bool> match = null) where T : Element =>
+            Host.Descendants(app.Page).OfType<T>().First(e => match == null || match(e));
+
+        private static string Number(string screen, string text) =>
+            screen.Split('\n').First(l => l.Contains(text) && l.Contains("[")).Split('[')[1].Split(']')[0];
+
+        private static string Output(Action action)
+        {
+            var old = Console.Out;
+            var text = new StringWriter();
+            Console.SetOut(text);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Console.SetOut(old);
+            }
+            return text.ToString();
+        }
+
+        [Fact]
+        public void Job10_InstructionsShowTaskAndCheckingPutsStatusWithFirstTaskPopup()
+        {
+            var screen = OpenInstructions("Review Offer Letter");
+            Assert.IsType<InstructionsDetail>(app.Page);
+            Assert.Contains("\"Review Offer Letter\"", screen);
+            Assert.Contains("Due on Dec", screen);
+            Assert.Contains("\"Read your offer letter and the benefits overview.\"", screen);
+            Assert.Contains("info_icon.svg", screen);
+            var notifications = server.Store.Notifications.Count;
+
+            screen = app.Tap(Box(1001));
+            Assert.Equal("Complete", ServerStatus(1001));
+            Assert.Contains("Congratulations! You have completed your first task.", screen);
+            Assert.Equal(notifications + 1, server.Store.Notifications.Count);
+            app.Tap("Continue");
+
+            app.Tap(Box(1001));
+            Assert.Equal("Open", ServerStatus(1001));
+        }
+
+        [Fact]
+        public void Job10_DueDateWarningClosesBySwipeOrTap()
+        {
+            OpenInstructions("Review Offer Letter");
+            Assert.True(((StackLayout)app.Page.FindByName("warningAlert")).IsVisible);
+            app.Run("swipe " + Number(app.ScreenText(), "SwipeView"));
+            Assert.DoesNotContain("is approaching", app.ScreenText());
+
+            OpenScreening("Review Offer Letter");
+            Assert.Contains("is approaching", app.ScreenText());
+            var detail = new InstructionsDetail();
+            app.Do(() => Shell.Current.Navigation.PushAsync(detail));
+            var alert = (StackLayout)detail.FindByName("warningAlert");
+            var screen = app.Tap(alert);
+            Assert.DoesNotContain("is approaching", screen);
+        }
+
+        [Fact]
+        public void Job11_AttachmentOpensPdfOrImageViewer()
+        {
+            OpenInstructions("Review Offer Letter");
+            app.Tap("Offer Letter.pdf");
+            var pdf = Assert.IsType<PDFViewer>(app.Page);
+            Assert.Equal("Offer Letter.pdf", pdf.Title);
+            Assert.Equal(Uri.EscapeDataString(server.Url + "files/offer-letter.pdf"), Shown<PDFView>().Uri);
+            Assert.Equal(".pdf", Shown<PDFView>().Type);
+
+            OpenInstructions("Culture Guide");
+            app.Tap("Welcome.png");
+            var image = Assert.IsType<ImageViewer>(app.Page);
+            Assert.Equal("Welcome.png", image.Title);
+            Assert.Contains("files/welcome.png", Shown<Image>().Source.ToString());
+        }
+
+        [Fact]
+        public void Job12_32_TitleAndDescriptionLinksOpenInAppBrowser()
+        {
+            File.WriteAllText("/tmp/h10_dbg1.txt", OpenInstructions("Review Offer Letter"));
+            var screen = app.Tap("Review the benefits overview");
+            File.WriteAllText("/tmp/h10_dbg2.txt", screen);
+            Assert.IsType<InAppBrowser>(app.Page);
+            var browser = (InAppBrowserViewModel)app.Page.BindingContext;
+            Assert.Equal(server.Url + "pages/benefits", browser.URl);
+            Assert.Equal("Review the benefits overview", browser.Title);
+            Assert.Contains("url=" + server.Url + "pages/benefits", screen);
+
+            OpenInstructions("Culture Guide");
+            app.Tap(server.Url + "pages/culture-guide");
+            browser = (InAppBrowserViewModel)app.Page.BindingContext;
+            Assert.Equal(server.Url + "pages/culture-guide", browser.URl);
+
+            var title = new Span { BindingContext = "http://example.invalid/title" };
+            var detail = new InstructionsDetail();
+            var output = Output(() => typeof(InstructionsDetail).GetMethod("TapGestureRecognizer_LinkToUrl", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(detail, new object[] { title, EventArgs.Empty }));
+            Assert.Contains(">> browser: http://example.invalid/title", output);
+        }
+
+        [Fact]
+        public void Job13_HealthScreeningShowsAddressPinAndAppointment()
+        {
+            var screen = OpenScreening("Health Screening", secondStep: true);
+            Assert.Contains("1801 Lind Ave SW, Renton, WA 98057", screen);
+            screen = app.Do(() => Shell.Current.Navigation.PushAsync(new InstructionsDetail()));
+            Assert.Contains("\"9:00 AM\"", screen);
+            var pin = Shown<BindableMap>().Pins.Single();
+            Assert.Equal("1801 Lind Ave SW, Renton, WA 98057", pin.Label);
+            Assert.Equal(47.4419, pin.Position.Latitude, 3);
+        }
+
+        [Fact]
+        public void Job27_ControllersSubmitNeedsAChoice()
+        {
+            OpenInstructions("Review Offer Letter");
+            var detail = (InstructionsDetail)app.Page;
+            var tracker = new TrackersResponse.Tracker { Id = 1, Name = "Wristband", Controllers = { "Left", "Right" } };
+            app.Do(() => detail.ShowControllers(new TrackerTarget { PluginName = "plugin", Details = tracker }));
+            UserDialogs.TakeToasts();
+            app.Tap("Submit");
+            Assert.Contains("Choose at least one controller.", UserDialogs.TakeToasts());
+        }
+
+        [Fact]
+        public void Job28_InstructionPropertiesFillTheLists()
+        {
+            OpenInstructions("Review Offer Letter");
+            var instruction = new VirtualTrackerShared.DataContracts.InstructionSetUp.Instruction
+            {
+                Title = "Scanner",
+                Properties = { new VirtualTrackerShared.DataContracts.InstructionSetUp.InstructionProperty { Name = "Port", Value = "3" },
+                    new VirtualTrackerShared.DataContracts.InstructionSetUp.InstructionProperty { Name = "Speed", Operator = ">", Value = "10" }, null }
+            };
+            var screen = app.Do(() => Shell.Current.Navigation.PushAsync(new InstructionsDetail(instruction)));
+            Assert.Contains("\"Port\"\n", screen.Replace("\r", ""));
+            Assert.Contains("\">\"", screen);
+        }
+
+        [Fact]
+        public void Job30_InstructionStepCheckSetsStatusTimeAndShowsCandidate()
+        {
+            OpenInstructions("Review Offer Letter");
+            var detail = (InstructionsDetail)app.Page;
+            var step = new InstructionStep { InstructionId = 9001, Title = "Sign the form", Status = "Open", InstructionType = "Checkbox" };
+            var refreshed = false;
+            MessagingCenter.Subscribe<InstructionsDetail>(this, "RefreshInstructions", _ => refreshed = true);
+            var selector = (InstructionDataTemplateSelector)detail.Resources["instructionDataTemplateSelector"];
+            var view = (View)selector.SelectTemplate(step, null).CreateContent();
+            view.BindingContext = step;
+            var box = Host.Descendants(view).OfType<CheckBox>().First();
+            app.Do(() => ((StackLayout)detail.FindByName("_stackLayout")).Children.Add(view));
+            app.Tap(box);
+            Assert.Equal("Complete", step.Status);
+            Assert.True(DateTimeOffset.Now - step.UpdateTime < TimeSpan.FromMinutes(1));
+            Assert.True(refreshed);
+            Assert.Contains(Host.Descendants(view).OfType<Label>(), l => l.Text == AppUtilities.Candidate.FirstName);
+            MessagingCenter.Unsubscribe<InstructionsDetail>(this, "RefreshInstructions");
+        }
+
+        [Fact]
+        public void Job31_QueryLoadsInstructionsAndShowsFileAndLinkSections()
+        {
+            OpenScreening("Review Offer Letter");
+            Routing.RegisterRoute(nameof(InstructionsDetail), typeof(InstructionsDetail));
+            app.Do(() => Shell.Current.GoToAsync("InstructionsDetail?taskId=102"));
+            System.Threading.Thread.Sleep(900);
+            var screen = app.ScreenText();
+            Assert.Contains("\"Culture Guide\"", screen);
+            Assert.Contains("\"ATTACHMENTS\"", screen);
+            Assert.Contains("\"LINKS\"", screen);
+            Assert.Contains("\"Compassion\"", screen);
+        }
+
+        [Fact]
+        public void Job35_ScreeningDetailChecksOpensMapsAndTracksLeaving()
+        {
+            var screen = OpenScreening("Background Check", secondStep: true);
+            Assert.IsType<ScreeningDetail>(app.Page);
+            Assert.Contains("\"Submit the authorization form\"", screen);
+            app.Tap(Box(2001));
+            Assert.Equal("Complete", ServerStatus(2001));
+            app.Tap(Box(2001));
+            Assert.Equal("Open", ServerStatus(2001));
+
+            OpenScreening("Health Screening", secondStep: true);
+            var output = Output(() => app.Tap("Open map"));
+            Assert.Contains("daddr=1801%20Lind%20Ave%20SW", output);
+            var log = Output(() => app.Tap("<-"));
+            Assert.IsNotType<ScreeningDetail>(app.Page);
+        }
+
+        [Fact]
+        public void Rules_StatusConverterTemplateChoiceAndAttachmentKind()
+        {
+            var converter = new InstructionStatusConverter();
+            Assert.Equal(true, converter.Convert("Complete", typeof(bool), null, null));
+            Assert.Equal(true, converter.Convert("Open", typeof(bool), "Inprogress", null));
+            Assert.Equal("Open", converter.ConvertBack(false, typeof(string), null, null));
+            Assert.Equal(1, converter.ConvertBack(true, typeof(int), null, null));
+
+            var selector = new InstructionDataTemplateSelector
+            {
+                InstructionCheckboxTemplate = new DataTemplate(), InstructionCheckboxWithMapTemplate = new DataTemplate(),
+                InstructionCheckboxWithFormTemplate = new DataTemplate(), InstructionInformationTemplate = new DataTemplate(),
+                InstructionLockTemplate = new DataTemplate(), InstructionContentTemplate = new DataTemplate()
+            };
+            Assert.Same(selector.InstructionLockTemplate, selector.SelectTemplate(new TaskInstruction { InstructionType = "Locked" }, null));
+            Assert.Same(selector.InstructionInformationTemplate, selector.SelectTemplate(new TaskInstruction { InstructionType = "Information" }, null));
+            Assert.Same(selector.InstructionContentTemplate, selector.SelectTemplate(new TaskInstruction { InstructionType = "Content" }, null));
+            Assert.Same(selector.InstructionCheckboxWithMapTemplate, selector.SelectTemplate(new TaskInstruction { InstructionType = "Checkbox", Title = "Complete Health Screening" }, null));
+            Assert.Same(selector.InstructionCheckboxWithFormTemplate, selector.SelectTemplate(new InstructionStep { InstructionType = "Checkbox" }, null));
+            Assert.Same(selector.InstructionCheckboxTemplate, selector.SelectTemplate(new TaskInstruction { InstructionType = "Link" }, null));
+
+            Assert.Equal("1.5 KB", Attachment.ToSize(1536));
         }
     }
 }

@@ -75,6 +75,10 @@ namespace VirtualTracker.Tests.JourneyTab
                 Assert.Contains(shown, screen);
             Assert.Equal("#ffffff", vm.ChecklistData[0].SelectedColor);
             Assert.Equal("#00338e", vm.ChecklistData[3].SelectedColor);
+            lock (server.Store.Sync)
+                server.Store.Root["Journey"]["Steps"][3]["Tasks"][0]["ReadTime"] = "7 min";
+            app.Do(() => Host.Refresh(Host.Descendants(app.Page).OfType<RefreshView>().First()));
+            Assert.Contains("\"7 min\"", app.ScreenText());
 
             app.Tap("Review First Day Schedule");
             Assert.Equal("ScreeningDetail", app.Page.GetType().Name);

@@ -15,7 +15,17 @@ namespace VirtualTracker.ViewModels
         public FirstTaskCompleteViewModel(string message)
         {
             Message = message;
-            CloseCommand = new Command(async () => await PopupNavigation.Instance.PopAsync());
+            CloseCommand = new Command(async () =>
+            {
+                if (PopupNavigation.Instance.PopupStack.Count > 0)
+                {
+                    await PopupNavigation.Instance.PopAsync();
+                }
+                else
+                {
+                    await Shell.Current.GoToAsync("..");
+                }
+            });
         }
 
         public string Message { get; }

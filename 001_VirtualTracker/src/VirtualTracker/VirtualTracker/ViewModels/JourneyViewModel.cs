@@ -395,6 +395,7 @@ namespace VirtualTracker.ViewModels
                             var stageIndex = AppUtilities.SelectedStageIndex == -1 ? 0 : AppUtilities.SelectedStageIndex;
                             var tasks = ChecklistData[stageIndex].Tasks;
 
+                            RenderJourneyTasks(stageIndex, ChecklistData[stageIndex]);
                             SelectedStageChangedCommand?.Execute(ChecklistData[stageIndex]);
                             SelectedIndex = AppUtilities.SelectedStageIndex;
                             ChecklistData[stageIndex].Index = string.Format("{0}/{1}", stageIndex + 1, ChecklistData.Count);

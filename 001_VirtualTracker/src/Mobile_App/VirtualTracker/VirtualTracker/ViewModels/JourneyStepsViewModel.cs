@@ -388,6 +388,7 @@ namespace VirtualTracker.ViewModels
                             var currentStepIndex = AppUtilities.SelectedStageIndex == -1 ? 0 : AppUtilities.SelectedStageIndex;
                             var selectedChecklistTasks = ChecklistData[currentStepIndex]?.Tasks;
 
+                            RenderJourneyTasks(currentStepIndex, ChecklistData[currentStepIndex]);
                             SelectedStageChangedCommand?.Execute(ChecklistData[currentStepIndex]);
 
                             SelectedIndex = AppUtilities.SelectedStageIndex;

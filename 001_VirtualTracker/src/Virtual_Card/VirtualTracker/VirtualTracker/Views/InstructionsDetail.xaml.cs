@@ -12,6 +12,7 @@ namespace VirtualTracker.Views
             PropertyLayout.ItemsSource = item.Properties.Where(e => e != null && e.Operator == null && e.Value.Trim() != "");
             OperatorLayout.ItemsSource = item.Properties.Where(e => e != null && e.Operator != null);
             PropertySection.IsVisible = true;
+            BindingContext = item;
             BindingContextChanged += ContentPage_BindingContextChanged;
         }
 
