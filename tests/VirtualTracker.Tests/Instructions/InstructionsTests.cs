@@ -65,6 +65,8 @@ namespace VirtualTracker.Tests.Instructions
         private T Shown<T>(Func<T, bool> match = null) where T : Element =>
             Host.Descendants(app.Page).OfType<T>().First(e => match == null || match(e));
 
+        private Span Link(string text) => Host.Descendants(app.Page).OfType<Span>().First(x => x.Text == text);
+
         private static string Number(string screen, string text) =>
             screen.Split('\n').First(l => l.Contains(text) && l.Contains("[")).Split('[')[1].Split(']')[0];
 
@@ -126,14 +128,14 @@ namespace VirtualTracker.Tests.Instructions
         public void Job11_AttachmentOpensPdfOrImageViewer()
         {
             OpenInstructions("Review Offer Letter");
-            app.Tap("Offer Letter.pdf");
+            app.Tap(Link("Offer Letter.pdf"));
             var pdf = Assert.IsType<PDFViewer>(app.Page);
             Assert.Equal("Offer Letter.pdf", pdf.Title);
             Assert.Equal(Uri.EscapeDataString(server.Url + "files/offer-letter.pdf"), Shown<PDFView>().Uri);
             Assert.Equal(".pdf", Shown<PDFView>().Type);
 
             OpenInstructions("Culture Guide");
-            app.Tap("Welcome.png");
+            app.Tap(Link("Welcome.png"));
             var image = Assert.IsType<ImageViewer>(app.Page);
             Assert.Equal("Welcome.png", image.Title);
             Assert.Contains("files/welcome.png", Shown<Image>().Source.ToString());
@@ -142,9 +144,8 @@ namespace VirtualTracker.Tests.Instructions
         [Fact]
         public void Job12_32_TitleAndDescriptionLinksOpenInAppBrowser()
         {
-            File.WriteAllText("/tmp/h10_dbg1.txt", OpenInstructions("Review Offer Letter"));
-            var screen = app.Tap("Review the benefits overview");
-            File.WriteAllText("/tmp/h10_dbg2.txt", screen);
+            OpenInstructions("Review Offer Letter");
+            var screen = app.Tap(Link("Review the benefits overview"));
             Assert.IsType<InAppBrowser>(app.Page);
             var browser = (InAppBrowserViewModel)app.Page.BindingContext;
             Assert.Equal(server.Url + "pages/benefits", browser.URl);
@@ -152,7 +153,7 @@ namespace VirtualTracker.Tests.Instructions
             Assert.Contains("url=" + server.Url + "pages/benefits", screen);
 
             OpenInstructions("Culture Guide");
-            app.Tap(server.Url + "pages/culture-guide");
+            app.Tap(Link(server.Url + "pages/culture-guide"));
             browser = (InAppBrowserViewModel)app.Page.BindingContext;
             Assert.Equal(server.Url + "pages/culture-guide", browser.URl);
 
