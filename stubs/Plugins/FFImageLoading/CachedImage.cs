@@ -26,10 +26,3 @@ namespace FFImageLoading.Svg.Forms
     }
 }
 
-namespace FFImageLoading.Transformations
-{
-    public class TintTransformation
-    {
-        public string HexColor { get; set; }
-    }
-}

@@ -14,7 +14,6 @@ using VirtualTracker.Models;
 using VirtualTracker.Resources;
 using VirtualTracker.Views;
 using TaskStatus = VirtualTracker.Enums.TaskStatus;
-using Plugin.VersionTracking;
 using Rg.Plugins.Popup.Extensions;
 using Xamarin.Essentials;
 using Microsoft.AppCenter.Analytics;
