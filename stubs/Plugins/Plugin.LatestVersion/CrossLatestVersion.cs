@@ -1,7 +1,6 @@
 // Stand-in for Plugin.LatestVersion: the store's latest is StoreVersion, else VIRTUALTRACKER_STORE_VERSION, else the installed "1.0.0".
 using System;
 using System.Threading.Tasks;
-using Plugin.LatestVersion.Exceptions;
 
 namespace Plugin.LatestVersion
 {
@@ -34,7 +33,7 @@ namespace Plugin.LatestVersion
                 if (string.IsNullOrWhiteSpace(latest))
                     latest = InstalledVersion;
                 if (!Version.TryParse(latest, out _))
-                    throw new LatestVersionException("The store reports an invalid version: " + latest);
+                    throw new FormatException("The store reports an invalid version: " + latest);
                 return Task.FromResult(latest.Trim());
             }
 
@@ -53,12 +52,3 @@ namespace Plugin.LatestVersion
     }
 }
 
-namespace Plugin.LatestVersion.Exceptions
-{
-    public class LatestVersionException : Exception
-    {
-        public LatestVersionException(string message) : base(message)
-        {
-        }
-    }
-}

@@ -10,6 +10,7 @@ using VirtualTracker.API.Model;
 using VirtualTracker.API.Responses;
 using VirtualTracker.Controls;
 using VirtualTracker.Helpers;
+using VirtualTracker.Interfaces;
 using VirtualTracker.Models;
 using VirtualTracker.Server;
 using VirtualTracker.Tests.Infrastructure;
@@ -72,16 +73,18 @@ namespace VirtualTracker.Tests.Instructions
 
         private static string Output(Action action)
         {
-            var old = Console.Out;
+            var (oldOut, oldError) = (Console.Out, Console.Error);
             var text = new StringWriter();
             Console.SetOut(text);
+            Console.SetError(text);
             try
             {
                 action();
             }
             finally
             {
-                Console.SetOut(old);
+                Console.SetOut(oldOut);
+                Console.SetError(oldError);
             }
             return text.ToString();
         }
@@ -95,12 +98,12 @@ namespace VirtualTracker.Tests.Instructions
             Assert.Contains("Due on Dec", screen);
             Assert.Contains("\"Read your offer letter and the benefits overview.\"", screen);
             Assert.Contains("info_icon.svg", screen);
-            var notifications = server.Store.Notifications.Count;
 
             screen = app.Tap(Box(1001));
             Assert.Equal("Complete", ServerStatus(1001));
             Assert.Contains("Congratulations! You have completed your first task.", screen);
-            Assert.Equal(notifications + 1, server.Store.Notifications.Count);
+            lock (server.Store.Sync)
+                Assert.Contains(server.Store.Notifications, n => (string)n["NotificationMessage"] == "Congratulations! You have completed your first task.");
             app.Tap("Continue");
 
             app.Tap(Box(1001));
@@ -145,12 +148,15 @@ namespace VirtualTracker.Tests.Instructions
         public void Job12_32_TitleAndDescriptionLinksOpenInAppBrowser()
         {
             OpenInstructions("Review Offer Letter");
-            var screen = app.Tap(Link("Review the benefits overview"));
+            var screen = "";
+            var log = Output(() => screen = app.Tap(Link("Review the benefits overview")));
+            Assert.Contains("Action=URLViewed", log);
             Assert.IsType<InAppBrowser>(app.Page);
             var browser = (InAppBrowserViewModel)app.Page.BindingContext;
             Assert.Equal(server.Url + "pages/benefits", browser.URl);
             Assert.Equal("Review the benefits overview", browser.Title);
             Assert.Contains("url=" + server.Url + "pages/benefits", screen);
+            Assert.Contains("Action=ExitURL", Output(() => app.Tap("<-")));
 
             OpenInstructions("Culture Guide");
             app.Tap(Link(server.Url + "pages/culture-guide"));
@@ -183,9 +189,7 @@ namespace VirtualTracker.Tests.Instructions
             var detail = (InstructionsDetail)app.Page;
             var tracker = new TrackersResponse.Tracker { Id = 1, Name = "Wristband", Controllers = { "Left", "Right" } };
             app.Do(() => detail.ShowControllers(new TrackerTarget { PluginName = "plugin", Details = tracker }));
-            UserDialogs.TakeToasts();
-            app.Tap("Submit");
-            Assert.Contains("Choose at least one controller.", UserDialogs.TakeToasts());
+            Assert.Contains("Choose at least one controller.", app.Tap("Submit"));
         }
 
         [Fact]
@@ -204,6 +208,29 @@ namespace VirtualTracker.Tests.Instructions
         }
 
         [Fact]
+        public void Job29_ScreeningInstructionCheckMarksSubmissionAndParagraphIsSent()
+        {
+            OpenInstructions("Review Offer Letter");
+            var detail = (InstructionsDetail)app.Page;
+            var instruction = new ScreeningInstructionResponse { Id = 7, Title = "No fever in the last 3 days" };
+            AppUtilities.Candidate.UserSubmission.ScreeningInstructions.Add(instruction);
+            var selector = (InstructionDataTemplateSelector)detail.Resources["instructionDataTemplateSelector"];
+            var view = (View)selector.SelectTemplate(instruction, null).CreateContent();
+            view.BindingContext = instruction;
+            app.Do(() => Host.Descendants(detail).OfType<StackLayout>().First(s => BindableLayout.GetItemsSource(s) != null).Children.Add(view));
+            app.Tap(Host.Descendants(view).OfType<CheckBox>().First());
+            Assert.Equal(1, AppUtilities.Candidate.UserSubmission.ScreeningInstructions.Single(i => i.Id == 7).Status);
+
+            INavigationItem shown = null;
+            MessagingCenter.Subscribe<INavigation, INavigationItem>(this, "DisplayParagraph", (sender, item) => shown = item);
+            var paragraph = new ScreeningInstructionResponse { Id = 8, TextBlockPayload = "Stay home if you feel unwell." };
+            var frame = new Frame { BindingContext = paragraph, Content = new StackLayout { Children = { new CheckBox() } } };
+            app.Do(() => typeof(InstructionsDetail).GetMethod("InstructionTapped", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(detail, new object[] { frame, EventArgs.Empty }));
+            Assert.Same(paragraph, shown);
+            MessagingCenter.Unsubscribe<INavigation, INavigationItem>(this, "DisplayParagraph");
+        }
+
+        [Fact]
         public void Job30_InstructionStepCheckSetsStatusTimeAndShowsCandidate()
         {
             OpenInstructions("Review Offer Letter");
@@ -215,7 +242,11 @@ namespace VirtualTracker.Tests.Instructions
             var view = (View)selector.SelectTemplate(step, null).CreateContent();
             view.BindingContext = step;
             var box = Host.Descendants(view).OfType<CheckBox>().First();
-            app.Do(() => ((StackLayout)detail.FindByName("_stackLayout")).Children.Add(view));
+            app.Do(() =>
+            {
+                ((StackLayout)detail.FindByName("_stackLayout")).Children.Add(view);
+                ((View)detail.FindByName("TrackerSection")).IsVisible = true;
+            });
             app.Tap(box);
             Assert.Equal("Complete", step.Status);
             Assert.True(DateTimeOffset.Now - step.UpdateTime < TimeSpan.FromMinutes(1));
@@ -244,16 +275,23 @@ namespace VirtualTracker.Tests.Instructions
             var screen = OpenScreening("Background Check", secondStep: true);
             Assert.IsType<ScreeningDetail>(app.Page);
             Assert.Contains("\"Submit the authorization form\"", screen);
+            long completedTask = 0;
+            MessagingCenter.Subscribe<string, long>(this, "statusChanged", (sender, id) => completedTask = id);
             app.Tap(Box(2001));
+            MessagingCenter.Unsubscribe<string, long>(this, "statusChanged");
             Assert.Equal("Complete", ServerStatus(2001));
+            Assert.Equal(201, completedTask);
             app.Tap(Box(2001));
             Assert.Equal("Open", ServerStatus(2001));
 
+            Assert.Contains("\"Compassion\"", OpenScreening("Culture Guide"));
+
             OpenScreening("Health Screening", secondStep: true);
             var output = Output(() => app.Tap("Open map"));
-            Assert.Contains("daddr=1801%20Lind%20Ave%20SW", output);
+            Assert.Contains(">> launcher: http://maps.google.com/?daddr=1801", output);
             var log = Output(() => app.Tap("<-"));
             Assert.IsNotType<ScreeningDetail>(app.Page);
+            Assert.Contains("event TaskInstructions {TaskId=202, TaskName=Health Screening, Action=ExitScreen}", log);
         }
 
         [Fact]

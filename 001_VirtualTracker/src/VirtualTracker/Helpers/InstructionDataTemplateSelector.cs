@@ -15,6 +15,10 @@ namespace VirtualTracker.Helpers
 
         protected override DataTemplate OnSelectTemplate(object item, BindableObject container)
         {
+            if (item is ScreeningInstructionResponse)
+            {
+                return InstructionCheckboxWithMapTemplate;
+            }
             var instruction = item as TaskInstruction;
             if (instruction == null)
             {

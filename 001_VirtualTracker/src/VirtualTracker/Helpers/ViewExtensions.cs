@@ -7,12 +7,16 @@ namespace VirtualTracker.Helpers.Extensions
     {
         public static T GetChild<T>(this Element element) where T : Element
         {
-            var content = (element as ContentView)?.Content;
-            if (content is T found)
+            var children = element is ContentView view ? new[] { view.Content } : (element as Layout<View>)?.Children ?? Enumerable.Empty<View>();
+            foreach (var child in children.Where(c => c != null))
             {
-                return found;
+                var found = child as T ?? child.GetChild<T>();
+                if (found != null)
+                {
+                    return found;
+                }
             }
-            return (element as Layout<View>)?.Children.OfType<T>().FirstOrDefault();
+            return null;
         }
     }
 }

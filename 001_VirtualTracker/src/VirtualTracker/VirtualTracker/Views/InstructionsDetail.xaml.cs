@@ -153,6 +153,7 @@ namespace VirtualTracker.Views
             warningAlert.IsVisible = false;
             screenDetailViewModel.DueDateWarningAlert = false;
         }
+
         private void UseInstructionTemplates()
         {
             Resources["instructionBaseTemplate"] = CreateInstructionBaseTemplate();

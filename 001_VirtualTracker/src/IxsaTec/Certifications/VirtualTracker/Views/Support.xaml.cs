@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 using Xamarin.Forms.Maps;
 using VirtualTracker.ViewModels;
 using VirtualTracker.CustomRenderer;
-using Plugin.LatestVersion.Exceptions;
 using VirtualTracker.SharedComponents;
 using Xamarin.Forms.Internals;
 using Plugin.LatestVersion;

@@ -16,6 +16,7 @@ namespace VirtualTracker.Views
         {
             InitializeComponent();
             screenDetailViewModel = new InstructionsDetailViewModel();
+            Resources["instructionCheckboxItemTemplate"] = LoadDataTemplate();
         }
         protected async override void OnAppearing()
         {
