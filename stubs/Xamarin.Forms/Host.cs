@@ -169,6 +169,8 @@ namespace Xamarin.Forms
             lock (alerts)
                 alerts.Clear();
             visiblePage = null;
+            external = null;
+            mainThreadId = -1;
             started = false;
             visibleUpdateQueued = false;
         }

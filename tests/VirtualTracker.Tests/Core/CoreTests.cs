@@ -70,6 +70,7 @@ namespace VirtualTracker.Tests.Core
         public CoreTests(CoreServers servers)
         {
             this.servers = servers;
+            Xamarin.Forms.Host.Reset();
             dataFolder = Path.Combine(Path.GetTempPath(), "vt-core-" + Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("VIRTUALTRACKER_DATA", dataFolder);
             Environment.SetEnvironmentVariable("VIRTUALTRACKER_SERVER", servers.Url);

@@ -213,13 +213,13 @@ namespace VirtualTracker.Tests.Instructions
             OpenInstructions("Review Offer Letter");
             var detail = (InstructionsDetail)app.Page;
             var instruction = new ScreeningInstructionResponse { Id = 7, Title = "No fever in the last 3 days" };
-            AppUtilities.Candidate.UserSubmission.ScreeningInstructions.Add(instruction);
+            CandidateSubmission.Current.ScreeningInstructions.Add(instruction);
             var selector = (InstructionDataTemplateSelector)detail.Resources["instructionDataTemplateSelector"];
             var view = (View)selector.SelectTemplate(instruction, null).CreateContent();
             view.BindingContext = instruction;
             app.Do(() => Host.Descendants(detail).OfType<StackLayout>().First(s => BindableLayout.GetItemsSource(s) != null).Children.Add(view));
             app.Tap(Host.Descendants(view).OfType<CheckBox>().First());
-            Assert.Equal(1, AppUtilities.Candidate.UserSubmission.ScreeningInstructions.Single(i => i.Id == 7).Status);
+            Assert.Equal(1, CandidateSubmission.Current.ScreeningInstructions.Single(i => i.Id == 7).Status);
 
             INavigationItem shown = null;
             MessagingCenter.Subscribe<INavigation, INavigationItem>(this, "DisplayParagraph", (sender, item) => shown = item);

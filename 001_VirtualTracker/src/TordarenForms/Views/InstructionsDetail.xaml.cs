@@ -48,7 +48,7 @@ namespace VirtualTracker.Views
         {
             if (checkBox != null)
             {
-                var instructions = new CandidateSubmission().ScreeningInstructions;
+                var instructions = CandidateSubmission.Current.ScreeningInstructions;
 
                 var instructionToUpdate = instructions.Find(x => x.Id == instruction.Id);
 
@@ -65,7 +65,7 @@ namespace VirtualTracker.Views
                     instruction.Status = (int)InstructionStatus.NotCompleted;
                 }
 
-                new CandidateSubmission().ScreeningInstructions[index] = instruction;
+                CandidateSubmission.Current.ScreeningInstructions[index] = instruction;
            }
         }
     }
