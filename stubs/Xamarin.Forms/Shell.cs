@@ -280,6 +280,9 @@ namespace Xamarin.Forms
             Host.VisibleMayHaveChanged();
         }
 
+        Page queriedPage;
+        string queryText;
+
         public ShellNavigationState CurrentState
         {
             get
@@ -294,7 +297,7 @@ namespace Xamarin.Forms
                 var path = "//" + string.Join("/", parts);
                 if (section != null)
                     foreach (var p in section.Pushed)
-                        path += "/" + (Routing.GetRoute(p) ?? p.GetType().Name);
+                        path += "/" + (Routing.GetRoute(p) ?? p.GetType().Name) + (p == queriedPage ? queryText : "");
                 return new ShellNavigationState(path);
             }
         }
@@ -345,6 +348,11 @@ namespace Xamarin.Forms
                 {
                     var page = (Page)Activator.CreateInstance(type);
                     Routing.SetRoute(page, seg);
+                    if (q >= 0 && seg == segments[segments.Count - 1])
+                    {
+                        queriedPage = page;
+                        queryText = state.Location.OriginalString.Substring(q);
+                    }
                     await section.Push(page);
                     last = page;
                 }

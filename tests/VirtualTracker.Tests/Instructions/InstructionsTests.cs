@@ -1,11 +1,9 @@
 // Issue 7: task instructions (InstructionsDetail, ScreeningDetail), attachments, links, the health-screening map and the variants
 // (jobs 10-13, 27-32, 35), driven on the phone against the in-process Server.
 using System;
-using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using Acr.UserDialogs;
 using VirtualTracker.API.Model;
 using VirtualTracker.API.Responses;
 using VirtualTracker.Controls;
@@ -190,6 +188,9 @@ namespace VirtualTracker.Tests.Instructions
             var tracker = new TrackersResponse.Tracker { Id = 1, Name = "Wristband", Controllers = { "Left", "Right" } };
             app.Do(() => detail.ShowControllers(new TrackerTarget { PluginName = "plugin", Details = tracker }));
             Assert.Contains("Choose at least one controller.", app.Tap("Submit"));
+
+            app.Tap(Host.Descendants(detail).OfType<CheckBox>().Last(c => c.BindingContext as string == "Right"));
+            Assert.Contains("The tracker did not answer in time.", app.Tap("Submit"));
         }
 
         [Fact]
@@ -261,7 +262,6 @@ namespace VirtualTracker.Tests.Instructions
             OpenScreening("Review Offer Letter");
             Routing.RegisterRoute(nameof(InstructionsDetail), typeof(InstructionsDetail));
             app.Do(() => Shell.Current.GoToAsync("InstructionsDetail?taskId=102"));
-            System.Threading.Thread.Sleep(900);
             var screen = app.ScreenText();
             Assert.Contains("\"Culture Guide\"", screen);
             Assert.Contains("\"ATTACHMENTS\"", screen);

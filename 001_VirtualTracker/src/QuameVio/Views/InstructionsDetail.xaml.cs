@@ -18,20 +18,20 @@ namespace VirtualTracker.Views
 
                 var titleLabel = new Label();
                 titleLabel.SetBinding(VisualElement.IsVisibleProperty, new TemplateBinding("BindingContext.TitleUrl",
-                    converter: (IValueConverter)FindPageResource("EmptyStringToBoolConverter"), converterParameter: "0"));
+                    converter: (IValueConverter)FindResource("EmptyStringToBoolConverter"), converterParameter: "0"));
                 titleLabel.SetBinding(Label.TextProperty, new TemplateBinding("BindingContext.Title"));
-                titleLabel.Style = (Style)FindPageResource("ItemHeaderLabel");
+                titleLabel.Style = (Style)FindResource("ItemHeaderLabel");
                 header.Children.Add(titleLabel);
 
                 var linkLabel = new Label();
                 linkLabel.SetBinding(VisualElement.IsVisibleProperty, new TemplateBinding("BindingContext.TitleUrl",
-                    converter: (IValueConverter)FindPageResource("EmptyStringToBoolConverter"), converterParameter: "1"));
+                    converter: (IValueConverter)FindResource("EmptyStringToBoolConverter"), converterParameter: "1"));
                 linkLabel.SetBinding(BindableObject.BindingContextProperty, new TemplateBinding("BindingContext"));
-                linkLabel.Style = (Style)FindPageResource("ItemHeaderLabel");
+                linkLabel.Style = (Style)FindResource("ItemHeaderLabel");
 
                 var linkSpan = new Span();
                 linkSpan.SetBinding(Span.TextProperty, new TemplateBinding("BindingContext.Title"));
-                linkSpan.Style = (Style)FindPageResource("ItemHeaderLinkLabel");
+                linkSpan.Style = (Style)FindResource("ItemHeaderLinkLabel");
                 var linkTap = new TapGestureRecognizer();
                 linkTap.Tapped += TapGestureRecognizer_LinkToUrl;
                 linkSpan.GestureRecognizers.Add(linkTap);
@@ -43,20 +43,13 @@ namespace VirtualTracker.Views
                 content.Children.Add(header);
 
                 var descriptionLabel = new Label();
-                descriptionLabel.Style = (Style)FindPageResource("ItemBodyLabel");
+                descriptionLabel.Style = (Style)FindResource("ItemBodyLabel");
                 descriptionLabel.TextType = TextType.Html;
                 descriptionLabel.SetBinding(Label.TextProperty, new TemplateBinding("BindingContext.Description"));
                 content.Children.Add(descriptionLabel);
 
                 return content;
             });
-        }
-
-        object FindPageResource(string key)
-        {
-            if (Resources != null && Resources.TryGetValue(key, out var value))
-                return value;
-            return Application.Current.Resources[key];
         }
 
         void TitleLink_Tapped(object sender, EventArgs args)
