@@ -76,6 +76,26 @@ namespace Xamarin.Forms
                 child.Parent = null;
         }
 
+        // Pushes a page on one of the navigation stacks (NavigationPage, modal, Shell section) kept as this element's children.
+        internal Task PushPage(List<Page> stack, Page page)
+        {
+            stack.Add(page);
+            AddLogical(page);
+            Host.VisibleMayHaveChanged();
+            return Task.CompletedTask;
+        }
+
+        internal Task<Page> PopPage(List<Page> stack, int keep = 0)
+        {
+            if (stack.Count <= keep)
+                return Task.FromResult<Page>(null);
+            var page = stack[stack.Count - 1];
+            stack.RemoveAt(stack.Count - 1);
+            RemoveLogical(page);
+            Host.VisibleMayHaveChanged();
+            return Task.FromResult(page);
+        }
+
         protected override void OnBindingContextChanged()
         {
             foreach (var child in logicalChildren.ToList())

@@ -162,24 +162,9 @@ namespace Xamarin.Forms
         public Task PushAsync(Page page, bool animated) => PushAsync(page);
         public Task<Page> PopAsync(bool animated) => PopAsync();
 
-        public Task PushAsync(Page page)
-        {
-            stack.Add(page);
-            AddLogical(page);
-            Host.VisibleMayHaveChanged();
-            return Task.CompletedTask;
-        }
+        public Task PushAsync(Page page) => PushPage(stack, page);
 
-        public Task<Page> PopAsync()
-        {
-            if (stack.Count <= 1)
-                return Task.FromResult<Page>(null);
-            var page = stack[stack.Count - 1];
-            stack.RemoveAt(stack.Count - 1);
-            RemoveLogical(page);
-            Host.VisibleMayHaveChanged();
-            return Task.FromResult(page);
-        }
+        public Task<Page> PopAsync() => PopPage(stack, 1);
 
     }
 
@@ -238,23 +223,8 @@ namespace Xamarin.Forms
         public void SendSleep() => OnSleep();
         public void SendResume() => OnResume();
 
-        internal Task PushModal(Page page)
-        {
-            modalStack.Add(page);
-            AddLogical(page);
-            Host.VisibleMayHaveChanged();
-            return Task.CompletedTask;
-        }
+        internal Task PushModal(Page page) => PushPage(modalStack, page);
 
-        internal Task<Page> PopModal()
-        {
-            if (modalStack.Count == 0)
-                return Task.FromResult<Page>(null);
-            var page = modalStack[modalStack.Count - 1];
-            modalStack.RemoveAt(modalStack.Count - 1);
-            RemoveLogical(page);
-            Host.VisibleMayHaveChanged();
-            return Task.FromResult(page);
-        }
+        internal Task<Page> PopModal() => PopPage(modalStack);
     }
 }

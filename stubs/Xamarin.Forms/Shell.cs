@@ -113,24 +113,9 @@ namespace Xamarin.Forms
 
         IReadOnlyList<Page> IPageStack.Stack => new[] { CurrentItem?.GetOrCreatePage() }.Concat(stack).ToList();
 
-        public Task Push(Page page)
-        {
-            stack.Add(page);
-            AddLogical(page);
-            Host.VisibleMayHaveChanged();
-            return Task.CompletedTask;
-        }
+        public Task Push(Page page) => PushPage(stack, page);
 
-        public Task<Page> Pop()
-        {
-            if (stack.Count == 0)
-                return Task.FromResult<Page>(null);
-            var page = stack[stack.Count - 1];
-            stack.RemoveAt(stack.Count - 1);
-            RemoveLogical(page);
-            Host.VisibleMayHaveChanged();
-            return Task.FromResult(page);
-        }
+        public Task<Page> Pop() => PopPage(stack);
 
         public Task PopToRoot()
         {

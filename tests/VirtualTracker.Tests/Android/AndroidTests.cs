@@ -31,13 +31,6 @@ namespace VirtualTracker.Tests.AndroidHead
 
         public void Dispose() => app.Dispose();
 
-        private void SignIn()
-        {
-            app.Store("logincount", "1");
-            app.Launch();
-            app.Tap("Sign in");
-        }
-
         private string Tabs() => AndroidHost.Describe(Application.Current.MainPage);
 
         private void PullToRefresh() => app.Do(() => Host.Refresh(Host.Descendants(app.Page).OfType<RefreshView>().First()));
@@ -57,7 +50,7 @@ namespace VirtualTracker.Tests.AndroidHead
                         copy["NotificationTitle"] = "Reminder " + id;
                         server.Store.Notifications.Add(copy);
                     }
-                SignIn();
+                app.SignIn();
                 Assert.IsType<CustomShellTabRenderer>(AndroidHost.RendererFor(Application.Current.MainPage));
                 var badge = AndroidHost.NativeViewFor(Application.Current.MainPage).FindViewById<Android.Widget.TextView>(Resource.Id.tvTabCount);
                 Assert.Equal("11", app.Stored("NotificationCount"));
@@ -87,7 +80,7 @@ namespace VirtualTracker.Tests.AndroidHead
         [Fact]
         public void Job24_RenderersSetWebViewsButtonEntryFrameAndTabIcons()
         {
-            SignIn();
+            app.SignIn();
             Assert.Equal("tabs: Support [homeUnselected] | *Journey [activity] | Notifications [notificationUnselected] (2) | Profile [moreUnselected]", Tabs());
             app.Tap("Support");
             Assert.StartsWith("tabs: *Support [home] | Journey [activityUnselected]", Tabs());
@@ -136,7 +129,7 @@ namespace VirtualTracker.Tests.AndroidHead
         [Fact]
         public void Job25_SignOutClearsCookiesWebStorageAndDataFilesButLib()
         {
-            SignIn();
+            app.SignIn();
             CookieManager.Instance.SetCookie(server.Url, "session=abc; Path=/");
             CookieManager.Instance.SetCookie(server.Url, "idsrv=xyz; Max-Age=3600");
             WebStorage.Instance.SetItem(server.Url, "token", "abc");

@@ -45,6 +45,15 @@ namespace VirtualTracker.Tests.Infrastructure
             return Check(phone.Launch(typeof(VirtualTracker.Droid.MainActivity).Assembly));
         }
 
+        /// <summary>Starts the app and signs in through the Login page; returns the screen after it.</summary>
+        public string SignIn(bool walkthroughSeen = true)
+        {
+            if (walkthroughSeen)
+                Store("logincount", "1");
+            Launch();
+            return Tap("Sign in");
+        }
+
         /// <summary>One phone command as typed (tap Next, answer CANCEL, network off, ...); returns the screen.</summary>
         public string Run(string command) => Check(phone.Run(command));
 

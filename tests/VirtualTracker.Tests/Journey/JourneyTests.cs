@@ -32,9 +32,7 @@ namespace VirtualTracker.Tests.JourneyTab
 
         private JourneyViewModel SignIn()
         {
-            app.Store("logincount", "1");
-            app.Launch();
-            app.Tap("Sign in");
+            app.SignIn();
             Assert.IsType<JourneyPage>(app.Page);
             return (JourneyViewModel)app.Page.BindingContext;
         }

@@ -32,14 +32,6 @@ namespace VirtualTracker.Tests.Start
 
         public void Dispose() => app.Dispose();
 
-        private void SignIn(bool walkthroughSeen)
-        {
-            if (walkthroughSeen)
-                app.Store("logincount", "1");
-            app.Launch();
-            app.Tap("Sign in");
-        }
-
         [Fact]
         public void Job1_StartShowsLoginWithServicesThemeAndPermission()
         {
@@ -102,7 +94,7 @@ namespace VirtualTracker.Tests.Start
         [Fact]
         public void Job4_SignInStoresTokensAndNumbersThenWalkthroughFirstAndHomeAfter()
         {
-            SignIn(false);
+            app.SignIn(false);
             Assert.IsType<Walkthrough>(app.Page);
             Assert.StartsWith("eyJ", app.Stored("AccessToken"));
             Assert.StartsWith("eyJ", app.Stored("IdToken"));
@@ -117,7 +109,7 @@ namespace VirtualTracker.Tests.Start
         [Fact]
         public void Job5_ExpiredSessionEndsAndShowsLogin()
         {
-            SignIn(true);
+            app.SignIn(true);
             Assert.IsType<HomePage>(Application.Current.MainPage);
             var logoutUrl = new BaseViewModel().CreateLogoutRequest();
             Assert.StartsWith(server.Url + "connect/endsession?id_token_hint=" + app.Stored("IdToken"), logoutUrl);
@@ -132,7 +124,7 @@ namespace VirtualTracker.Tests.Start
         [Fact]
         public void Job6_WalkthroughMovesPlaysAndGetStartedOpensHome()
         {
-            SignIn(false);
+            app.SignIn(false);
             var carousel = Host.Descendants(app.Page).OfType<CarouselViewControl>().Single();
             app.Tap("Next");
             app.Tap("Next");
@@ -165,7 +157,7 @@ namespace VirtualTracker.Tests.Start
         [Fact]
         public void Job8_HomeShellHasFourTabsRoutesAndNotificationIcon()
         {
-            SignIn(true);
+            app.SignIn(true);
             var shell = Assert.IsType<HomePage>(Application.Current.MainPage);
             var tabs = shell.CurrentItem.Items;
             Assert.Equal(new[] { "Support", "Journey", "Notifications", "Profile" }, tabs.Select(t => t.Title));

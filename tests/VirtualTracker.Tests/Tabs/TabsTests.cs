@@ -34,13 +34,6 @@ namespace VirtualTracker.Tests.Tabs
 
         public void Dispose() => app.Dispose();
 
-        private void SignIn()
-        {
-            app.Store("logincount", "1");
-            app.Launch();
-            app.Tap("Sign in");
-        }
-
         // What the phone's device services printed (>> dialer: ..., >> email: ...) while the action ran.
         private static string Printed(Action action)
         {
@@ -75,7 +68,7 @@ namespace VirtualTracker.Tests.Tabs
         [Fact]
         public void Job14_SupportShowsContactsStepsExpandCallAndEmail()
         {
-            SignIn();
+            app.SignIn();
             var screen = app.Tap("Support");
             Assert.IsType<Support>(app.Page);
             foreach (var text in new[] { "Questions about your onboarding?", "\"DW\"", "Dana Whitfield", "Onboard Me Support", "Offer Letter", "Screening" })
@@ -101,7 +94,7 @@ namespace VirtualTracker.Tests.Tabs
         [Fact]
         public void PhoneNumberRule_DigitsWithoutLeadingOneOrZeroAndTenToFourteenLong()
         {
-            SignIn();
+            app.SignIn();
             var vm = new SupportViewModel();
             Assert.Contains(">> dialer: 4255550142", Printed(() => app.Do(() => vm.PlacePhoneCall("+1 (425) 555-0142"))));
             Assert.Contains(">> dialer: 8005550123", Printed(() => app.Do(() => vm.PlacePhoneCall("1-800-555-0123"))));
@@ -113,7 +106,7 @@ namespace VirtualTracker.Tests.Tabs
         [Fact]
         public void ExpandRule_ArrowTogglesAndReloadKeepsExpandedSteps()
         {
-            SignIn();
+            app.SignIn();
             var vm = new SupportViewModel();
             Await(vm.LoadData);
             var step = vm.SupportData.Steps[1];
@@ -130,7 +123,7 @@ namespace VirtualTracker.Tests.Tabs
         [Fact]
         public void Job15_TappedStepOpensSupportDetailWithContactsAndBack()
         {
-            SignIn();
+            app.SignIn();
             app.Tap("Support");
             var screen = app.Tap("Access");
             Assert.IsType<SupportDetailPage>(app.Page);
@@ -147,7 +140,7 @@ namespace VirtualTracker.Tests.Tabs
             Edit(root => root["Support"]["Steps"].AsArray().Add(new JsonObject { ["Title"] = "Parking", ["Information"] = "Ask at the front desk.", ["Contacts"] = new JsonArray() }));
             try
             {
-                SignIn();
+                app.SignIn();
                 var screen = app.Tap("Support");
                 var card = Assert.Single(Host.Descendants(app.Page).OfType<ContentViewWithShadow>());
                 Assert.Equal("Parking", ((SupportSteps)card.BindingContext).Title);
@@ -170,7 +163,7 @@ namespace VirtualTracker.Tests.Tabs
             var saved = server.Store.Root["Notifications"].DeepClone();
             try
             {
-                SignIn();
+                app.SignIn();
                 var screen = app.Tap("Notifications");
                 Assert.IsType<NotificationPage>(app.Page);
                 foreach (var text in new[] { "Welcome", "Offer letter ready", "Health screening booked", DateTime.Today.AddDays(-1).ToString("MMM d") })
@@ -202,7 +195,7 @@ namespace VirtualTracker.Tests.Tabs
         [Fact]
         public void Job17_ProfileShowsCandidateAndOpensDigitalAndFacilityAccess()
         {
-            SignIn();
+            app.SignIn();
             var screen = app.Tap("Profile");
             Assert.Contains("Jordan Rivera", screen);
             Assert.Contains("Workday", screen);
@@ -217,7 +210,7 @@ namespace VirtualTracker.Tests.Tabs
         [Fact]
         public void Job18_DigitalAccessFlagsNewExpandsAndOpensDetail()
         {
-            SignIn();
+            app.SignIn();
             app.Store("DataAccessTools", "Epic,Outlook");
             app.Store("logincount", "5");
             var screen = app.Run("open DigitalAccess");
@@ -238,7 +231,7 @@ namespace VirtualTracker.Tests.Tabs
         [Fact]
         public void NewEntitlementAndWelcomeRules()
         {
-            SignIn();
+            app.SignIn();
             app.Store("logincount", "3");
             var vm = new DigitalAccessViewModel();
             Await(vm.LoadData);
@@ -255,7 +248,7 @@ namespace VirtualTracker.Tests.Tabs
         [Fact]
         public void Job19_FacilityAccessListsExpandsSendsToMapsAndOpensDetail()
         {
-            SignIn();
+            app.SignIn();
             var screen = app.Run("open FacilityAccess");
             Assert.Contains("Riverside Medical Center, 9205 SW Barnes Rd", screen);
             Assert.Contains("Eastside Clinic", screen);
