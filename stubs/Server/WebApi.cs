@@ -230,6 +230,39 @@ namespace VirtualTracker.Server
                 }
             });
 
+            // The trackers' server (it commands the trackers): records the chosen controllers; an SDK installation advances on each poll.
+            app.MapGet("/trackers", (HttpRequest request, DataStore store, TokenService tokens) =>
+                ForCandidate(request, store, tokens, null, null, () => new JsonObject { ["Trackers"] = store.Root["Trackers"]?.DeepClone() ?? new JsonArray() }));
+
+            app.MapPut("/trackers/{id:long}/status", async (long id, HttpRequest request, DataStore store, TokenService tokens) =>
+            {
+                var body = JsonNode.Parse(await new StreamReader(request.Body).ReadToEndAsync());
+                return ForCandidate(request, store, tokens, null, null, () =>
+                {
+                    var tracker = DataStore.Array(store.Root["Trackers"]).FirstOrDefault(t => DataStore.Id(t, "Id") == id);
+                    if (tracker == null)
+                    {
+                        return false;
+                    }
+                    tracker["ChosenControllers"] = body?["Controllers"]?.DeepClone();
+                    tracker["Progress"] = 0;
+                    return true;
+                });
+            });
+
+            app.MapGet("/trackers/{id:long}/progress", (long id, HttpRequest request, DataStore store, TokenService tokens) =>
+                ForCandidate(request, store, tokens, null, null, () =>
+                {
+                    var tracker = DataStore.Array(store.Root["Trackers"]).FirstOrDefault(t => DataStore.Id(t, "Id") == id);
+                    if (tracker == null)
+                    {
+                        return null;
+                    }
+                    var progress = Math.Min(12, ((int?)tracker["Progress"] ?? 0) + 6);
+                    tracker["Progress"] = progress;
+                    return new JsonObject { ["Progress"] = progress, ["Error"] = null };
+                }));
+
             app.MapGet("/pages/{name}", (string name, DataStore store) =>
             {
                 lock (store.Sync)

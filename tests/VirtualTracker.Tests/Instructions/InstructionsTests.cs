@@ -181,16 +181,23 @@ namespace VirtualTracker.Tests.Instructions
         }
 
         [Fact]
-        public void Job27_ControllersSubmitNeedsAChoice()
+        public void Job27_ChosenControllersAreSentAndTheSdkProgressFollowed()
         {
             OpenInstructions("Review Offer Letter");
             var detail = (InstructionsDetail)app.Page;
             var tracker = new TrackersResponse.Tracker { Id = 1, Name = "Wristband", Controllers = { "Left", "Right" } };
-            app.Do(() => detail.ShowControllers(new TrackerTarget { PluginName = "plugin", Details = tracker }));
+            app.Do(() => detail.ShowControllers(new TrackerTarget { PluginName = "sdk", Details = tracker }));
             Assert.Contains("Choose at least one controller.", app.Tap("Submit"));
 
             app.Tap(Host.Descendants(detail).OfType<CheckBox>().Last(c => c.BindingContext as string == "Right"));
-            Assert.Contains("The tracker did not answer in time.", app.Tap("Submit"));
+            var screen = app.Tap("Submit");
+            if (!screen.Contains("== TrackersPage"))
+                screen = app.ScreenText();
+            Assert.Contains("== TrackersPage", screen);
+            Assert.Contains("Wristband: Left, Right", screen);
+            Assert.Equal(12, DependencyService.Get<VirtualTracker.Dependencies.Interfaces.ISDKService>() is VirtualTracker.Dependencies.SDKService sdk ? sdk.LastUpdate.Progress : 0);
+            lock (server.Store.Sync)
+                Assert.Equal("[2]", server.Store.Root["Trackers"][0]["ChosenControllers"].ToJsonString());
         }
 
         [Fact]
