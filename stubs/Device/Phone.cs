@@ -173,7 +173,7 @@ namespace VirtualTracker.Device
                         : text.IndexOf(target, StringComparison.OrdinalIgnoreCase) >= 0;
                     if (!match)
                         continue;
-                    for (Element e = element; e != null; e = e.Parent)
+                    for (Element e = element; e != null && !(e is Page); e = e.Parent)
                         if (Screen.Numbered.Contains(e) && (wanted == null || wanted(e)))
                             return e;
                 }

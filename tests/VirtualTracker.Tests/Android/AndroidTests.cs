@@ -87,7 +87,7 @@ namespace VirtualTracker.Tests.AndroidHead
 
             app.Tap("Journey");
             app.Tap("Review Offer Letter");
-            app.Tap("Read your offer letter");
+            app.Tap("Offer Letter.pdf");
             Assert.IsType<PDFViewer>(app.Page);
             var pdf = (AWebView)AndroidHost.NativeViewFor(Host.Descendants(app.Page).OfType<PDFView>().Single());
             var pdfUri = Uri.EscapeDataString(server.Url + "files/offer-letter.pdf");

@@ -33,8 +33,8 @@ namespace VirtualTracker.Tests.Instructions
 
         public void Dispose() => app.Dispose();
 
-        // The Journey tab's task → ScreeningDetail (the app's own opener).
-        private string OpenScreening(string taskName, bool secondStep = false)
+        // The Journey tab's task → InstructionsDetail (the app's own opener).
+        private string OpenInstructions(string taskName, bool secondStep = false)
         {
             app.Store("logincount", "1");
             if (app.Launch().Contains("Sign in"))
@@ -44,11 +44,11 @@ namespace VirtualTracker.Tests.Instructions
             return app.Tap(taskName);
         }
 
-        // The same task on InstructionsDetail, pushed as TasksList does.
-        private string OpenInstructions(string taskName, bool secondStep = false)
+        // The same task on ScreeningDetail, through its route (`open ScreeningDetail` on the phone).
+        private string OpenScreening(string taskName, bool secondStep = false)
         {
-            OpenScreening(taskName, secondStep);
-            return app.Do(() => Shell.Current.Navigation.PushAsync(new InstructionsDetail()));
+            OpenInstructions(taskName, secondStep);
+            return app.Do(() => Shell.Current.GoToAsync("ScreeningDetail"));
         }
 
         private string ServerStatus(long instructionId)
@@ -116,12 +116,9 @@ namespace VirtualTracker.Tests.Instructions
             app.Run("swipe " + Number(app.ScreenText(), "SwipeView"));
             Assert.DoesNotContain("is approaching", app.ScreenText());
 
-            OpenScreening("Review Offer Letter");
+            OpenInstructions("Review Offer Letter");
             Assert.Contains("is approaching", app.ScreenText());
-            var detail = new InstructionsDetail();
-            app.Do(() => Shell.Current.Navigation.PushAsync(detail));
-            var alert = (StackLayout)detail.FindByName("warningAlert");
-            var screen = app.Tap(alert);
+            var screen = app.Tap((StackLayout)app.Page.FindByName("warningAlert"));
             Assert.DoesNotContain("is approaching", screen);
         }
 
@@ -157,12 +154,12 @@ namespace VirtualTracker.Tests.Instructions
             Assert.Contains("Action=ExitURL", Output(() => app.Tap("<-")));
 
             OpenInstructions("Culture Guide");
+            var detail = app.Page;
             app.Tap(Link(server.Url + "pages/culture-guide"));
             browser = (InAppBrowserViewModel)app.Page.BindingContext;
             Assert.Equal(server.Url + "pages/culture-guide", browser.URl);
 
             var title = new Span { BindingContext = "http://example.invalid/title" };
-            var detail = new InstructionsDetail();
             var output = Output(() => typeof(InstructionsDetail).GetMethod("TapGestureRecognizer_LinkToUrl", BindingFlags.NonPublic | BindingFlags.Instance)
                 .Invoke(detail, new object[] { title, EventArgs.Empty }));
             Assert.Contains(">> browser: http://example.invalid/title", output);
@@ -171,9 +168,9 @@ namespace VirtualTracker.Tests.Instructions
         [Fact]
         public void Job13_HealthScreeningShowsAddressPinAndAppointment()
         {
-            var screen = OpenScreening("Health Screening", secondStep: true);
+            var screen = OpenInstructions("Health Screening", secondStep: true);
+            Assert.IsType<InstructionsDetail>(app.Page);
             Assert.Contains("1801 Lind Ave SW, Renton, WA 98057", screen);
-            screen = app.Do(() => Shell.Current.Navigation.PushAsync(new InstructionsDetail()));
             Assert.Contains("\"9:00 AM\"", screen);
             var pin = Shown<BindableMap>().Pins.Single();
             Assert.Equal("1801 Lind Ave SW, Renton, WA 98057", pin.Label);
@@ -266,7 +263,7 @@ namespace VirtualTracker.Tests.Instructions
         [Fact]
         public void Job31_QueryLoadsInstructionsAndShowsFileAndLinkSections()
         {
-            OpenScreening("Review Offer Letter");
+            OpenInstructions("Review Offer Letter");
             Routing.RegisterRoute(nameof(InstructionsDetail), typeof(InstructionsDetail));
             app.Do(() => Shell.Current.GoToAsync("InstructionsDetail?taskId=102"));
             var screen = app.ScreenText();

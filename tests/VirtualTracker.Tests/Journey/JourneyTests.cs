@@ -79,7 +79,7 @@ namespace VirtualTracker.Tests.JourneyTab
             Assert.Contains("\"7 min\"", app.ScreenText());
 
             app.Tap("Review First Day Schedule");
-            Assert.Equal("ScreeningDetail", app.Page.GetType().Name);
+            Assert.Equal("InstructionsDetail", app.Page.GetType().Name);
             Assert.Equal("Review First Day Schedule", Helpers.AppUtilities.CurrentTask.Name);
         }
 

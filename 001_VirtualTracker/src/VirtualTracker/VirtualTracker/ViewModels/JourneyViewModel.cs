@@ -445,7 +445,7 @@ namespace VirtualTracker.ViewModels
                 AppUtilities.CurrentTask = checklistTask;
                 AppUtilities.Candidate = CandidateData;
                 AppUtilities.HiringManager = HiringManager;
-                await Shell.Current.GoToAsync(nameof(ScreeningDetail));
+                await Shell.Current.Navigation.PushAsync(new InstructionsDetail(), false);
             }
         }
         /// <summary>
