@@ -78,6 +78,25 @@ namespace VirtualTracker.Tests.Infrastructure
 
         public void Store(string key, string value) => LocalStorageHelper.StoreValue(key, value);
 
+        /// <summary>What the app and the phone's device services printed (events, >> browser: ..., >> dialer: ...) while the action ran.</summary>
+        public static string Printed(Action action)
+        {
+            var (oldOut, oldError) = (Console.Out, Console.Error);
+            var text = new StringWriter();
+            Console.SetOut(text);
+            Console.SetError(text);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Console.SetOut(oldOut);
+                Console.SetError(oldError);
+            }
+            return text.ToString();
+        }
+
         // The phone's and the app's errors ("!! ...") fail the test.
         private static string Check(string screen)
         {

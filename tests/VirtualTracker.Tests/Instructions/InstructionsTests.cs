@@ -69,24 +69,6 @@ namespace VirtualTracker.Tests.Instructions
         private static string Number(string screen, string text) =>
             screen.Split('\n').First(l => l.Contains(text) && l.Contains("[")).Split('[')[1].Split(']')[0];
 
-        private static string Output(Action action)
-        {
-            var (oldOut, oldError) = (Console.Out, Console.Error);
-            var text = new StringWriter();
-            Console.SetOut(text);
-            Console.SetError(text);
-            try
-            {
-                action();
-            }
-            finally
-            {
-                Console.SetOut(oldOut);
-                Console.SetError(oldError);
-            }
-            return text.ToString();
-        }
-
         [Fact]
         public void Job10_InstructionsShowTaskAndCheckingPutsStatusWithFirstTaskPopup()
         {
@@ -144,14 +126,14 @@ namespace VirtualTracker.Tests.Instructions
         {
             OpenInstructions("Review Offer Letter");
             var screen = "";
-            var log = Output(() => screen = app.Tap(Link("Review the benefits overview")));
+            var log = AppDriver.Printed(() => screen = app.Tap(Link("Review the benefits overview")));
             Assert.Contains("Action=URLViewed", log);
             Assert.IsType<InAppBrowser>(app.Page);
             var browser = (InAppBrowserViewModel)app.Page.BindingContext;
             Assert.Equal(server.Url + "pages/benefits", browser.URl);
             Assert.Equal("Review the benefits overview", browser.Title);
             Assert.Contains("url=" + server.Url + "pages/benefits", screen);
-            Assert.Contains("Action=ExitURL", Output(() => app.Tap("<-")));
+            Assert.Contains("Action=ExitURL", AppDriver.Printed(() => app.Tap("<-")));
 
             OpenInstructions("Culture Guide");
             var detail = app.Page;
@@ -160,7 +142,7 @@ namespace VirtualTracker.Tests.Instructions
             Assert.Equal(server.Url + "pages/culture-guide", browser.URl);
 
             var title = new Span { BindingContext = "http://example.invalid/title" };
-            var output = Output(() => typeof(InstructionsDetail).GetMethod("TapGestureRecognizer_LinkToUrl", BindingFlags.NonPublic | BindingFlags.Instance)
+            var output = AppDriver.Printed(() => typeof(InstructionsDetail).GetMethod("TapGestureRecognizer_LinkToUrl", BindingFlags.NonPublic | BindingFlags.Instance)
                 .Invoke(detail, new object[] { title, EventArgs.Empty }));
             Assert.Contains(">> browser: http://example.invalid/title", output);
         }
@@ -291,9 +273,9 @@ namespace VirtualTracker.Tests.Instructions
             Assert.Contains("\"Compassion\"", OpenScreening("Culture Guide"));
 
             OpenScreening("Health Screening", secondStep: true);
-            var output = Output(() => app.Tap("Open map"));
+            var output = AppDriver.Printed(() => app.Tap("Open map"));
             Assert.Contains(">> launcher: http://maps.google.com/?daddr=1801", output);
-            var log = Output(() => app.Tap("<-"));
+            var log = AppDriver.Printed(() => app.Tap("<-"));
             Assert.IsNotType<ScreeningDetail>(app.Page);
             Assert.Contains("event TaskInstructions {TaskId=202, TaskName=Health Screening, Action=ExitScreen}", log);
         }

@@ -115,9 +115,18 @@ namespace VirtualTracker.Tests.Start
             Assert.StartsWith(server.Url + "connect/endsession?id_token_hint=" + app.Stored("IdToken"), logoutUrl);
 
             app.Store("LastActiveDateTime", DateTime.Now.AddMinutes(-31).ToString());
-            app.Launch();
+            Assert.Contains(">> browser: " + logoutUrl, AppDriver.Printed(() => app.Launch()));
             Assert.IsType<Login>(app.Page);
             Assert.Null(app.Stored("AccessToken"));
+            Assert.Null(app.Stored("IdToken"));
+
+            // Found during use: a pull to refresh on the Journey tab.
+            app.SignIn(true);
+            logoutUrl = new BaseViewModel().CreateLogoutRequest();
+            app.Store("LastActiveDateTime", DateTime.Now.AddMinutes(-31).ToString());
+            var printed = AppDriver.Printed(() => app.Do(() => Host.Refresh(Host.Descendants(app.Page).OfType<RefreshView>().First())));
+            Assert.Contains(">> browser: " + logoutUrl, printed);
+            Assert.IsType<Login>(app.Page);
             Assert.Null(app.Stored("IdToken"));
         }
 

@@ -34,23 +34,6 @@ namespace VirtualTracker.Tests.Tabs
 
         public void Dispose() => app.Dispose();
 
-        // What the phone's device services printed (>> dialer: ..., >> email: ...) while the action ran.
-        private static string Printed(Action action)
-        {
-            var log = new StringWriter();
-            var stdout = Console.Out;
-            Console.SetOut(log);
-            try
-            {
-                action();
-            }
-            finally
-            {
-                Console.SetOut(stdout);
-            }
-            return log.ToString();
-        }
-
         private void Await(Func<Task> work)
         {
             Task task = null;
@@ -77,8 +60,8 @@ namespace VirtualTracker.Tests.Tabs
 
             screen = app.Tap(app.Image(ArrowDown));
             Assert.Contains("Questions about your offer or pay.", screen);
-            Assert.Contains(">> dialer: 8005550199", Printed(() => app.Tap("(800) 555-0199")));
-            var email = Printed(() => app.Tap(Host.Descendants(app.Page).OfType<Label>().Last(l => l.Text == "onboardme@example.org")));
+            Assert.Contains(">> dialer: 8005550199", AppDriver.Printed(() => app.Tap("(800) 555-0199")));
+            var email = AppDriver.Printed(() => app.Tap(Host.Descendants(app.Page).OfType<Label>().Last(l => l.Text == "onboardme@example.org")));
             Assert.Contains(">> email: to=onboardme@example.org; subject=" + Labels.EmailSubject, email);
             Assert.Contains(">> clipboard: onboardme@example.org", email);
             Assert.DoesNotContain("Questions about your offer or pay.", app.Tap(app.Image("arrow_up")));
@@ -86,7 +69,7 @@ namespace VirtualTracker.Tests.Tabs
             app.Tap(Host.Descendants(app.Page).OfType<Image>().Where(i => i.IsVisible && $"{i.Source}".Contains(ArrowDown)).ElementAt(1));
             Assert.Contains("This phone number is not valid.", app.Tap("ext. 4411"));
             app.Run("answer OK");
-            email = Printed(() => app.Tap("badges@example.org"));
+            email = AppDriver.Printed(() => app.Tap("badges@example.org"));
             Assert.Contains(">> launcher: mailto:badges@example.org", email);
             Assert.Contains(">> clipboard: badges@example.org", email);
         }
@@ -96,9 +79,9 @@ namespace VirtualTracker.Tests.Tabs
         {
             app.SignIn();
             var vm = new SupportViewModel();
-            Assert.Contains(">> dialer: 4255550142", Printed(() => app.Do(() => vm.PlacePhoneCall("+1 (425) 555-0142"))));
-            Assert.Contains(">> dialer: 8005550123", Printed(() => app.Do(() => vm.PlacePhoneCall("1-800-555-0123"))));
-            var shortNumber = Printed(() => app.Do(() => vm.PlacePhoneCall("555-0142")));
+            Assert.Contains(">> dialer: 4255550142", AppDriver.Printed(() => app.Do(() => vm.PlacePhoneCall("+1 (425) 555-0142"))));
+            Assert.Contains(">> dialer: 8005550123", AppDriver.Printed(() => app.Do(() => vm.PlacePhoneCall("1-800-555-0123"))));
+            var shortNumber = AppDriver.Printed(() => app.Do(() => vm.PlacePhoneCall("555-0142")));
             Assert.DoesNotContain(">> dialer", shortNumber);
             Assert.Contains("This phone number is not valid.", app.ScreenText());
         }
@@ -129,7 +112,7 @@ namespace VirtualTracker.Tests.Tabs
             Assert.IsType<SupportDetailPage>(app.Page);
             Assert.Contains("IT Service Desk", screen);
             Assert.Contains("Accounts, passwords and devices.", screen);
-            Assert.Contains(">> launcher: mailto:servicedesk@example.org", Printed(() => app.Tap(app.Image("ic_email"))));
+            Assert.Contains(">> launcher: mailto:servicedesk@example.org", AppDriver.Printed(() => app.Tap(app.Image("ic_email"))));
             app.Tap(app.Image("back-arrow-white"));
             Assert.IsType<Support>(app.Page);
         }
@@ -257,7 +240,7 @@ namespace VirtualTracker.Tests.Tabs
             screen = app.Tap(app.Image("chevronright"));
             Assert.IsType<FacilityAccessDetail>(app.Page);
             Assert.Contains("Primary", screen);
-            var printed = Printed(() => app.Tap(app.Image("location_icon")));
+            var printed = AppDriver.Printed(() => app.Tap(app.Image("location_icon")));
             Assert.Contains(">> maps: geo:0,0?q=Riverside Medical Center", printed);
             Assert.Contains(">> clipboard: Riverside Medical Center", printed);
             app.Tap(app.Image("back-arrow-white"));

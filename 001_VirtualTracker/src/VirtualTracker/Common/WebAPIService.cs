@@ -10,6 +10,7 @@ using Newtonsoft.Json;
 using VirtualTracker.Common.Interface;
 using VirtualTracker.Helpers;
 using VirtualTracker.Models;
+using VirtualTracker.ViewModels;
 using VirtualTracker.Views;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -64,7 +65,7 @@ namespace VirtualTracker.Common
         }
 
         /// <summary>
-        /// Whether the session expired; if so storage and cookies are cleared and Login is shown.
+        /// Whether the session expired; if so the sign-in server's session is ended, storage and cookies are cleared and Login is shown.
         /// </summary>
         public bool CheckIfLogoutNeed()
         {
@@ -102,12 +103,29 @@ namespace VirtualTracker.Common
             return now - lastActiveDateTime > TimeSpan.FromMinutes(AppConstant.SessionTimeoutMinutes);
         }
 
-        private static void ClearSession()
+        private void ClearSession()
         {
+            var logoutUrl = new BaseViewModel().CreateLogoutRequest();
             LocalStorageHelper.ClearAll();
             DependencyService.Get<IClearCookies>()?.ClearAllCookies();
             AppUtilities.Candidate = new Candidate();
             AppUtilities.SelectedStageIndex = -1;
+            if (!string.IsNullOrEmpty(logoutUrl) && IsConnectionAvailable())
+            {
+                _ = EndServerSessionAsync(logoutUrl);
+            }
+        }
+
+        private static async Task EndServerSessionAsync(string logoutUrl)
+        {
+            try
+            {
+                await WebAuthenticator.AuthenticateAsync(new Uri(logoutUrl), new Uri(AppConstant.PostLogoutRedirectURI));
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex, new Dictionary<string, string> { { "WebAPIService.EndServerSession", "End session failed" } });
+            }
         }
 
         private async Task<string> SendAsync(HttpMethod method, string path, string json)

@@ -60,20 +60,13 @@ namespace VirtualTracker.ViewModels
         }
 
         /// <summary>
-        /// A stored session whose last activity is past the timeout ends here: the sign-in server's session is ended
-        /// (end-session URL from the IdToken) and storage and cookies are cleared (Login shown anew).
+        /// A stored session whose last activity is past the timeout ends here, as on the user's activity (WebAPIService).
         /// </summary>
         public void EndExpiredSession()
         {
-            if (string.IsNullOrEmpty(LocalStorageHelper.GetValue("AccessToken")) || !WebAPIService.Instance.IsSessionExpired(DateTime.Now))
+            if (!string.IsNullOrEmpty(LocalStorageHelper.GetValue("AccessToken")))
             {
-                return;
-            }
-            var logoutUrl = CreateLogoutRequest();
-            WebAPIService.Instance.CheckIfLogoutNeed();
-            if (!string.IsNullOrEmpty(logoutUrl) && WebAPIService.Instance.IsConnectionAvailable())
-            {
-                _ = EndServerSessionAsync(logoutUrl);
+                WebAPIService.Instance.CheckIfLogoutNeed();
             }
         }
 
@@ -168,18 +161,6 @@ namespace VirtualTracker.ViewModels
             finally
             {
                 IsBusy = false;
-            }
-        }
-
-        private static async Task EndServerSessionAsync(string logoutUrl)
-        {
-            try
-            {
-                await WebAuthenticator.AuthenticateAsync(new Uri(logoutUrl), new Uri(AppConstant.PostLogoutRedirectURI));
-            }
-            catch (Exception ex)
-            {
-                Crashes.TrackError(ex, new Dictionary<string, string> { { "LoginViewModel.EndServerSession", "End session failed" } });
             }
         }
 
