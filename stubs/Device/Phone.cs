@@ -195,6 +195,9 @@ namespace VirtualTracker.Device
                 case InputView input:
                     input.Focus();
                     return;
+                case AlertButton button:
+                    Host.Answer(button.Text);
+                    return;
                 case UpButton up:
                     if (up.Page.Parent is NavigationPage np)
                         Await(np.PopAsync());

@@ -19,9 +19,18 @@ namespace VirtualTracker.Device
         public Page Page;
     }
 
+    // A button of an open alert or action sheet.
+    public class AlertButton
+    {
+        public string Text;
+    }
+
     public class Screen
     {
         readonly StringBuilder text = new StringBuilder();
+
+        // False below the topmost alert, dialog or popup: it takes the taps, what lies beneath is shown unnumbered.
+        bool numbering;
 
         // What each number on the last screen stands for: an Element, or a ShellSection for a tab.
         public List<object> Numbered { get; } = new List<object>();
@@ -63,20 +72,24 @@ namespace VirtualTracker.Device
                 return text.ToString();
             }
             text.AppendLine($"== {page.GetType().Name} {Quote(page.Title ?? "")}");
+            numbering = true;
             foreach (var alert in Host.Alerts.AsEnumerable().Reverse())
             {
-                var buttons = string.Join(" ", alert.AllButtons.Select(b => "<" + b + ">"));
+                var buttons = string.Join(" ", alert.AllButtons.Select(b => Number(new AlertButton { Text = b }) + "<" + b + ">"));
                 text.AppendLine($"## {alert.Kind} {Quote(alert.Title)} {Quote(alert.Message)} {buttons}".Replace("  ", " "));
+                numbering = false;
             }
             foreach (var dialog in dialogs.AsEnumerable().Reverse())
             {
                 text.AppendLine("## Dialog");
                 WalkChildren(dialog, 1);
+                numbering = false;
             }
             foreach (var popup in PopupNavigation.Instance.PopupStack.Reverse())
             {
                 text.AppendLine($"## Popup {popup.GetType().Name}");
                 WalkChildren(popup, 1);
+                numbering = false;
             }
             if (UserDialogs.LoadingText != null)
                 text.AppendLine($"## Loading {Quote(UserDialogs.LoadingText)}");
@@ -97,9 +110,8 @@ namespace VirtualTracker.Device
             foreach (var section in shell.CurrentItem.Items.Where(s => s.IsVisible))
             {
                 var title = section.Title ?? section.CurrentItem?.Title ?? section.Route;
-                Numbered.Add(section);
                 Shown.Add((section, title));
-                line.Append($" [{Numbered.Count}] {Quote(title)}");
+                line.Append($" {Number(section)}{Quote(title)}");
                 if (section == shell.CurrentItem.CurrentItem)
                     line.Append('*');
             }
@@ -116,10 +128,17 @@ namespace VirtualTracker.Device
                 arrow = np.CurrentPage != np.RootPage && NavigationPage.GetHasNavigationBar(page);
             else
                 arrow = page.Parent is ShellSection && Shell.GetNavBarIsVisible(page);
-            if (!arrow)
-                return;
-            Numbered.Add(new UpButton { Page = page });
-            text.AppendLine($"NavBar: [{Numbered.Count}] \"<-\"");
+            if (arrow)
+                text.AppendLine($"NavBar: {Number(new UpButton { Page = page })}\"<-\"");
+        }
+
+        // "[N] " when what is open takes the taps, else "".
+        string Number(object usable)
+        {
+            if (!numbering)
+                return "";
+            Numbered.Add(usable);
+            return $"[{Numbered.Count}] ";
         }
 
         static bool IsIn(Element e, Element ancestor)
@@ -158,8 +177,7 @@ namespace VirtualTracker.Device
                 var line = new StringBuilder(new string(' ', depth * 2));
                 if (usable)
                 {
-                    Numbered.Add(e);
-                    line.Append($"[{Numbered.Count}] ");
+                    line.Append(Number(e));
                     if (IsItem(e))
                         line.Append("Item ");
                     else if (Host.IsTappable(e) && !(e is Button || e is ImageButton || e is CheckBox || e is SwipeItem || e is MenuItem))
@@ -178,8 +196,7 @@ namespace VirtualTracker.Device
             {
                 foreach (var span in label.FormattedText.Spans.Where(Host.IsTappable))
                 {
-                    Numbered.Add(span);
-                    text.AppendLine($"{new string(' ', depth * 2)}[{Numbered.Count}] Tap Span {Quote(span.Text)}");
+                    text.AppendLine($"{new string(' ', depth * 2)}{Number(span)}Tap Span {Quote(span.Text)}");
                     Shown.Add((span, span.Text));
                 }
                 return;

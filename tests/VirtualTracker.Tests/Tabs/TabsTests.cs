@@ -97,7 +97,7 @@ namespace VirtualTracker.Tests.Tabs
             Assert.True(step.IsExpanded);
             Assert.EndsWith("arrow_up.svg", step.ImageLogo);
             Await(vm.LoadData);
-            Assert.Equal(new[] { false, true, false }, vm.SupportData.Steps.Select(s => s.IsExpanded));
+            Assert.Equal(new[] { false, true, false, false }, vm.SupportData.Steps.Select(s => s.IsExpanded));
             Assert.Equal("2.", vm.SupportData.Steps[1].SortNumber);
             vm.MoreCommand.Execute(vm.SupportData.Steps[1]);
             Assert.False(vm.SupportData.Steps[1].IsExpanded);
@@ -113,6 +113,7 @@ namespace VirtualTracker.Tests.Tabs
             Assert.Contains("IT Service Desk", screen);
             Assert.Contains("Accounts, passwords and devices.", screen);
             Assert.Contains(">> launcher: mailto:servicedesk@example.org", AppDriver.Printed(() => app.Tap(app.Image("ic_email"))));
+            Assert.Contains(">> dialer: 5035550175", AppDriver.Printed(() => app.Tap(app.Image("ic_call"))));
             app.Tap(app.Image("back-arrow-white"));
             Assert.IsType<Support>(app.Page);
         }
@@ -120,24 +121,16 @@ namespace VirtualTracker.Tests.Tabs
         [Fact]
         public void Job34_StepWithoutContactsIsACardAndViewModelIsDisposedOnLeaving()
         {
-            Edit(root => root["Support"]["Steps"].AsArray().Add(new JsonObject { ["Title"] = "Parking", ["Information"] = "Ask at the front desk.", ["Contacts"] = new JsonArray() }));
-            try
-            {
-                app.SignIn();
-                var screen = app.Tap("Support");
-                var card = Assert.Single(Host.Descendants(app.Page).OfType<ContentViewWithShadow>());
-                Assert.Equal("Parking", ((SupportSteps)card.BindingContext).Title);
-                Assert.Contains("Ask at the front desk.", screen);
-                var vm = (SupportViewModel)app.Page.BindingContext;
-                app.Tap("Journey");
-                app.Do(() => vm.DetailCommand.Execute(vm.SupportData.Steps[0]));
-                app.Tap("Support");
-                Assert.IsType<Support>(app.Page);
-            }
-            finally
-            {
-                Edit(root => root["Support"]["Steps"].AsArray().RemoveAt(3));
-            }
+            app.SignIn();
+            var screen = app.Tap("Support");
+            var card = Assert.Single(Host.Descendants(app.Page).OfType<ContentViewWithShadow>());
+            Assert.Equal("First Day", ((SupportSteps)card.BindingContext).Title);
+            Assert.Contains("Your hiring manager meets you at the main entrance at 8 am.", screen);
+            var vm = (SupportViewModel)app.Page.BindingContext;
+            app.Tap("Journey");
+            app.Do(() => vm.DetailCommand.Execute(vm.SupportData.Steps[0]));
+            app.Tap("Support");
+            Assert.IsType<Support>(app.Page);
         }
 
         [Fact]
