@@ -5,10 +5,8 @@ namespace VirtualTracker.Models
     /// <summary>
     /// A digital access entitlement (a tool the employee can use).
     /// </summary>
-    public class DigitalAccessTool : BaseModel
+    public class DigitalAccessTool : ExpandableModel
     {
-        private string _imageLogo = "resource://VirtualTracker.Resources.Icons.arrow_down.svg";
-        private bool _isExpanded;
         private bool _isNew;
 
         public string Name { get; set; }
@@ -22,20 +20,6 @@ namespace VirtualTracker.Models
         {
             get { return _isNew; }
             set { SetProperty(ref _isNew, value); }
-        }
-
-        [JsonIgnore]
-        public string ImageLogo
-        {
-            get { return _imageLogo; }
-            set { SetProperty(ref _imageLogo, value); }
-        }
-
-        [JsonIgnore]
-        public bool IsExpanded
-        {
-            get { return _isExpanded; }
-            set { SetProperty(ref _isExpanded, value); }
         }
     }
 }

@@ -6,11 +6,8 @@ namespace VirtualTracker.Models
     /// <summary>
     /// A facility the employee has access to (also called Facility).
     /// </summary>
-    public class Location : BaseModel
+    public class Location : ExpandableModel
     {
-        private string _imageLogo = "resource://VirtualTracker.Resources.Icons.arrow_down.svg";
-        private bool _isExpanded;
-
         public long LocationId { get; set; }
         public string Name { get; set; }
         public string Address1 { get; set; }
@@ -20,19 +17,5 @@ namespace VirtualTracker.Models
 
         [JsonIgnore]
         public string FullLocation => string.Join(", ", new[] { Name, Address1, DisplayAddress }.Where(p => !string.IsNullOrWhiteSpace(p)));
-
-        [JsonIgnore]
-        public string ImageLogo
-        {
-            get { return _imageLogo; }
-            set { SetProperty(ref _imageLogo, value); }
-        }
-
-        [JsonIgnore]
-        public bool IsExpanded
-        {
-            get { return _isExpanded; }
-            set { SetProperty(ref _isExpanded, value); }
-        }
     }
 }
