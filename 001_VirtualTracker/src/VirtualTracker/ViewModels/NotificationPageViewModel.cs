@@ -95,17 +95,14 @@ namespace VirtualTracker.ViewModels
             await Shell.Current.GoToAsync("NotificationDetailPage");
         }
 
+        // The badge, icon and stored count from the list just loaded (no second fetch).
         private async Task UpdateUnreadCount()
         {
-            if (Notifications.Any(n => !n.IsRead))
-            {
-                await UpdateNotificationCount();
-                return;
-            }
-            Notification.UpdateNotificationIcon(false);
-            await LocalStorageHelper.StoreValue("NotificationCount", "0");
-            MessagingCenter.Send("Onboardme", "notifications", 0);
-            MessagingCenter.Send<string>("0", "badge_count");
+            var unread = Notifications.Count(n => !n.IsRead);
+            Notification.UpdateNotificationIcon(unread > 0);
+            await LocalStorageHelper.StoreValue("NotificationCount", unread.ToString());
+            MessagingCenter.Send("Onboardme", "notifications", unread);
+            MessagingCenter.Send<string>(unread.ToString(), "badge_count");
         }
 
         private static void SetStyle(Notification notification)
