@@ -90,9 +90,8 @@ namespace VirtualTracker.Tests.AndroidHead
             app.Tap("Offer Letter.pdf");
             Assert.IsType<PDFViewer>(app.Page);
             var pdf = (AWebView)AndroidHost.NativeViewFor(Host.Descendants(app.Page).OfType<PDFView>().Single());
-            var pdfUri = Uri.EscapeDataString(server.Url + "files/offer-letter.pdf");
-            Assert.Equal("https://drive.google.com/viewerng/viewer?embedded=true&url=" + pdfUri, pdf.Url);
-            Assert.Equal(pdfUri, pdf.Settings.AppCachePath);
+            Assert.Equal("https://drive.google.com/viewerng/viewer?embedded=true&url=" + Uri.EscapeDataString(server.Url + "files/offer-letter.pdf"), pdf.Url);
+            Assert.Equal(server.Url + "files/offer-letter.pdf", pdf.Settings.AppCachePath);
             Assert.True(pdf.Settings.BuiltInZoomControls && !pdf.Settings.DisplayZoomControls);
             app.Run("back");
 
@@ -104,6 +103,16 @@ namespace VirtualTracker.Tests.AndroidHead
             Assert.Equal(WebSettings.PluginState.On, web.Settings.Plugins);
             Assert.False(web.Settings.AllowUniversalAccessFromFileURLs || web.Settings.AllowFileAccessFromFileURLs);
             Assert.Equal("MyWebviewClient", web.WebViewClient.GetType().Name);
+            app.Run("back");
+
+            // A PDF link goes to the viewer escaped, its own characters kept in its url parameter.
+            app.Do(() =>
+            {
+                Helpers.AppUtilities.InAppBrowserURL = server.Url + "files/terms&conditions.pdf";
+                Shell.Current.GoToAsync("InAppBrowser");
+            });
+            web = (AWebView)AndroidHost.NativeViewFor(Host.Descendants(app.Page).OfType<CustomWebView>().Single());
+            Assert.Equal("https://drive.google.com/viewerng/viewer?embedded=true&url=" + Uri.EscapeDataString(server.Url + "files/terms&conditions.pdf"), web.Url);
 
             var button = new CustomButton { Text = "Next" };
             var curved = new CustomEntry { CornerRadius = 10, BorderColor = Color.Red, BackgroundColor = Color.White };

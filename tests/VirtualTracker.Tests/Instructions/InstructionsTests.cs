@@ -111,7 +111,7 @@ namespace VirtualTracker.Tests.Instructions
             app.Tap(Link("Offer Letter.pdf"));
             var pdf = Assert.IsType<PDFViewer>(app.Page);
             Assert.Equal("Offer Letter.pdf", pdf.Title);
-            Assert.Equal(Uri.EscapeDataString(server.Url + "files/offer-letter.pdf"), Shown<PDFView>().Uri);
+            Assert.Equal(server.Url + "files/offer-letter.pdf", Shown<PDFView>().Uri);
             Assert.Equal(".pdf", Shown<PDFView>().Type);
 
             OpenInstructions("Culture Guide");
@@ -145,6 +145,9 @@ namespace VirtualTracker.Tests.Instructions
             var output = AppDriver.Printed(() => typeof(InstructionsDetail).GetMethod("TapGestureRecognizer_LinkToUrl", BindingFlags.NonPublic | BindingFlags.Instance)
                 .Invoke(detail, new object[] { title, EventArgs.Empty }));
             Assert.Contains(">> browser: http://example.invalid/title", output);
+
+            // An empty link is reported, not thrown from the command.
+            Assert.Contains("View Link", AppDriver.Printed(() => app.Do(() => ((InstructionsDetailViewModel)detail.BindingContext).LinkClickCommand.Execute(""))));
         }
 
         [Fact]
@@ -214,6 +217,11 @@ namespace VirtualTracker.Tests.Instructions
             var frame = new Frame { BindingContext = paragraph, Content = new StackLayout { Children = { new CheckBox() } } };
             app.Do(() => typeof(InstructionsDetail).GetMethod("InstructionTapped", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(detail, new object[] { frame, EventArgs.Empty }));
             Assert.Same(paragraph, shown);
+            var untapped = new ScreeningInstructionResponse { Id = 9 };
+            CandidateSubmission.Current.ScreeningInstructions.Add(untapped);
+            frame = new Frame { BindingContext = untapped, Content = new StackLayout { Children = { new CheckBox() } } };
+            app.Do(() => typeof(InstructionsDetail).GetMethod("InstructionTapped", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(detail, new object[] { frame, EventArgs.Empty }));
+            Assert.Equal(1, CandidateSubmission.Current.ScreeningInstructions.Single(i => i.Id == 9).Status);
             MessagingCenter.Unsubscribe<INavigation, INavigationItem>(this, "DisplayParagraph");
         }
 
@@ -275,6 +283,7 @@ namespace VirtualTracker.Tests.Instructions
             OpenScreening("Health Screening", secondStep: true);
             var output = AppDriver.Printed(() => app.Tap("Open map"));
             Assert.Contains(">> launcher: http://maps.google.com/?daddr=1801", output);
+            Assert.DoesNotContain("saddr", output);
             var log = AppDriver.Printed(() => app.Tap("<-"));
             Assert.IsNotType<ScreeningDetail>(app.Page);
             Assert.Contains("event TaskInstructions {TaskId=202, TaskName=Health Screening, Action=ExitScreen}", log);

@@ -89,9 +89,11 @@ namespace VirtualTracker.Tests.JourneyTab
             var vm = SignIn();
             app.Do(() =>
             {
+                vm.ChecklistData.Add(new ChecklistStage { StepName = "Later" });
                 MessagingCenter.Send("Onboardme", "statusChanged", 101L);
-                MessagingCenter.Send("Onboardme", "statusChanged", 102L);
             });
+            Assert.Empty(PopupNavigation.Instance.PopupStack);
+            app.Do(() => MessagingCenter.Send("Onboardme", "statusChanged", 102L));
             Assert.Equal(Icons + "icon-status-icon-complete.svg", vm.JourneyTasks.First().Icon);
             var popup = Assert.IsType<FirstTaskComplete>(PopupNavigation.Instance.PopupStack.Last());
             Assert.Contains(Resources.Labels.FirstStepCompleteText, Texts(popup));

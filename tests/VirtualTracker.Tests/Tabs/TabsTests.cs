@@ -234,8 +234,8 @@ namespace VirtualTracker.Tests.Tabs
             Assert.IsType<FacilityAccessDetail>(app.Page);
             Assert.Contains("Primary", screen);
             var printed = AppDriver.Printed(() => app.Tap(app.Image("location_icon")));
-            Assert.Contains(">> maps: geo:0,0?q=Riverside Medical Center", printed);
-            Assert.Contains(">> clipboard: Riverside Medical Center", printed);
+            Assert.Contains(">> maps: geo:0,0?q=Riverside Medical Center, 9205 SW Barnes Rd, Portland, OR 97225", printed);
+            Assert.Contains(">> clipboard: Riverside Medical Center, 9205 SW Barnes Rd, Portland, OR 97225", printed);
             app.Tap(app.Image("back-arrow-white"));
             Assert.IsType<FacilityAccessPage>(app.Page);
         }

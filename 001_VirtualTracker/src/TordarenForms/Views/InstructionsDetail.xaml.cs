@@ -36,6 +36,8 @@ namespace VirtualTracker.Views
 
             if (string.IsNullOrEmpty(instruction.TextBlockPayload))
             {
+                if (checkBox != null)
+                    checkBox.IsChecked = !checkBox.IsChecked;
                 MarkInstructionAsComplete(instruction, checkBox);
             }
             else

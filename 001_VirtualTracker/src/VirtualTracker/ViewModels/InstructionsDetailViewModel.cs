@@ -543,9 +543,19 @@ namespace VirtualTracker.ViewModels
         {
             WebAuthenticatorResult r = null;
 
-            var authUrl = new Uri(link);
-            var callbackUrl = new Uri("pvt://login");
-            r = await WebAuthenticator.AuthenticateAsync(authUrl, callbackUrl);
+            try
+            {
+                var authUrl = new Uri(link);
+                var callbackUrl = new Uri("pvt://login");
+                r = await WebAuthenticator.AuthenticateAsync(authUrl, callbackUrl);
+            }
+            catch (Exception ex)
+            {
+                var attachment = new Dictionary<string, string>();
+                attachment.Add("ScreenDetailView", "View Link");
+                attachment.Add("Link", link);
+                Crashes.TrackError(ex, attachment);
+            }
         }
 
         /// <summary>
@@ -615,7 +625,7 @@ namespace VirtualTracker.ViewModels
                 {
                     if (Device.RuntimePlatform == "Android")
                     {
-                        await Shell.Current.Navigation.PushAsync(new PDFViewer(System.Uri.EscapeDataString(path), title));
+                        await Shell.Current.Navigation.PushAsync(new PDFViewer(path, title));
                         IsBusy = true;
                         await System.Threading.Tasks.Task.Delay(5000);
                         IsBusy = false;
@@ -627,7 +637,7 @@ namespace VirtualTracker.ViewModels
                             WebClient wc = new WebClient();
                             string filename = Guid.NewGuid().ToString();
                             Uri uri = new Uri(path);
-                            byte[] image = wc.DownloadData(uri);
+                            byte[] image = await wc.DownloadDataTaskAsync(uri);
                             string folder = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
                             string tempFilename = filename + ".pdf";
                             File.WriteAllBytes(Path.Combine(folder, tempFilename), image);

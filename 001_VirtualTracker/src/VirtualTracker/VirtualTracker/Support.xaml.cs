@@ -23,7 +23,7 @@ namespace VirtualTracker.Views
             if (Device.RuntimePlatform == Device.iOS)
             {
                 Padding = new Thickness(0, 20, 0, 0);
-                support.Padding = new Thickness(5, 0, 5, 0);
+                support.Content.Margin = new Thickness(5, 0, 5, 0);
                 NavigationPage.SetHasNavigationBar(this, false);
             }
             this.BackgroundColor = Color.FromHex("#E8E7E7");

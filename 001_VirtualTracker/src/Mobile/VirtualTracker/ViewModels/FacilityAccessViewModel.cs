@@ -51,14 +51,14 @@ namespace VirtualTracker.ViewModels
             {
                 if (Device.RuntimePlatform == "iOS")
                 {
-                    await Launcher.OpenAsync(new Uri("http://maps.apple.com/?q=" + locationDetails.Name?.Replace(' ', '+') + locationDetails.Address1?.Replace(' ', '+') + locationDetails.DisplayAddress?.Replace(' ', '+')));
+                    await Launcher.OpenAsync(new Uri("http://maps.apple.com/?q=" + locationDetails.FullLocation.Replace(' ', '+')));
                 }
                 else if (Device.RuntimePlatform == "Android")
                 {
-                    await Launcher.OpenAsync(new Uri("geo:0,0?q=" + locationDetails.Name + locationDetails.Address1+ locationDetails.DisplayAddress));
+                    await Launcher.OpenAsync(new Uri("geo:0,0?q=" + locationDetails.FullLocation));
                 }
             }
-            Clipboard.SetTextAsync(locationDetails.Name + locationDetails.Address1 + locationDetails.DisplayAddress);
+            Clipboard.SetTextAsync(locationDetails.FullLocation);
             if (Clipboard.HasText)
             {
                 var text = await Clipboard.GetTextAsync();

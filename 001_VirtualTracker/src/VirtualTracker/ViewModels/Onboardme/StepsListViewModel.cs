@@ -283,11 +283,7 @@ namespace VirtualTracker.ViewModels
 					}
 					if (!CandidateData.IsFirstStepCompleted)
 					{
-						bool complete = ChecklistData.Any(s =>
-						{
-							var status = s.Tasks.All(t => t.Status == "Complete");
-							return status;
-						});
+						bool complete = currentStep != null && currentStep.Tasks.All(t => t.Status == "Complete");
 
 						if (complete)
 						{

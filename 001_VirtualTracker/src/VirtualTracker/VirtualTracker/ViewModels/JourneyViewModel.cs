@@ -483,10 +483,10 @@ namespace VirtualTracker.ViewModels
 
                     
 
-                    // Check if the candidate has completed step one for the first time, if yes then pop up first step completion page
+                    // Check if the candidate has completed the task's step, their first step, if yes then pop up first step completion page
                     if (!CandidateData.IsFirstStepCompleted)
                     {
-                        var completeSteps = ChecklistData.Any(s => s.Tasks.All(t => t.Status == TaskStatus.Complete.ToString()));
+                        var completeSteps = currentStep.Tasks.All(t => t.Status == TaskStatus.Complete.ToString());
                         if (completeSteps)
                         {
                             // Step 1 Completion poop page

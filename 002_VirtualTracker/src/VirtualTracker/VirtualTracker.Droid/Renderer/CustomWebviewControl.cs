@@ -40,7 +40,7 @@ namespace VirtualTracker.Droid.Renderer
                 Control.Settings.AllowFileAccessFromFileURLs = false;
                 if (((VirtualTracker.Controls.CustomWebView)base.Element).Type == ".pdf")
                 {
-                    base.Control.LoadUrl("https://drive.google.com/viewerng/viewer?embedded=true&url=" + ((VirtualTracker.Controls.CustomWebView)base.Element).Uri);
+                    base.Control.LoadUrl("https://drive.google.com/viewerng/viewer?embedded=true&url=" + Uri.EscapeDataString(((VirtualTracker.Controls.CustomWebView)base.Element).Uri));
                 }
                 else
                 {
@@ -52,6 +52,7 @@ namespace VirtualTracker.Droid.Renderer
         internal class MyWebviewClient : WebViewClient
         {
             private bool pageCommitted;
+            private bool reloaded;
             
             [Obsolete]
             public override bool ShouldOverrideUrlLoading(Android.Webkit.WebView view, string url)
@@ -62,10 +63,11 @@ namespace VirtualTracker.Droid.Renderer
 
             public override void OnPageFinished(Android.Webkit.WebView view, string url)
             {
-                // some html pages are too slow to load, so reload if
+                // some html pages are too slow to load, so reload once if
                 // nothing was loaded after page finished
-                if (!pageCommitted)
+                if (!pageCommitted && !reloaded)
                 {
+                    reloaded = true;
                     view.LoadUrl(url);
                 }
                 base.OnPageFinished(view, url);

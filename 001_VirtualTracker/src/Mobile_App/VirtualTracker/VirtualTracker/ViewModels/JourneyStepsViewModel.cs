@@ -483,7 +483,7 @@ namespace VirtualTracker.ViewModels
                         }
                         if (!CandidateData.IsFirstStepCompleted)
                         {
-                            if (ChecklistData.Any(s => s.Tasks.All(t => t.Status == "Complete")))
+                            if (currentStep.Tasks.All(t => t.Status == "Complete"))
                             {
                                 navigation = DependencyService.Get<INavigation>();
                                 await navigation.PushPopupAsync(new FirstTaskComplete(Labels.FirstStepCompleteText));

@@ -295,30 +295,35 @@ namespace VirtualTracker.ViewModels
             if (cancelBusyActivity)
                 this.IsBusy = true;
 
-            if (CheckNetworkConnectivity())
+            try
             {
-                string candidateNumber = LocalStorageHelper.GetValue("CandiateNumber");
-                string requisitionNumber = LocalStorageHelper.GetValue("RequisitionNumber");
-
-                if (!string.IsNullOrEmpty(candidateNumber) && !string.IsNullOrEmpty(requisitionNumber))
+                if (CheckNetworkConnectivity())
                 {
-                    CandidateData = JsonConvert.DeserializeObject<Candidate>(await WebAPIService.Instance.GetAsyncResult($"candidate/{candidateNumber}/requisition/{requisitionNumber}"));
+                    string candidateNumber = LocalStorageHelper.GetValue("CandiateNumber");
+                    string requisitionNumber = LocalStorageHelper.GetValue("RequisitionNumber");
 
-                    if (CandidateData != null)
+                    if (!string.IsNullOrEmpty(candidateNumber) && !string.IsNullOrEmpty(requisitionNumber))
                     {
-                        CandidateData.EstimatedStartDateString = string.Format("{0:MMM dd, yyyy}", CandidateData.EstimatedStartDate);
-                        //Store candidate details in local storage
-                        await LocalStorageHelper.StoreValue("EmployeeId", CandidateData.EmployeeId);
-                        await LocalStorageHelper.StoreValue("CandiateNumber", CandidateData.CandidateNumber);
-                        await LocalStorageHelper.StoreValue("RequisitionNumber", CandidateData.RequisitionNumber);
-                        await LocalStorageHelper.StoreValue("RoleId", Convert.ToString(CandidateData.RoleId));
-                        await LocalStorageHelper.StoreValue("CandidateId", CandidateData.CandidateId.ToString());
+                        CandidateData = JsonConvert.DeserializeObject<Candidate>(await WebAPIService.Instance.GetAsyncResult($"candidate/{candidateNumber}/requisition/{requisitionNumber}"));
+
+                        if (CandidateData != null)
+                        {
+                            CandidateData.EstimatedStartDateString = string.Format("{0:MMM dd, yyyy}", CandidateData.EstimatedStartDate);
+                            //Store candidate details in local storage
+                            await LocalStorageHelper.StoreValue("EmployeeId", CandidateData.EmployeeId);
+                            await LocalStorageHelper.StoreValue("CandiateNumber", CandidateData.CandidateNumber);
+                            await LocalStorageHelper.StoreValue("RequisitionNumber", CandidateData.RequisitionNumber);
+                            await LocalStorageHelper.StoreValue("RoleId", Convert.ToString(CandidateData.RoleId));
+                            await LocalStorageHelper.StoreValue("CandidateId", CandidateData.CandidateId.ToString());
+                        }
                     }
                 }
             }
-
-            if (cancelBusyActivity)
-                this.IsBusy = false;
+            finally
+            {
+                if (cancelBusyActivity)
+                    this.IsBusy = false;
+            }
         }
 
         /// <summary>

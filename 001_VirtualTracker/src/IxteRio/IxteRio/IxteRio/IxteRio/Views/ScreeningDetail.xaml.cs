@@ -85,11 +85,11 @@ namespace VirtualTracker.Views
             string uri = "";
             if (Device.RuntimePlatform == Device.iOS)
             {
-                uri = "http://maps.apple.com/?daddr=San+Francisco,+CA&saddr=cupertino";
+                uri = "http://maps.apple.com/?daddr=" + Uri.EscapeDataString(screenDetailViewModel.Address ?? "");
             }
             else if (Device.RuntimePlatform == Device.Android)
             {
-                uri = "http://maps.google.com/?daddr=" + Uri.EscapeDataString(screenDetailViewModel.Address ?? "San Francisco, CA") + "&saddr=Mountain+View";
+                uri = "http://maps.google.com/?daddr=" + Uri.EscapeDataString(screenDetailViewModel.Address ?? "");
             }
             Device.OpenUri(new Uri(uri));
         }
