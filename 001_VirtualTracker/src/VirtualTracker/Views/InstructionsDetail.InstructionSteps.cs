@@ -3,7 +3,7 @@ using System;
 using Xamarin.Forms;
 
 using VirtualTracker.Models;
-using VirtualTracker.Services;
+using VirtualTracker.Helpers.Messaging;
 
 namespace VirtualTracker.Views
 {
@@ -18,7 +18,7 @@ namespace VirtualTracker.Views
                 item.Status = e.Value ? Status.Completed : Status.Open;
                 item.UpdateTime = DateTimeOffset.Now;
 
-                MessagingCenter.Send(this, C.RefreshInstructions);
+                MessagingCenter.Send(this, MessagingCenterHelper.RefreshInstructions);
             }
             catch (Exception ex)
             {

@@ -159,7 +159,7 @@ namespace VirtualTracker.Views
             Resources["instructionBaseTemplate"] = CreateInstructionBaseTemplate();
             var selector = (InstructionDataTemplateSelector)Resources["instructionDataTemplateSelector"];
             selector.InstructionCheckboxTemplate = new DataTemplate(LoadInstructionTemplate);
-            selector.InstructionCheckboxWithMapTemplate = (DataTemplate)Resources["tordarenInstructionsItem"];
+            selector.InstructionCheckboxWithMapTemplate = (DataTemplate)Resources["screeningInstructionsItem"];
             selector.InstructionCheckboxWithFormTemplate = new DataTemplate(CreateInstructionItemView);
             selector.InstructionInformationTemplate = CreateInstructionItemTemplate();
             selector.InstructionLockTemplate = CreateLockedInstructionTemplate();

@@ -1,6 +1,3 @@
-#pragma warning disable RCS1036 // Remove unnecessary blank line.
-#pragma warning restore RCS1036 // Remove unnecessary blank line.
-
 namespace VirtualTracker.Views
 {
     using FFImageLoading.Forms;

@@ -8,7 +8,7 @@ namespace VirtualTracker.Views
 
 	public partial class Journey : global::Xamarin.Forms.ContentPage
 	{
-		internal sealed partial class bg
+		internal sealed partial class TaskTemplate
 		{
 			internal object[] parentValues;
 			internal JourneySteps root;

@@ -267,7 +267,7 @@ namespace VirtualTracker.Views {
             Grid.SetRow(checklistScrollView, 4);
             var journeyTasksLayout = new StackLayout();
             journeyTasksLayout.SetBinding(BindableLayout.ItemsSourceProperty, new Binding("JourneyTasks"));
-            var taskTemplateLoader = new Journey.bg();
+            var taskTemplateLoader = new Journey.TaskTemplate();
             var taskTemplate = new DataTemplate(taskTemplateLoader.LoadDataTemplate);
             taskTemplateLoader.parentValues = new object[] {
                 taskTemplate,

@@ -1,7 +1,0 @@
-namespace VirtualTracker.Services
-{
-    public static class C
-    {
-        public const string RefreshInstructions = "RefreshInstructions";
-    }
-}
