@@ -1,4 +1,4 @@
-// Stand-in for Mono.Android's Android.Views, Android.Widget, Android.Graphics(.Drawables), Android.Util and Android.Text:
+// Stand-in for Mono.Android's Android.Views, Android.Widget, Android.Graphics(.Drawables) and Android.Util:
 // native views that keep what is set on them (text, background, padding, children, all caps), menus, drawables, display
 // metrics, and a LayoutInflater that builds views from the head's layout XML (Resources/layout next to its assembly).
 using System;
@@ -111,14 +111,6 @@ namespace Android.Util
         {
             return unit == ComplexUnitType.Px ? value : value * metrics.Density;
         }
-    }
-}
-
-namespace Android.Text
-{
-    public enum InputTypes
-    {
-        ClassText = 1
     }
 }
 

@@ -149,13 +149,3 @@ namespace Google.Android.Material.BottomNavigation
         }
     }
 }
-
-namespace Google.Android.Material.FloatingActionButton
-{
-    public class FloatingActionButton : ImageView
-    {
-        public FloatingActionButton(Context context) : base(context)
-        {
-        }
-    }
-}

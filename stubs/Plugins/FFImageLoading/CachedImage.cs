@@ -1,4 +1,4 @@
-// Stand-in for FFImageLoading.Forms, FFImageLoading.Svg.Forms and FFImageLoading.Transformations: cached images are Forms Images (Source kept, nothing decoded).
+// Stand-in for FFImageLoading.Forms and FFImageLoading.Svg.Forms: cached images are Forms Images (Source kept, nothing decoded).
 using Xamarin.Forms;
 
 namespace FFImageLoading.Forms

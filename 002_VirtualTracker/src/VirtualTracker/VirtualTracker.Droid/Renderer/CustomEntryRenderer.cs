@@ -1,7 +1,6 @@
 using System;
 using Android.Content;
 using Android.Graphics.Drawables;
-using Android.Text;
 using Android.Util;
 using Android.Views;
 using VirtualTracker.Controls;
@@ -29,9 +28,9 @@ namespace VirtualTracker.Droid.Renderer
                     gradientDrawable.SetCornerRadius(DpToPixels(Context, Convert.ToSingle(entryElement.CornerRadius)));
                     Control.SetBackground(gradientDrawable);
                 }
-                Control.SetPadding((int)CustomEntryRenderer.DpToPixels(this.Context, Convert.ToSingle(12)),
+                Control.SetPadding((int)CustomEntryRenderer.DpToPixels(this.Context, 12f),
                                         Control.PaddingTop,
-                                        (int)CustomEntryRenderer.DpToPixels(this.Context, Convert.ToSingle(12)),
+                                        (int)CustomEntryRenderer.DpToPixels(this.Context, 12f),
                                         Control.PaddingBottom);
 
             }

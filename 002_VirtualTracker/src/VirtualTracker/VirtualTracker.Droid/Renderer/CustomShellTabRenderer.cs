@@ -4,7 +4,6 @@ using Android.Content;
 using Android.Views;
 using Android.Widget;
 using Google.Android.Material.BottomNavigation;
-using Google.Android.Material.FloatingActionButton;
 using Microsoft.AppCenter.Crashes;
 using Plugin.CurrentActivity;
 using VirtualTracker.Droid.Renderer;
@@ -42,7 +41,6 @@ namespace VirtualTracker.Droid.Renderer
             bottomView.SetShiftMode(false, false);
             bottomView.LabelVisibilityMode = LabelVisibilityMode.LabelVisibilitySelected;
             
-            BottomNavigationMenuView bottomNavigationMenuView = (BottomNavigationMenuView)bottomView.GetChildAt(0);
             MessagingCenter.Unsubscribe<string,int>("Onboardme", "notifications");
             MessagingCenter.Subscribe<string, int>("Onboardme", "notifications", (sender, arg) =>
             {
@@ -102,44 +100,44 @@ namespace VirtualTracker.Droid.Renderer
             bottomView.ItemIconSize = 100;
             bottomView.LayoutParameters.Height = 110;
             IMenu menu = bottomView.Menu;
-            IMenuItem item1 = menu.GetItem(0);
-            IMenuItem item2 = menu.GetItem(1);
-            IMenuItem item3 = menu.GetItem(2);
-            IMenuItem item4 = menu.GetItem(3);
-            if (item1.IsChecked)
+            IMenuItem supportItem = menu.GetItem(0);
+            IMenuItem journeyItem = menu.GetItem(1);
+            IMenuItem notificationsItem = menu.GetItem(2);
+            IMenuItem profileItem = menu.GetItem(3);
+            if (supportItem.IsChecked)
             {
-                item1.SetIcon(Resource.Drawable.home);
+                supportItem.SetIcon(Resource.Drawable.home);
             }
             else
             {
-                item1.SetIcon(Resource.Drawable.homeUnselected);
+                supportItem.SetIcon(Resource.Drawable.homeUnselected);
             }
 
-            if (item2.IsChecked)
+            if (journeyItem.IsChecked)
             {
-                item2.SetIcon(Resource.Drawable.activity);
+                journeyItem.SetIcon(Resource.Drawable.activity);
             }
             else
             {
-                item2.SetIcon(Resource.Drawable.activityUnselected);
+                journeyItem.SetIcon(Resource.Drawable.activityUnselected);
             }
 
-            if (item3.IsChecked)
+            if (notificationsItem.IsChecked)
             {
-                item3.SetIcon(Resource.Drawable.notification);
+                notificationsItem.SetIcon(Resource.Drawable.notification);
             }
             else
             {
-                item3.SetIcon(Resource.Drawable.notificationUnselected);
+                notificationsItem.SetIcon(Resource.Drawable.notificationUnselected);
             }
 
-            if (item4.IsChecked)
+            if (profileItem.IsChecked)
             {
-                item4.SetIcon(Resource.Drawable.more);
+                profileItem.SetIcon(Resource.Drawable.more);
             }
             else
             {
-                item4.SetIcon(Resource.Drawable.moreUnselected);
+                profileItem.SetIcon(Resource.Drawable.moreUnselected);
             }
 
         }

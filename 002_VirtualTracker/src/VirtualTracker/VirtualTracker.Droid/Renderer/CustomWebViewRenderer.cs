@@ -38,13 +38,13 @@ namespace VirtualTracker.Droid.Renderer
                 Control.SetWebViewClient(new MyWebviewClient());
                 Control.Settings.AllowUniversalAccessFromFileURLs = false;
                 Control.Settings.AllowFileAccessFromFileURLs = false;
-                if (((VirtualTracker.Controls.CustomWebView)base.Element).Type == ".pdf")
+                if (customWebView.Type == ".pdf")
                 {
-                    base.Control.LoadUrl("https://drive.google.com/viewerng/viewer?embedded=true&url=" + Uri.EscapeDataString(((VirtualTracker.Controls.CustomWebView)base.Element).Uri));
+                    Control.LoadUrl("https://drive.google.com/viewerng/viewer?embedded=true&url=" + Uri.EscapeDataString(customWebView.Uri));
                 }
                 else
                 {
-                    base.Control.LoadUrl(((VirtualTracker.Controls.CustomWebView)base.Element).Uri);
+                    Control.LoadUrl(customWebView.Uri);
                 }
             }
         }
