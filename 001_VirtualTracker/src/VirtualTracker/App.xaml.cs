@@ -45,7 +45,7 @@ namespace VirtualTracker
                         typeof(Analytics), typeof(Crashes));
             Device.BeginInvokeOnMainThread(async () =>
             {
-                await LocalStorageHelper.StoreValue("LastActiveDateTime", DateTime.Now.ToString());
+                await LocalStorageHelper.StoreValue(LocalStorageKeys.LastActiveDateTime, DateTime.Now.ToString());
                 await WebAPIService.Instance.CheckIfLogoutNeedAsync();
             });
             AppUtilities.IsLoginNavigated = false;
@@ -124,7 +124,7 @@ namespace VirtualTracker
                 var latestVersion = Plugin.LatestVersion.CrossLatestVersion.Current;
                 var latestVersionNumber = await latestVersion.GetLatestVersionNumber();
                 var installedVersionNumber = latestVersion.InstalledVersionNumber;
-                string platform = Device.RuntimePlatform == "Android" ? "android" : "ios";
+                string platform = Device.RuntimePlatform == Device.Android ? "android" : "ios";
 
                 if (!(await latestVersion.IsUsingLatestVersion()))
                 {
@@ -145,12 +145,12 @@ namespace VirtualTracker
                                 "We noticed you are using an old version (" + installedVersionNumber + "). " + "Please update to the latest version (" + latestVersionNumber + ").")
                             .SetPositiveButton("OK", async () =>
                             {
-                                if (Device.RuntimePlatform == "Android")
+                                if (Device.RuntimePlatform == Device.Android)
                                 {
                                     await latestVersion.OpenAppInStore();
                                     Process.GetCurrentProcess().Kill();
                                 }
-                                else if (Device.RuntimePlatform == "iOS")
+                                else if (Device.RuntimePlatform == Device.iOS)
                                 {
                                     await latestVersion.OpenAppInStore();
                                     Thread.CurrentThread.Abort();
@@ -178,12 +178,12 @@ namespace VirtualTracker
                                 "Close will exit the app.")
                             .SetPositiveButton("OK", async () =>
                             {
-                                if (Device.RuntimePlatform == "Android")
+                                if (Device.RuntimePlatform == Device.Android)
                                 {
                                     await latestVersion.OpenAppInStore();
                                     Process.GetCurrentProcess().Kill();
                                 }
-                                else if (Device.RuntimePlatform == "iOS")
+                                else if (Device.RuntimePlatform == Device.iOS)
                                 {
                                     await latestVersion.OpenAppInStore();
                                     Thread.CurrentThread.Abort();
@@ -191,18 +191,18 @@ namespace VirtualTracker
                             })
                             .SetNegativeButton("CLOSE", () =>
                             {
-                            if (Device.RuntimePlatform == "Android")
+                            if (Device.RuntimePlatform == Device.Android)
                                 {
                                     Process.GetCurrentProcess().Kill();
                                 }
-                                else if (Device.RuntimePlatform == "iOS")
+                                else if (Device.RuntimePlatform == Device.iOS)
                                 {
                                     Thread.CurrentThread.Abort();
                                 }
                             })
                             .Build();
 
-                        if (Device.RuntimePlatform == "Android")
+                        if (Device.RuntimePlatform == Device.Android)
                         {
                             alrtPage.Disappearing -= (sender, args) => CheckIfNeedInstallLatestVersion();
                             alrtPage.Disappearing += (sender, args) => CheckIfNeedInstallLatestVersion();

@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using VirtualTracker.Constants;
 using VirtualTracker.Models;
 using Xamarin.Forms;
 
@@ -22,7 +23,7 @@ namespace VirtualTracker.Helpers
             var complete = value is bool b && b;
             if (targetType == typeof(int))
             {
-                return complete ? 1 : 0;
+                return (int)(complete ? InstructionStatus.Completed : InstructionStatus.NotCompleted);
             }
             return complete ? Status.Completed : Status.Open;
         }
@@ -34,9 +35,9 @@ namespace VirtualTracker.Helpers
                 case TaskInstruction instruction:
                     return instruction.InstructionStatus;
                 case ScreeningInstructionResponse screening:
-                    return screening.Status == 1;
+                    return screening.Status == (int)InstructionStatus.Completed;
                 case int status:
-                    return status == 1;
+                    return status == (int)InstructionStatus.Completed;
                 case bool done:
                     return done;
                 default:

@@ -1,7 +1,7 @@
 namespace VirtualTracker.Helpers
 {
     /// <summary>
-    /// Keys of values kept in LocalStorageHelper (the same names the code writes as literals).
+    /// Keys of values kept in LocalStorageHelper.
     /// </summary>
     public static class LocalStorageKeys
     {

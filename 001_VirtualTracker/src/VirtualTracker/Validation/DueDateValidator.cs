@@ -12,7 +12,7 @@ namespace VirtualTracker.Validation
     {
         public static bool IsDueDateWarning(DateTimeOffset dueDate, string taskName, string status, DateTimeOffset now)
         {
-            if (dueDate == default(DateTimeOffset) || dueDate == DateTimeOffset.MinValue)
+            if (dueDate == default(DateTimeOffset))
             {
                 return false;
             }

@@ -170,7 +170,7 @@ namespace VirtualTracker.ViewModels
                 var endSessionUrl = new RequestUrl(AppConstant.EndSessionURI);
                 string idToken = LocalStorageHelper.GetValue("IdToken");
 
-                return endSessionUrl.CreateEndSessionUrl(idTokenHint: idToken, postLogoutRedirectUri: "pvt://logout");
+                return endSessionUrl.CreateEndSessionUrl(idTokenHint: idToken, postLogoutRedirectUri: AppConstant.PostLogoutRedirectURI);
             }
             catch (Exception ex)
             {
@@ -310,7 +310,7 @@ namespace VirtualTracker.ViewModels
                         {
                             CandidateData.EstimatedStartDateString = string.Format("{0:MMM dd, yyyy}", CandidateData.EstimatedStartDate);
                             //Store candidate details in local storage
-                            await LocalStorageHelper.StoreValue("EmployeeId", CandidateData.EmployeeId);
+                            await LocalStorageHelper.StoreValue(LocalStorageKeys.EmployeeId, CandidateData.EmployeeId);
                             await LocalStorageHelper.StoreValue("CandiateNumber", CandidateData.CandidateNumber);
                             await LocalStorageHelper.StoreValue("RequisitionNumber", CandidateData.RequisitionNumber);
                             await LocalStorageHelper.StoreValue("RoleId", Convert.ToString(CandidateData.RoleId));
@@ -336,9 +336,9 @@ namespace VirtualTracker.ViewModels
             {
                 if (PrimaryFacilityLocation == null)
                 {
-                    string employee_Id = LocalStorageHelper.GetValue("EmployeeId");
+                    string employeeId = LocalStorageHelper.GetValue(LocalStorageKeys.EmployeeId);
 
-                    if (string.IsNullOrWhiteSpace(employee_Id))
+                    if (string.IsNullOrWhiteSpace(employeeId))
                     {
                         IsAccessible = false;
                         return;
@@ -398,15 +398,15 @@ namespace VirtualTracker.ViewModels
                         if (notifications != null && notifications.Any())
                         {
                             Notification.UpdateNotificationIcon(notifications.Any(n => n.IsRead == false));
-                            List<Notification> notification_countList = notifications.Where(x => !x.IsRead).ToList();
+                            List<Notification> unreadNotifications = notifications.Where(x => !x.IsRead).ToList();
 
-                            if (notification_countList.Count > 0)
+                            if (unreadNotifications.Count > 0)
                             {
-                                await LocalStorageHelper.StoreValue("NotificationCount", notification_countList.Count.ToString());
+                                await LocalStorageHelper.StoreValue("NotificationCount", unreadNotifications.Count.ToString());
                                 await Device.InvokeOnMainThreadAsync(() =>
                                 {
-                                    MessagingCenter.Send("Onboardme", "notifications", notification_countList.Count);
-                                    MessagingCenter.Send<string>(notification_countList.Count.ToString(), "badge_count");
+                                    MessagingCenter.Send("Onboardme", "notifications", unreadNotifications.Count);
+                                    MessagingCenter.Send<string>(unreadNotifications.Count.ToString(), "badge_count");
                                 });
                             }
                         }

@@ -61,7 +61,7 @@ namespace VirtualTracker.ViewModels
             Clipboard.SetTextAsync(locationDetails.FullLocation);
             if (Clipboard.HasText)
             {
-                var text = await Clipboard.GetTextAsync();
+                await Clipboard.GetTextAsync();
             }
         }
 

@@ -30,10 +30,10 @@ namespace VirtualTracker.ViewModels
         #endregion
 
         #region Methods
-        public void UpdateNotificationIcon(bool isRead)
+        public void UpdateNotificationIcon(bool hasUnread)
         {
             Notification.ReloadNotifications += UpdateNotificationIcon;
-            if (isRead)
+            if (hasUnread)
             {
                 if (NotificationIcon != "Notification_On.png")
                 {

@@ -510,30 +510,30 @@ namespace VirtualTracker.ViewModels
         /// <summary>
         /// Toggles the expanded state of an instruction.
         /// </summary>
-        /// <param name="screeningDetail">The task instruction.</param>
-        private void MoreCommandExecuted(TaskInstruction screeningDetail)
+        /// <param name="instruction">The task instruction.</param>
+        private void MoreCommandExecuted(TaskInstruction instruction)
         {
-            screeningDetail.ImageLogo = screeningDetail.ImageLogo == "resource://VirtualTracker.Resources.Icons.arrow_down.svg" ? "resource://VirtualTracker.Resources.Icons.arrow_up.svg" : "resource://VirtualTracker.Resources.Icons.arrow_down.svg";
-            screeningDetail.IsExpanded = screeningDetail.ImageLogo == "resource://VirtualTracker.Resources.Icons.arrow_down.svg" ? false : true;
+            instruction.ImageLogo = instruction.ImageLogo == "resource://VirtualTracker.Resources.Icons.arrow_down.svg" ? "resource://VirtualTracker.Resources.Icons.arrow_up.svg" : "resource://VirtualTracker.Resources.Icons.arrow_down.svg";
+            instruction.IsExpanded = instruction.ImageLogo == "resource://VirtualTracker.Resources.Icons.arrow_down.svg" ? false : true;
 
-            if (screeningDetail.IsExpanded)
+            if (instruction.IsExpanded)
             {
                 var eventProperties = new Dictionary<string, string>();
-                eventProperties.Add("InstructionId", screeningDetail.InstructionId.ToString());
-                eventProperties.Add("InstructionName", screeningDetail.Title);
+                eventProperties.Add("InstructionId", instruction.InstructionId.ToString());
+                eventProperties.Add("InstructionName", instruction.Title);
                 TrackEvent(TelemetryEventName.TaskInstruction, TelemetryAction.TaskInstructionDescriptionViewed, eventProperties);
             }
 
-            if (screeningDetail.Title.ToLower() == Labels.CompleteHealthScreeningTitle.ToLower())
+            if (instruction.Title.ToLower() == Labels.CompleteHealthScreeningTitle.ToLower())
             {
                 if (CandidateData != null && CandidateData.HealthScreening != null && !string.IsNullOrWhiteSpace(CandidateData.HealthScreening.Address))
                 {
-                    screeningDetail.IsMapVisible = true;
-                    screeningDetail.IsCheckbackSoonVisible = false;
+                    instruction.IsMapVisible = true;
+                    instruction.IsCheckbackSoonVisible = false;
                 }
                 else {
-                    screeningDetail.IsMapVisible = false;
-                    screeningDetail.IsCheckbackSoonVisible = true;
+                    instruction.IsMapVisible = false;
+                    instruction.IsCheckbackSoonVisible = true;
                 }
             }
 
@@ -541,20 +541,18 @@ namespace VirtualTracker.ViewModels
 
         private async void LinkClickCommandExecuted(string link)
         {
-            WebAuthenticatorResult r = null;
-
             try
             {
                 var authUrl = new Uri(link);
-                var callbackUrl = new Uri("pvt://login");
-                r = await WebAuthenticator.AuthenticateAsync(authUrl, callbackUrl);
+                var callbackUrl = new Uri(AppConstant.RedirectURI);
+                await WebAuthenticator.AuthenticateAsync(authUrl, callbackUrl);
             }
             catch (Exception ex)
             {
-                var attachment = new Dictionary<string, string>();
-                attachment.Add("ScreenDetailView", "View Link");
-                attachment.Add("Link", link);
-                Crashes.TrackError(ex, attachment);
+                var properties = new Dictionary<string, string>();
+                properties.Add("ScreenDetailView", "View Link");
+                properties.Add("Link", link);
+                Crashes.TrackError(ex, properties);
             }
         }
 
@@ -637,10 +635,10 @@ namespace VirtualTracker.ViewModels
                             WebClient wc = new WebClient();
                             string filename = Guid.NewGuid().ToString();
                             Uri uri = new Uri(path);
-                            byte[] image = await wc.DownloadDataTaskAsync(uri);
+                            byte[] pdfBytes = await wc.DownloadDataTaskAsync(uri);
                             string folder = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
                             string tempFilename = filename + ".pdf";
-                            File.WriteAllBytes(Path.Combine(folder, tempFilename), image);
+                            File.WriteAllBytes(Path.Combine(folder, tempFilename), pdfBytes);
                             string tempPath = Path.Combine(folder, tempFilename);
 
                             await Shell.Current.Navigation.PushAsync(new PDFViewer(tempPath, title));
@@ -660,10 +658,10 @@ namespace VirtualTracker.ViewModels
             }
             catch (Exception ex)
             {
-                var attachment = new Dictionary<string, string>();
-                attachment.Add("ScreenDetailView", "View Attachment");
-                attachment.Add("Blob Url", taskInstruction.Attachment.LocationUrl);
-                Crashes.TrackError(ex, attachment);
+                var properties = new Dictionary<string, string>();
+                properties.Add("ScreenDetailView", "View Attachment");
+                properties.Add("Blob Url", taskInstruction.Attachment.LocationUrl);
+                Crashes.TrackError(ex, properties);
             }
             finally
             {
@@ -686,10 +684,10 @@ namespace VirtualTracker.ViewModels
             }
             catch (Exception ex)
             {
-                var attachment = new Dictionary<string, string>();
-                attachment.Add("ScreenDetailView", "View Description Url");
-                attachment.Add("Description Url", link);
-                Crashes.TrackError(ex, attachment);
+                var properties = new Dictionary<string, string>();
+                properties.Add("ScreenDetailView", "View Description Url");
+                properties.Add("Description Url", link);
+                Crashes.TrackError(ex, properties);
             }
             finally
             {
@@ -823,11 +821,11 @@ namespace VirtualTracker.ViewModels
 
         private void UpdateTaskStatus(bool isCompleted, long instructionId)
         {
-            var inprogress = Instructions.Where(i => i.InstructionStatus).ToList();
+            var completedInstructions = Instructions.Where(i => i.InstructionStatus).ToList();
 
-            if (inprogress.Count > 0)
+            if (completedInstructions.Count > 0)
             {
-                if (Instructions.Count().Equals(inprogress.Count) & isCompleted)
+                if (Instructions.Count().Equals(completedInstructions.Count) & isCompleted)
                 {
                     // All Instructions Completed
                     MessagingCenter.Send("Onboardme", "statusChanged", CurrentTask.Id);

@@ -386,7 +386,6 @@ namespace VirtualTracker.ViewModels
                             AppUtilities.IsTaskTapped = false;
 
                             var currentStepIndex = AppUtilities.SelectedStageIndex == -1 ? 0 : AppUtilities.SelectedStageIndex;
-                            var selectedChecklistTasks = ChecklistData[currentStepIndex]?.Tasks;
 
                             RenderJourneyTasks(currentStepIndex, ChecklistData[currentStepIndex]);
                             SelectedStageChangedCommand?.Execute(ChecklistData[currentStepIndex]);
@@ -501,7 +500,7 @@ namespace VirtualTracker.ViewModels
 
                                 };
                                 await WebAPIService.Instance.PostAsync<Notification, Notification>("notifications", firstStepCompleteMessage);
-                                await WebAPIService.Instance.PutAsync<bool, string>(string.Format("candidate/update/notification/{0}/requisition/{1}/{2}?type={3}", CandidateData.CandidateNumber, CandidateData.RequisitionNumber, NotificationType.FirstStep.ToString(), 6), string.Empty);
+                                await WebAPIService.Instance.PutAsync<bool, string>(string.Format("candidate/update/notification/{0}/requisition/{1}/{2}?type={3}", CandidateData.CandidateNumber, CandidateData.RequisitionNumber, NotificationType.FirstStep.ToString(), (int)FirstPositiuon.FirstStepComplete), string.Empty);
                                 CandidateData.IsFirstStepCompleted = true;
                             }
                         }
@@ -542,31 +541,31 @@ namespace VirtualTracker.ViewModels
         public string GetTaskIconSource(string status, DateTimeOffset dueDate, string taskName)
         {
             var isOverdue = ValidateDueDate(dueDate, taskName, status);
-            string taskStatus = string.Empty;
-            TaskStatus firstTaskIcon = (TaskStatus)Enum.Parse(typeof(TaskStatus), status);
+            string iconSource = string.Empty;
+            TaskStatus taskStatus = (TaskStatus)Enum.Parse(typeof(TaskStatus), status);
             if (isOverdue)
             {
-                taskStatus = "resource://VirtualTracker.Resources.Icons.icon-status-icon-warning.svg";
+                iconSource = "resource://VirtualTracker.Resources.Icons.icon-status-icon-warning.svg";
             }
             else
             {
-                switch (firstTaskIcon)
+                switch (taskStatus)
                 {
                     case TaskStatus.Locked:
-                        taskStatus = "resource://VirtualTracker.Resources.Icons.task-status-locked-icon.svg";
+                        iconSource = "resource://VirtualTracker.Resources.Icons.task-status-locked-icon.svg";
                         break;
                     case TaskStatus.Open:
-                        taskStatus = "resource://VirtualTracker.Resources.Icons.task-status-empty-icon.svg";
+                        iconSource = "resource://VirtualTracker.Resources.Icons.task-status-empty-icon.svg";
                         break;
                     case TaskStatus.Complete:
-                        taskStatus = "resource://VirtualTracker.Resources.Icons.icon-status-icon-complete.svg";
+                        iconSource = "resource://VirtualTracker.Resources.Icons.icon-status-icon-complete.svg";
                         break;
                     case TaskStatus.Verifying:
-                        taskStatus = "resource://VirtualTracker.Resources.Icons.icon-status-icon-loading.svg";
+                        iconSource = "resource://VirtualTracker.Resources.Icons.icon-status-icon-loading.svg";
                         break;
                 }
             }
-            return taskStatus;
+            return iconSource;
         }
         #endregion
     }

@@ -392,7 +392,6 @@ namespace VirtualTracker.ViewModels
                             IsCheckList = true;
                             AppUtilities.IsTaskTapped = false;
                             var stageIndex = AppUtilities.SelectedStageIndex == -1 ? 0 : AppUtilities.SelectedStageIndex;
-                            var tasks = ChecklistData[stageIndex].Tasks;
 
                             RenderJourneyTasks(stageIndex, ChecklistData[stageIndex]);
                             SelectedStageChangedCommand?.Execute(ChecklistData[stageIndex]);
@@ -489,7 +488,7 @@ namespace VirtualTracker.ViewModels
                         var completeSteps = currentStep.Tasks.All(t => t.Status == TaskStatus.Complete.ToString());
                         if (completeSteps)
                         {
-                            // Step 1 Completion poop page
+                            // Step 1 Completion popup page
                             navigation = DependencyService.Get<INavigation>();
                             await navigation.PushPopupAsync(new FirstTaskComplete(Labels.FirstStepCompleteText), false);
 
@@ -554,12 +553,12 @@ namespace VirtualTracker.ViewModels
         /// <returns></returns>
         public string GetTaskIconSource(string status, DateTimeOffset dueDate, string taskName)
         {
-            var validResult = ValidateDueDate(dueDate, taskName, status);
+            var showDueDateWarning = ValidateDueDate(dueDate, taskName, status);
             string iconResult = string.Empty;
             TaskStatus taskStatus;
             taskStatus = (TaskStatus)Enum.Parse(typeof(TaskStatus), status);
 
-            if (validResult)
+            if (showDueDateWarning)
             {
                 iconResult = "resource://VirtualTracker.Resources.Icons.icon-status-icon-warning.svg";
             }

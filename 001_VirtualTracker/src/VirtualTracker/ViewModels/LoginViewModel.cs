@@ -53,7 +53,7 @@ namespace VirtualTracker.ViewModels
         {
             get
             {
-                return !string.IsNullOrEmpty(LocalStorageHelper.GetValue("AccessToken"))
+                return !string.IsNullOrEmpty(LocalStorageHelper.GetValue(LocalStorageKeys.AccessToken))
                     && !string.IsNullOrEmpty(LocalStorageHelper.GetValue("CandiateNumber"))
                     && !WebAPIService.Instance.IsSessionExpired(DateTime.Now);
             }
@@ -64,7 +64,7 @@ namespace VirtualTracker.ViewModels
         /// </summary>
         public void EndExpiredSession()
         {
-            if (!string.IsNullOrEmpty(LocalStorageHelper.GetValue("AccessToken")))
+            if (!string.IsNullOrEmpty(LocalStorageHelper.GetValue(LocalStorageKeys.AccessToken)))
             {
                 WebAPIService.Instance.CheckIfLogoutNeed();
             }
@@ -179,14 +179,14 @@ namespace VirtualTracker.ViewModels
         {
             string candidateNumber = (string)claims["candidate_number"] ?? (string)claims["sub"];
             string requisitionNumber = (string)claims["requisition_number"];
-            await LocalStorageHelper.StoreValue("AccessToken", accessToken);
+            await LocalStorageHelper.StoreValue(LocalStorageKeys.AccessToken, accessToken);
             await LocalStorageHelper.StoreValue("IdToken", idToken);
             await LocalStorageHelper.StoreValue("RefreshToken", refreshToken);
             await LocalStorageHelper.StoreValue("CandiateNumber", candidateNumber);
             await LocalStorageHelper.StoreValue("RequisitionNumber", requisitionNumber);
-            await LocalStorageHelper.StoreValue("EmployeeId", (string)claims["employee_id"]);
+            await LocalStorageHelper.StoreValue(LocalStorageKeys.EmployeeId, (string)claims["employee_id"]);
             await LocalStorageHelper.StoreValue("CandidateId", (string)claims["candidate_id"]);
-            await LocalStorageHelper.StoreValue("LastActiveDateTime", DateTime.Now.ToString(CultureInfo.CurrentCulture));
+            await LocalStorageHelper.StoreValue(LocalStorageKeys.LastActiveDateTime, DateTime.Now.ToString(CultureInfo.CurrentCulture));
             AppUtilities.Candidate.CandidateNumber = candidateNumber;
             AppUtilities.Candidate.RequisitionNumber = requisitionNumber;
         }

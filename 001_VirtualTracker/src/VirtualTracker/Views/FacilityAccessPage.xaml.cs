@@ -60,8 +60,8 @@ namespace VirtualTracker.Views
 
         async void TapGestureRecognizer_Tapped(System.Object sender, System.EventArgs e)
         {
-            var message = (sender as FFImageLoading.Svg.Forms.SvgCachedImage).BindingContext as Location;            
-            await Shell.Current.Navigation.PushAsync(new FacilityAccessDetail(message), false);
+            var location = (sender as FFImageLoading.Svg.Forms.SvgCachedImage).BindingContext as Location;            
+            await Shell.Current.Navigation.PushAsync(new FacilityAccessDetail(location), false);
 
 
         }

@@ -18,9 +18,9 @@ namespace VirtualTracker.Views
 
         private void ContentPage_BindingContextChanged(object sender, System.EventArgs e)
         {
-            var Instruction = (Instruction)BindingContext;
-            PropertyLayout.ItemsSource = Instruction.Properties.Where(p => p != null && p.Operator == null && p.Value.Trim() != "");
-            OperatorLayout.ItemsSource = Instruction.Properties.Where(p => p != null && p.Operator != null);
+            var instruction = (Instruction)BindingContext;
+            PropertyLayout.ItemsSource = instruction.Properties.Where(p => p != null && p.Operator == null && p.Value.Trim() != "");
+            OperatorLayout.ItemsSource = instruction.Properties.Where(p => p != null && p.Operator != null);
         }
     }
 }

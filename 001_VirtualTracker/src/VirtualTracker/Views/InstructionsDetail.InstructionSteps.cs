@@ -61,8 +61,6 @@ namespace VirtualTracker.Views
             body.Children.Add(new ContentView { ControlTemplate = GetResource<ControlTemplate>("instructionBaseTemplate") });
             grid.Children.Add(body);
 
-            var screeningDetails = this.FindByName("screeningDetails");
-
             var details = new StackLayout { Margin = new Thickness(0, 10, 0, 10) };
             Grid.SetColumn(details, 1);
             Grid.SetRow(details, 1);

@@ -22,7 +22,7 @@ namespace VirtualTracker.Views
 
 			var linkColor = Color.FromHex("#338AFF");
 
-			var dTemplate = new Grid
+			var grid = new Grid
 			{
 				RowDefinitions = { new RowDefinition { Height = GridLength.Auto }, new RowDefinition { Height = new GridLength(2) } },
 				ColumnDefinitions = { new ColumnDefinition { Width = new GridLength(40) }, new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) } },
@@ -39,7 +39,7 @@ namespace VirtualTracker.Views
 			checkBox.SetBinding(CheckBox.IsCheckedProperty, new Binding("Status", BindingMode.TwoWay, (IValueConverter)StaticResource("InstructionStatusConverter")));
 			checkBox.SetBinding(VisualElement.IsEnabledProperty, new Binding("BindingContext.IsInstructionsDisable", source: screeningDetails));
 			checkBox.CheckedChanged += CheckBox_CheckedChanged;
-			dTemplate.Children.Add(checkBox);
+			grid.Children.Add(checkBox);
 
 			// Template
 			var stackLayout = new StackLayout
@@ -97,7 +97,7 @@ namespace VirtualTracker.Views
 				});
 			stackLayout.Children.Add(urlLayout);
 
-			dTemplate.Children.Add(stackLayout);
+			grid.Children.Add(stackLayout);
 
 			var separator = new ContentView
 				{
@@ -105,9 +105,9 @@ namespace VirtualTracker.Views
 				};
 			Grid.SetColumn(separator, 1);
 			Grid.SetRow(separator, 1);
-			dTemplate.Children.Add(separator);
+			grid.Children.Add(separator);
 
-			return dTemplate;
+			return grid;
 		}
 	}
 }

@@ -19,21 +19,21 @@ namespace VirtualTracker.Views
         private async void WarningAlert_Tapped(object sender, EventArgs e)
         {
 
-            var vc = (InstructionsDetailViewModel)BindingContext;
-            var syncTask = vc.SyncingCurrentTask();
+            var viewModel = (InstructionsDetailViewModel)BindingContext;
+            var syncTask = viewModel.SyncingCurrentTask();
 
             while (!syncTask.IsCompleted)
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    vc.WarningAlert = false;
+                    viewModel.WarningAlert = false;
                 });
                 await Task.Delay(100);
             }
             
             Device.BeginInvokeOnMainThread(() =>
             {
-                vc.WarningAlert = false;
+                viewModel.WarningAlert = false;
             });
         }
 

@@ -32,7 +32,7 @@ namespace VirtualTracker.Views
 
             var instruction = (ScreeningInstructionResponse)itemTapped.BindingContext;
 
-            var checkBox = (CheckBox)itemTapped.GetChild<StackLayout>().GetChild<CheckBox>();
+            var checkBox = itemTapped.GetChild<StackLayout>().GetChild<CheckBox>();
 
             if (string.IsNullOrEmpty(instruction.TextBlockPayload))
             {

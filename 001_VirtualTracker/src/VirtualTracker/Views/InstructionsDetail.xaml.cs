@@ -186,7 +186,7 @@ namespace VirtualTracker.Views
             }
             if (screenDetailViewModel?.IsDataLoaded == true)
             {
-                TaskInstruction data = (TaskInstruction)((sender as CheckBox).BindingContext);
+                TaskInstruction data = (TaskInstruction)context;
                 data.InstructionStatus = e.Value;
                 await screenDetailViewModel.UpdateStatusCommandExecuted(data);
             }

@@ -15,14 +15,14 @@ namespace VirtualTracker.Views
 
 			internal object LoadDataTemplate()
 			{
-				var root = new Grid
+				var grid = new Grid
 				{
 					Margin = new Thickness(0, 5, 0, 15)
 				};
-				root.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
-				root.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
-				root.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(60) });
-				root.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+				grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+				grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+				grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(60) });
+				grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
 
 				var icon = new SvgCachedImage
 				{
@@ -51,7 +51,7 @@ namespace VirtualTracker.Views
 				};
 				Grid.SetRowSpan(iconHolder, 2);
 				Grid.SetColumn(iconHolder, 0);
-				root.Children.Add(iconHolder);
+				grid.Children.Add(iconHolder);
 
 				var card = new Frame
 				{
@@ -150,8 +150,8 @@ namespace VirtualTracker.Views
 				details.Children.Add(readTimeStack);
 				content.Children.Add(details);
 				card.Content = content;
-				root.Children.Add(card);
-				return root;
+				grid.Children.Add(card);
+				return grid;
 			}
 
 			private object FindByName(string name)

@@ -7,7 +7,7 @@ namespace VirtualTracker.Views {
 
 
     /// <summary>
-    /// Vue pour les &apos;&apos;steps&apos;&apos; du candidat.
+    /// Vue pour les ''steps'' du candidat.
     /// </summary>
     public partial class JourneySteps : global::Xamarin.Forms.ContentPage {
 
@@ -85,7 +85,7 @@ namespace VirtualTracker.Views {
             primaryGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
             primaryGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
 
-            // Section 0: stage carousel
+            // Stage carousel
             var carouselContainer = new ContentView();
             Grid.SetRow(carouselContainer, 1);
             var carouselView = new CarouselView();
@@ -128,7 +128,7 @@ namespace VirtualTracker.Views {
             descriptionLayout.Children.Add(descriptionLabel);
             primaryGrid.Children.Add(descriptionLayout);
 
-            // Section 1: candidate info
+            // Candidate info
             var candidateInfoContainer = new Frame();
             Grid.SetRow(candidateInfoContainer, 3);
             Grid.SetColumn(candidateInfoContainer, 0);
@@ -141,7 +141,7 @@ namespace VirtualTracker.Views {
             var candidateInfoLayout = new StackLayout();
             candidateInfoLayout.Orientation = StackOrientation.Vertical;
 
-            // Section 2: location info
+            // Location info
             var locationInfoLayout = new StackLayout();
             Grid.SetRowSpan(locationInfoLayout, 1);
 
@@ -262,7 +262,7 @@ namespace VirtualTracker.Views {
             candidateInfoContainer.Content = candidateInfoLayout;
             primaryGrid.Children.Add(candidateInfoContainer);
 
-            // Section 3: checklist
+            // Checklist
             var checklistScrollView = new ScrollView();
             Grid.SetRow(checklistScrollView, 4);
             var journeyTasksLayout = new StackLayout();

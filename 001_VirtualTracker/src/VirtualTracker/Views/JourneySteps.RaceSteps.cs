@@ -40,9 +40,8 @@ namespace VirtualTracker.Views
 
             this.stepsList.ItemTemplate = new DataTemplate(() =>
             {
-                Grid stepGrid = new Grid();
-                stepGrid.WidthRequest = 300;
-                Grid journeyStep = stepGrid;
+                Grid journeyStep = new Grid();
+                journeyStep.WidthRequest = 300;
                 TapGestureRecognizer tapGesture = new TapGestureRecognizer
                 {
                     NumberOfTapsRequired = 1,

@@ -95,8 +95,7 @@ namespace VirtualTracker.Views
             SKCanvas canvas = surface.Canvas;
 
             canvas.Clear();
-            var lineColor = new SKColor();
-            SKColor.TryParse("#00338e", out lineColor);
+            SKColor.TryParse("#00338e", out var lineColor);
             SKPaint paint = new SKPaint
             {
                 Style = SKPaintStyle.Stroke,

@@ -14,9 +14,9 @@ namespace VirtualTracker.Views
 
         private DataTemplate LoadDataTemplate()
         {
-            var switchcell = new DataTemplate(() =>
+            return new DataTemplate(() =>
             {
-                var switchview = new StackLayout()
+                var layout = new StackLayout()
                 {
                     Orientation = StackOrientation.Horizontal,
                     Margin = new Thickness(0, 0, 0, -20)  //trick
@@ -28,7 +28,7 @@ namespace VirtualTracker.Views
                 };
                 check.SetBinding(CheckBox.IsCheckedProperty, new Binding("IsChecked"));
                 check.SetBinding(VisualElement.IsVisibleProperty, new Binding("IsChecked", converter: FindConverter("BoolToVisibilityConverter")));
-                switchview.Children.Add(check);
+                layout.Children.Add(check);
 
                 var label = new Label()
                 {
@@ -53,11 +53,10 @@ namespace VirtualTracker.Views
 
 
 
-                switchview.Children.Add(label);
+                layout.Children.Add(label);
 
-                return switchview;
+                return layout;
             });
-            return switchcell;
         }
 
         private IValueConverter FindConverter(string key)

@@ -68,8 +68,7 @@ namespace VirtualTracker.Views
         async void TapGestureRecognizer_Tapped(object sender, EventArgs e)
         {
             var grid = (Grid)sender;
-            var binding = (ChecklistStage)grid.BindingContext;
-            viewModel.SelectedStage = binding;
+            viewModel.SelectedStage = (ChecklistStage)grid.BindingContext;
 
             await Navigation.PushAsync(new TasksList(viewModel));
         }

@@ -16,33 +16,33 @@ namespace VirtualTracker.Views
     {
         private View CreateSupportCardView()
         {
-            var nameLabel = new ContentViewWithShadow();
-            nameLabel.BorderColor = Color.Gray;
-            nameLabel.BorderWidth = 12;
-            nameLabel.CornerRadius = 20;
-            nameLabel.Shadow = new Shadow
+            var card = new ContentViewWithShadow();
+            card.BorderColor = Color.Gray;
+            card.BorderWidth = 12;
+            card.CornerRadius = 20;
+            card.Shadow = new Shadow
             {
                 ShadowOffset = new Size(-2, 2),
                 ShadowOpacity = 2,
                 ShadowColor = Color.Gray,
                 ShadowRadius = 2
             };
-            nameLabel.AutoParentShadow = false;
-            nameLabel.AutomaticallyUpdateShadow = false;
-            var label1 = new Label { Padding = new Thickness(5, 0, 10, 0), Style = this.Resources["LableWithAwesomeBlack"] as Style, FontSize = 16, TextColor = (Color)Application.Current.Resources["TextColor"] };
-            label1.SetBinding(Label.TextProperty, new Binding("FrontImage"));
-            var label2 = new Label { Padding = new Thickness(5, 0, 10, 0), FontSize = 16, TextColor = (Color)Application.Current.Resources["TextColor"] };
-            label2.SetBinding(Label.TextProperty, new Binding("Title"));
-            var data = new DescriptionTemplate();
-            data.Margin = new Thickness(15, 0);
-            var textCell = new StackLayout
+            card.AutoParentShadow = false;
+            card.AutomaticallyUpdateShadow = false;
+            var iconLabel = new Label { Padding = new Thickness(5, 0, 10, 0), Style = this.Resources["LableWithAwesomeBlack"] as Style, FontSize = 16, TextColor = (Color)Application.Current.Resources["TextColor"] };
+            iconLabel.SetBinding(Label.TextProperty, new Binding("FrontImage"));
+            var titleLabel = new Label { Padding = new Thickness(5, 0, 10, 0), FontSize = 16, TextColor = (Color)Application.Current.Resources["TextColor"] };
+            titleLabel.SetBinding(Label.TextProperty, new Binding("Title"));
+            var description = new DescriptionTemplate();
+            description.Margin = new Thickness(15, 0);
+            var cardLayout = new StackLayout
             {
-                Children = { label1, label2, data },
+                Children = { iconLabel, titleLabel, description },
                 Margin=15
             };
-            nameLabel.Content = textCell;
-            nameLabel.HeightRequest = 200;
-            return nameLabel;
+            card.Content = cardLayout;
+            card.HeightRequest = 200;
+            return card;
         }
         protected async override void OnDisappearing()
         {

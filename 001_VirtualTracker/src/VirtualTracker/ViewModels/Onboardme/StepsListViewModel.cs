@@ -220,10 +220,10 @@ namespace VirtualTracker.ViewModels
 		/// <param name="dueDate">Due date.</param>
 		public string GetTaskIconSource(string status, DateTimeOffset dueDate, string taskName)
 		{
-			bool hasDueDate = ValidateDueDate(dueDate, taskName, status);
+			bool showDueDateWarning = ValidateDueDate(dueDate, taskName, status);
 			string source = string.Empty;
 			Enums.TaskStatus taskStatus = (Enums.TaskStatus)Enum.Parse(typeof(Enums.TaskStatus), status);
-			if (hasDueDate)
+			if (showDueDateWarning)
 			{
 				source = IconAlert;
 			}
