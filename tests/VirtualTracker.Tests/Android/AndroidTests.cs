@@ -1,4 +1,4 @@
-// Issue 11: the Android head's tab badge (job 22), renderers (24) and ClearCookies (25), driven on the phone against the in-process Server.
+// The Android head's tab badge (job 22), renderers (24) and ClearCookies (25), driven on the phone against the in-process Server.
 using System;
 using System.IO;
 using System.Linq;

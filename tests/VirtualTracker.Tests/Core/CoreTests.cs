@@ -1,4 +1,4 @@
-// Issue 4: the app's core (BaseViewModel's loads, WebAPIService, storage, due-date and session rules) against the in-process Server.
+// The app's core (BaseViewModel's loads, WebAPIService, storage, due-date and session rules) against the in-process Server.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,4 +1,4 @@
-// Issue 7: task instructions (InstructionsDetail, ScreeningDetail), attachments, links, the health-screening map and the variants
+// Task instructions (InstructionsDetail, ScreeningDetail), attachments, links, the health-screening map and the variants
 // (jobs 10-13, 27-32, 35), driven on the phone against the in-process Server.
 using System;
 using System.IO;

@@ -1,4 +1,4 @@
-// Issues 6 and 10: the Journey tab (job 9), JourneySteps with a view model (33), StepsList → TasksList (20), the Checklist route (21),
+// The Journey tab (job 9), JourneySteps with a view model (33), StepsList → TasksList (20), the Checklist route (21),
 // and the icon, due-date, progress and status-message rules, driven on the phone against the in-process Server.
 using System;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Issue 5: start, version check, connectivity, sign-in, session timeout, walkthrough, app tour, home shell, telemetry and the
+// Start, version check, connectivity, sign-in, session timeout, walkthrough, app tour, home shell, telemetry and the
 // sign-in callback (jobs 1-8, 23, 26), each driven on the phone against the in-process Server.
 using System;
 using System.Collections.Generic;

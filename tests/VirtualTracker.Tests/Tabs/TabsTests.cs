@@ -1,4 +1,4 @@
-// Issues 8 and 9: the Support, Notifications and Profile tabs, support detail, digital and facility access, the badge
+// The Support, Notifications and Profile tabs, support detail, digital and facility access, the badge
 // (jobs 14-19, 22, 34), driven on the phone against the in-process Server; plus the phone-number, expand, new-entitlement
 // and welcome rules.
 using System;
