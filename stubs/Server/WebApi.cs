@@ -316,7 +316,7 @@ namespace VirtualTracker.Server
             {
                 return;
             }
-            var done = store.Instructions(task).Where(i => !IsInformation(i) && (string)i["InstructionType"] != "Content").All(i => (string)i["Status"] == "Complete");
+            var done = store.Instructions(task).Where(i => !IsInformation(i)).All(i => (string)i["Status"] == "Complete");
             var verifying = (store.Root["VerifyingTasks"] as JsonArray)?.Any(n => string.Equals((string)n, (string)task["TaskName"], StringComparison.OrdinalIgnoreCase)) == true;
             var newStatus = done ? (verifying ? "Verifying" : "Complete") : "Open";
             if (newStatus != status)
