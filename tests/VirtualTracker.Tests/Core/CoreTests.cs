@@ -225,6 +225,12 @@ namespace VirtualTracker.Tests.Core
         }
 
         [Fact]
+        public void StripTags_KeepsTheTextAndItsSlashes()
+        {
+            Assert.Equal("Bring your ID on 12/15 and/or your passport.", new BaseViewModel().StripTagsCharArray("<p>Bring your ID on <b>12/15</b> and/or your passport.<br/></p>"));
+        }
+
+        [Fact]
         public async Task UpdateNotificationCount_StoresTheUnreadCount()
         {
             await SignInAsSeededCandidate();
@@ -249,6 +255,25 @@ namespace VirtualTracker.Tests.Core
             Assert.Equal(unread.ToString(), LocalStorageHelper.GetValue("NotificationCount"));
             Assert.Equal(unread.ToString(), badge);
             Assert.True(hasUnread);
+
+            // All read: the stored count and the badge go to zero.
+            var saved = servers.Store.Notifications.DeepClone();
+            Xamarin.Forms.MessagingCenter.Subscribe<string>(subscriber, "badge_count", count => badge = count);
+            try
+            {
+                lock (servers.Store.Sync)
+                    foreach (var n in servers.Store.Notifications)
+                        n["IsRead"] = true;
+                RunOnHost(() => new BaseViewModel().UpdateNotificationCount());
+            }
+            finally
+            {
+                Xamarin.Forms.MessagingCenter.Unsubscribe<string>(subscriber, "badge_count");
+                lock (servers.Store.Sync)
+                    servers.Store.Root["Notifications"] = saved;
+            }
+            Assert.Equal("0", LocalStorageHelper.GetValue("NotificationCount"));
+            Assert.Equal("0", badge);
         }
 
         [Fact]

@@ -73,6 +73,8 @@ namespace VirtualTracker.Tests.JourneyTab
                 Assert.Contains(shown, screen);
             Assert.Equal("#ffffff", vm.ChecklistData[0].SelectedColor);
             Assert.Equal("#00338e", vm.ChecklistData[3].SelectedColor);
+            app.Do(() => vm.SelectedStageChangedCommand.Execute(null));
+            Assert.Equal("#00338e", vm.ChecklistData[3].SelectedColor);
             lock (server.Store.Sync)
                 server.Store.Root["Journey"]["Steps"][3]["Tasks"][0]["ReadTime"] = "7 min";
             app.Do(() => Host.Refresh(Host.Descendants(app.Page).OfType<RefreshView>().First()));
@@ -207,6 +209,8 @@ namespace VirtualTracker.Tests.JourneyTab
             var screen = app.ScreenText();
             foreach (var shown in new[] { "\"Offer Letter\"", "\"1/4\"", "\"Review Offer Letter\"", "\"5 min\"" })
                 Assert.Contains(shown, screen);
+            app.Do(() => ((JourneyStepsViewModel)app.Page.BindingContext).SelectedStageChangedCommand.Execute(null));
+            Assert.Contains("\"Review Offer Letter\"", app.ScreenText());
         }
     }
 }

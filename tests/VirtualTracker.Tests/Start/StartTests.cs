@@ -179,6 +179,13 @@ namespace VirtualTracker.Tests.Start
 
             app.Run("open FacilityAccess");
             Assert.IsType<FacilityAccessPage>(app.Page);
+
+            // A new shell (signed in again) replaces this one: the old view model stops following the icon.
+            var replaced = (HomePageViewModel)shell.BindingContext;
+            app.Do(() => Application.Current.MainPage = new HomePage());
+            app.Do(() => BaseViewModel.Notification.UpdateNotificationIcon(true));
+            Assert.Equal("notification.png", replaced.NotificationIcon);
+            Assert.Equal("Notification_On.png", ((HomePageViewModel)Application.Current.MainPage.BindingContext).NotificationIcon);
         }
 
         [Fact]

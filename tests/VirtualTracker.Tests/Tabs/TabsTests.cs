@@ -72,6 +72,21 @@ namespace VirtualTracker.Tests.Tabs
             email = AppDriver.Printed(() => app.Tap("badges@example.org"));
             Assert.Contains(">> launcher: mailto:badges@example.org", email);
             Assert.Contains(">> clipboard: badges@example.org", email);
+
+            // An email and no further information: the email row still shows.
+            var information = server.Store.Root["Support"]["Information"].DeepClone();
+            Edit(root => root["Support"]["Information"] = null);
+            try
+            {
+                app.Tap("Journey");
+                screen = app.Tap("Support");
+                Assert.DoesNotContain("Support is available", screen);
+                Assert.Contains("onboardme@example.org", screen);
+            }
+            finally
+            {
+                Edit(root => root["Support"]["Information"] = information);
+            }
         }
 
         [Fact]
@@ -236,6 +251,7 @@ namespace VirtualTracker.Tests.Tabs
             var printed = AppDriver.Printed(() => app.Tap(app.Image("location_icon")));
             Assert.Contains(">> maps: geo:0,0?q=Riverside Medical Center, 9205 SW Barnes Rd, Portland, OR 97225", printed);
             Assert.Contains(">> clipboard: Riverside Medical Center, 9205 SW Barnes Rd, Portland, OR 97225", printed);
+            Assert.DoesNotContain(">> clipboard", AppDriver.Printed(() => app.Do(() => new FacilityAccessViewModel().LocationCommand.Execute(new VirtualTracker.Models.Location()))));
             app.Tap(app.Image("back-arrow-white"));
             Assert.IsType<FacilityAccessPage>(app.Page);
         }

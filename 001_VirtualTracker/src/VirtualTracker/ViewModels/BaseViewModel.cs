@@ -400,15 +400,12 @@ namespace VirtualTracker.ViewModels
                             Notification.UpdateNotificationIcon(notifications.Any(n => n.IsRead == false));
                             List<Notification> unreadNotifications = notifications.Where(x => !x.IsRead).ToList();
 
-                            if (unreadNotifications.Count > 0)
+                            await LocalStorageHelper.StoreValue("NotificationCount", unreadNotifications.Count.ToString());
+                            await Device.InvokeOnMainThreadAsync(() =>
                             {
-                                await LocalStorageHelper.StoreValue("NotificationCount", unreadNotifications.Count.ToString());
-                                await Device.InvokeOnMainThreadAsync(() =>
-                                {
-                                    MessagingCenter.Send("Onboardme", "notifications", unreadNotifications.Count);
-                                    MessagingCenter.Send<string>(unreadNotifications.Count.ToString(), "badge_count");
-                                });
-                            }
+                                MessagingCenter.Send("Onboardme", "notifications", unreadNotifications.Count);
+                                MessagingCenter.Send<string>(unreadNotifications.Count.ToString(), "badge_count");
+                            });
                         }
                     }
                 }
@@ -452,7 +449,7 @@ namespace VirtualTracker.ViewModels
                     arrayIndex++;
                 }
             }
-            return new string(array, 0, arrayIndex).Replace("/", "");
+            return new string(array, 0, arrayIndex);
         }
 
         /// <summary>

@@ -57,11 +57,11 @@ namespace VirtualTracker.ViewModels
                 {
                     await Launcher.OpenAsync(new Uri("geo:0,0?q=" + locationDetails.FullLocation));
                 }
-            }
-            Clipboard.SetTextAsync(locationDetails.FullLocation);
-            if (Clipboard.HasText)
-            {
-                await Clipboard.GetTextAsync();
+                await Clipboard.SetTextAsync(locationDetails.FullLocation);
+                if (Clipboard.HasText)
+                {
+                    await Clipboard.GetTextAsync();
+                }
             }
         }
 

@@ -632,7 +632,7 @@ namespace VirtualTracker.ViewModels
                     {
                         if (path.Contains(".pdf"))
                         {
-                            WebClient wc = new WebClient();
+                            using WebClient wc = new WebClient();
                             string filename = Guid.NewGuid().ToString();
                             Uri uri = new Uri(path);
                             byte[] pdfBytes = await wc.DownloadDataTaskAsync(uri);

@@ -65,21 +65,21 @@ namespace VirtualTracker.ViewModels
                         }
                         ResetSelectedColor();
                     }
+                    item.SelectedColor = ColorHelpers.GetHexString((Color)Application.Current.Resources["Primary"]);
+                    item.TextColor = ColorHelpers.GetHexString((Color)Application.Current.Resources["White"]);
+                    Description = item.Description;
+                    item.IsLineVisible = true;
+                    var properties = new Dictionary<string, string>
+                    {
+                        {
+                            "StepId", item.StepId.ToString()
+                        },
+                        {
+                            "StepName", item.StepName.ToString()
+                        },
+                    };
+                    TrackEvent(TelemetryEventName.Step, TelemetryAction.StepTasksViewed, properties);
                 }
-                item.SelectedColor = ColorHelpers.GetHexString((Color)Application.Current.Resources["Primary"]);
-                item.TextColor = ColorHelpers.GetHexString((Color)Application.Current.Resources["White"]);
-                Description = item.Description;
-                item.IsLineVisible = true;
-                var properties = new Dictionary<string, string>
-                {
-                    {
-                        "StepId", item.StepId.ToString()
-                    },
-                    {
-                        "StepName", item.StepName.ToString()
-                    },
-                };
-                TrackEvent(TelemetryEventName.Step, TelemetryAction.StepTasksViewed, properties);
             });
         }
 

@@ -65,17 +65,17 @@ namespace VirtualTracker.ViewModels
 
                         ResetSelectedColor();
                     }
+                    item.SelectedColor = "#00338e";
+                    item.TextColor = "#ffffff";
+                    Description = item.Description;
+
+                    item.IsLineVisible = true;
+
+                    Dictionary<string, string> stageClickEvents = new Dictionary<string, string>();
+                    stageClickEvents.Add("StepId", item.StepId.ToString());
+                    stageClickEvents.Add("StepName", item.StepName);
+                    TrackEvent(TelemetryEventName.Step, TelemetryAction.StepTasksViewed,stageClickEvents);
                 }
-                item.SelectedColor = "#00338e";
-                item.TextColor = "#ffffff";
-                Description = item.Description;
-
-                item.IsLineVisible = true;
-
-                Dictionary<string, string> stageClickEvents = new Dictionary<string, string>();
-                stageClickEvents.Add("StepId", item.StepId.ToString());
-                stageClickEvents.Add("StepName", item.StepName);
-                TrackEvent(TelemetryEventName.Step, TelemetryAction.StepTasksViewed,stageClickEvents);
             });
         }
 

@@ -23,7 +23,7 @@ namespace VirtualTracker.Views
             }
             catch (Exception ex)
             {
-                appTourViewModel.AlertMessage();
+                appTourViewModel?.AlertMessage();
                 var errorAttributes = new Dictionary<string, string>();
                 errorAttributes.Add("AppTour", "Binding Error");
                 errorAttributes.Add("CandidateNumber", AppUtilities.Candidate?.CandidateNumber?.ToString());
@@ -32,14 +32,15 @@ namespace VirtualTracker.Views
             }
             finally
             {
-                appTourViewModel.IsBusy = false;
+                if (appTourViewModel != null)
+                    appTourViewModel.IsBusy = false;
             }
         }
 
         protected override void OnAppearing()
         {
             base.OnAppearing();
-            appTourViewModel.LoadAppTourSlidesData();
+            appTourViewModel?.LoadAppTourSlidesData();
             BindingContext = appTourViewModel;
         }
 

@@ -26,8 +26,8 @@ namespace VirtualTracker.Views
             base.OnAppearing();
             try
             {
-                await viewModel.LoadData();
                 viewModel.IsBusy = true;
+                await viewModel.LoadData();
                 Dictionary<string, string> properties = new Dictionary<string, string>();
                 properties.Add("ScreenName", "In Digital Access Screen");
                 viewModel.TrackEvent(TelemetryEventName.DigitalAccess, TelemetryAction.ScreenViewed, properties);

@@ -35,8 +35,8 @@ namespace VirtualTracker.Views
 			base.OnAppearing();
 			try
 			{
-				await viewModel.LoadData();
 				viewModel.IsBusy = true;
+				await viewModel.LoadData();
 				this.BindingContext = viewModel;
 				Dictionary<string, string> eventDetail = new Dictionary<string, string>() {
 					{ "ScreenName", "In Digital Access Screen" },

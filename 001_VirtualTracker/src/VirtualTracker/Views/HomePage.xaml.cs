@@ -22,6 +22,17 @@ namespace VirtualTracker.Views
             EventHelpers.OnNavigationByMenu += NavigatedByMenu;
         }
 
+        // Taken off the app (signed out or replaced by a new shell): its handlers leave the static events.
+        protected override void OnParentSet()
+        {
+            base.OnParentSet();
+            if (Parent == null)
+            {
+                BaseViewModel.Notification.ReloadNotifications -= homePageViewModel.UpdateNotificationIcon;
+                EventHelpers.OnNavigationByMenu -= NavigatedByMenu;
+            }
+        }
+
         public void NavigatedByMenu()
         {
             if (string.IsNullOrEmpty(LocalStorageHelper.GetValue("logincount")))

@@ -33,9 +33,9 @@ namespace VirtualTracker.Views
 
                 journeyViewModel.IsCheckList = false;
 
-                await journeyViewModel.LoadJourneyData();
-
                 journeyViewModel.IsBusy = true;
+
+                await journeyViewModel.LoadJourneyData();
 
                 BindingContext = journeyViewModel;
             }
@@ -74,6 +74,7 @@ namespace VirtualTracker.Views
 
             SKPaint paint;
             SKPath path;
+            using SKPathEffect dash = SKPathEffect.CreateDash(new float[] { 20, 20 }, 20);
 
             paint = new SKPaint
             {
@@ -81,7 +82,7 @@ namespace VirtualTracker.Views
                 Color = SKColors.Blue,
                 StrokeWidth = 5,
                 StrokeCap = SKStrokeCap.Butt,
-                PathEffect = SKPathEffect.CreateDash(new float[] { 20, 20 }, 20)
+                PathEffect = dash
             };
 
             path = new SKPath();
@@ -93,7 +94,9 @@ namespace VirtualTracker.Views
             path.MoveTo(0, 0);
             path.LineTo(0, info.Height);
 
-            canvas.DrawPath(path, paint);
+            using (paint)
+            using (path)
+                canvas.DrawPath(path, paint);
         }
 
         private void OnCanvasViewPaintSurfaceLine(object sender, SKPaintSurfaceEventArgs args)
@@ -107,6 +110,7 @@ namespace VirtualTracker.Views
             SKColor skColor;
             SKPaint paint;
             SKPath path;
+            using SKPathEffect dash = SKPathEffect.CreateDash(new float[] { 20, 20 }, 20);
 
             SKColor.TryParse("#00338e", out skColor);
 
@@ -116,14 +120,16 @@ namespace VirtualTracker.Views
                 Color = skColor,
                 StrokeWidth = 5,
                 StrokeCap = SKStrokeCap.Butt,
-                PathEffect = SKPathEffect.CreateDash(new float[] { 20, 20 }, 20)
+                PathEffect = dash
             };
 
             path = new SKPath();
             path.MoveTo(0, 0);
             path.LineTo(info.Width, 0);
 
-            canvas.DrawPath(path, paint);
+            using (paint)
+            using (path)
+                canvas.DrawPath(path, paint);
         }
     }
 }

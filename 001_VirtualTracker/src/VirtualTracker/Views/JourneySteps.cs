@@ -29,8 +29,8 @@ namespace VirtualTracker.Views
                 journeyViewModel.UnsubscribeStatusChanges();
                 journeyViewModel.SubscribeMessageEvents();
                 journeyViewModel.IsCheckList = false;
-                await journeyViewModel.LoadJourneyData();
                 journeyViewModel.IsBusy = true;
+                await journeyViewModel.LoadJourneyData();
                 BindingContext = journeyViewModel;
             }
             catch (Exception ex)
@@ -64,16 +64,17 @@ namespace VirtualTracker.Views
 
             canvas.Clear();
 
-            SKPaint paint = new SKPaint
+            using SKPathEffect dash = SKPathEffect.CreateDash(new float[] { 20, 20 }, 20);
+            using SKPaint paint = new SKPaint
             {
                 Style = SKPaintStyle.Stroke,
                 Color = SKColors.Blue,
                 StrokeWidth = 5,
                 StrokeCap = SKStrokeCap.Butt,
-                PathEffect = SKPathEffect.CreateDash(new float[] { 20, 20 }, 20)
+                PathEffect = dash
             };
 
-            SKPath path = new SKPath();
+            using SKPath path = new SKPath();
 
             path.MoveTo(0, 0);
             path.LineTo(info.Width, 0);
@@ -96,16 +97,17 @@ namespace VirtualTracker.Views
 
             canvas.Clear();
             SKColor.TryParse("#00338e", out var lineColor);
-            SKPaint paint = new SKPaint
+            using SKPathEffect dash = SKPathEffect.CreateDash(new float[] { 20, 20 }, 20);
+            using SKPaint paint = new SKPaint
             {
                 Style = SKPaintStyle.Stroke,
                 Color = lineColor,
                 StrokeWidth = 5,
                 StrokeCap = SKStrokeCap.Butt,
-                PathEffect = SKPathEffect.CreateDash(new float[] { 20, 20 }, 20)
+                PathEffect = dash
             };
 
-            SKPath path = new SKPath();
+            using SKPath path = new SKPath();
 
             path.MoveTo(0, 0);
             path.LineTo(info.Width, 0);

@@ -103,16 +103,17 @@ namespace VirtualTracker.Views
             canvas.Clear();
 
             SkiaSharp.SKColor.TryParse("#00338e", out var color);
-            SkiaSharp.SKPaint paint = new SkiaSharp.SKPaint
+            using SkiaSharp.SKPathEffect dash = SkiaSharp.SKPathEffect.CreateDash(new float[] { 20, 20 }, 20);
+            using SkiaSharp.SKPaint paint = new SkiaSharp.SKPaint
             {
                 Style = SkiaSharp.SKPaintStyle.Stroke,
                 Color = color,
                 StrokeWidth = 5,
                 StrokeCap = SkiaSharp.SKStrokeCap.Butt,
-                PathEffect = SkiaSharp.SKPathEffect.CreateDash(new float[] { 20, 20 }, 20)
+                PathEffect = dash
             };
 
-            SkiaSharp.SKPath squarePath = new SkiaSharp.SKPath();
+            using SkiaSharp.SKPath squarePath = new SkiaSharp.SKPath();
             squarePath.MoveTo(0, 0);
             squarePath.LineTo(info.Width, 0);
             squarePath.MoveTo(info.Width, 0);

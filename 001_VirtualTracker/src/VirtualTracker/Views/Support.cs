@@ -225,7 +225,7 @@ namespace VirtualTracker.Views
                 Orientation = StackOrientation.Horizontal,
                 BackgroundColor = lightGrey
             };
-            emailRow.SetBinding (VisualElement.IsVisibleProperty, new Binding ("SupportData.Information", converter: nullToVisibility, converterParameter: "0"));
+            emailRow.SetBinding (VisualElement.IsVisibleProperty, new Binding ("SupportData.SupportEmail", converter: nullToVisibility, converterParameter: "0"));
             emailRow.Children.Add (new SvgCachedImage
             {
                 HeightRequest = 30,
