@@ -91,7 +91,7 @@ namespace VirtualTracker.Tests.AndroidHead
             Assert.IsType<PDFViewer>(app.Page);
             var pdf = (AWebView)AndroidHost.NativeViewFor(Host.Descendants(app.Page).OfType<PDFView>().Single());
             Assert.Equal("https://drive.google.com/viewerng/viewer?embedded=true&url=" + Uri.EscapeDataString(server.Url + "files/offer-letter.pdf"), pdf.Url);
-            Assert.Equal(server.Url + "files/offer-letter.pdf", pdf.Settings.AppCachePath);
+            Assert.Equal(Path.Combine(app.DataFolder, "cache"), pdf.Settings.AppCachePath);
             Assert.True(pdf.Settings.BuiltInZoomControls && !pdf.Settings.DisplayZoomControls);
             app.Run("back");
 
@@ -113,6 +113,14 @@ namespace VirtualTracker.Tests.AndroidHead
             });
             web = (AWebView)AndroidHost.NativeViewFor(Host.Descendants(app.Page).OfType<CustomWebView>().Single());
             Assert.Equal("https://drive.google.com/viewerng/viewer?embedded=true&url=" + Uri.EscapeDataString(server.Url + "files/terms&conditions.pdf"), web.Url);
+            app.Run("back");
+            app.Do(() =>
+            {
+                Helpers.AppUtilities.InAppBrowserURL = server.Url + "files/offer-letter.pdf?v=1.2";
+                Shell.Current.GoToAsync("InAppBrowser");
+            });
+            web = (AWebView)AndroidHost.NativeViewFor(Host.Descendants(app.Page).OfType<CustomWebView>().Single());
+            Assert.StartsWith("https://drive.google.com/viewerng/viewer?embedded=true&url=", web.Url);
 
             var button = new CustomButton { Text = "Next" };
             var curved = new CustomEntry { CornerRadius = 10, BorderColor = Color.Red, BackgroundColor = Color.White };
@@ -155,6 +163,7 @@ namespace VirtualTracker.Tests.AndroidHead
             Assert.False(CookieManager.Instance.HasCookies());
             Assert.Equal(0, WebStorage.Instance.Count);
             Assert.Equal(new[] { lib }, Directory.GetFiles(app.DataFolder, "*", SearchOption.AllDirectories));
+            Assert.Equal(new[] { Path.GetDirectoryName(lib) }, Directory.GetDirectories(app.DataFolder));
         }
     }
 }

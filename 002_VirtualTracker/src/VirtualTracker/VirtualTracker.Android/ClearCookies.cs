@@ -56,10 +56,7 @@ namespace VirtualTracker.Droid
                         deletedAll = deleteFile(new File(file, children[i])) && deletedAll;
                     }
                 }
-                else
-                {
-                    deletedAll = file.Delete();
-                }
+                deletedAll = file.Delete() && deletedAll;
             }
 
             return deletedAll;

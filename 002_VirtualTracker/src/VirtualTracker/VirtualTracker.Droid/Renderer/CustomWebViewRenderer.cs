@@ -32,7 +32,7 @@ namespace VirtualTracker.Droid.Renderer
                 CustomWebView customWebView = (CustomWebView)Element;
                 var webSettings = Control.Settings;
                 webSettings.SetAppCacheEnabled(true);
-                webSettings.SetAppCachePath(customWebView.Uri);
+                webSettings.SetAppCachePath(Context.CacheDir.AbsolutePath);
                 webSettings.JavaScriptEnabled = true;
                 webSettings.SetPluginState(WebSettings.PluginState.On);
                 Control.SetWebViewClient(new MyWebviewClient());
