@@ -51,8 +51,7 @@ namespace VirtualTracker.ViewModels
             URl = AppUtilities.InAppBrowserURL;
             Title = AppUtilities.InstructionTitle;
             EventName = AppUtilities.EventName;
-            var extension = System.IO.Path.GetExtension(URl.Split('?', '#')[0]);
-            ExtensionType = extension.Contains("/") ? extension.Substring(0, extension.IndexOf("/")) : extension;
+            ExtensionType = System.IO.Path.GetExtension(URl.Split('?', '#')[0]);
         }
 
 
